@@ -69,7 +69,7 @@ public static class Pencereler
     /// <param name="cevir">Çevrilmemiş yazıyı alır; yerine geçecek yazıyı
     /// döndürür. Null ya da girdinin aynısı dönerse yazı değiştirilmez.</param>
     /// <returns>(değiştirilen yazı sayısı, toplam çevrilebilir yazı sayısı)</returns>
-    public static (int Degisen, int Toplam) Cevir(string yol, Func<string, string> cevir)
+    public static (int Degisen, int Toplam) Cevir(string yol, Func<string, string?> cevir)
     {
         // Changed templates are collected and written only after the module is disposed, since the
         // file cannot be updated while it is still open for reading.

@@ -38,7 +38,7 @@ public static class SemaDeposu
     public static SemaEkKaydi EkleriKur(string uretilenKok, string depo)
     {
         // Resolved once so every target path can be prefix-checked against the same absolute root.
-        var kokMutlak = Path.GetFullPath(depo);
+        var kokMutlak = Path.TrimEndingDirectorySeparator(Path.GetFullPath(depo));
         var kayit = new List<string>();
         var yeniKlasorler = new List<string>();
         foreach (var mutlak in Directory.EnumerateFiles(uretilenKok, "*", SearchOption.AllDirectories)

@@ -22,24 +22,24 @@ public static class IconRenderer
         Rgb(0xD3DCE6), Rgb(0x9FB0C0), Rgb(0x2A2F34),
         new Dictionary<IconAccent, Color>
         {
-            [IconAccent.Blue] = Rgb(0x5FB4EE), [IconAccent.BlueBright] = Rgb(0x5FD17C),
-            [IconAccent.Gold] = Rgb(0xFFC36C), [IconAccent.Amber] = Rgb(0xF2A05C),
-            [IconAccent.Orange] = Rgb(0xF0645F), [IconAccent.Sun] = Rgb(0xE2534A),
-            [IconAccent.Brass] = Rgb(0xD28BF5), [IconAccent.Warm] = Rgb(0xF2B950),
-            [IconAccent.Green] = Rgb(0x4FD4C4), [IconAccent.White] = Rgb(0xD3DCE6),
-            [IconAccent.Brown] = Rgb(0x9FB0C0),
+            [IconAccent.Blue] = Rgb(0x5FB4EE), [IconAccent.Green] = Rgb(0x5FD17C),
+            [IconAccent.Yellow] = Rgb(0xFFC36C), [IconAccent.Amber] = Rgb(0xF2A05C),
+            [IconAccent.Orange] = Rgb(0xF0645F), [IconAccent.Red] = Rgb(0xE2534A),
+            [IconAccent.Purple] = Rgb(0xD28BF5), [IconAccent.Violet] = Rgb(0xF2B950),
+            [IconAccent.Teal] = Rgb(0x4FD4C4), [IconAccent.Accent] = Rgb(0xD3DCE6),
+            [IconAccent.DeepBlue] = Rgb(0x9FB0C0),
         });
 
     public static IconPalette Light { get; } = new(
         Rgb(0x5A6672), Rgb(0x8A97A3), Rgb(0xF2F4F6),
         new Dictionary<IconAccent, Color>
         {
-            [IconAccent.Blue] = Rgb(0x2E8BD0), [IconAccent.BlueBright] = Rgb(0x2E9E55),
-            [IconAccent.Gold] = Rgb(0xD98A22), [IconAccent.Amber] = Rgb(0xC9762E),
-            [IconAccent.Orange] = Rgb(0xCF4A45), [IconAccent.Sun] = Rgb(0xC43C33),
-            [IconAccent.Brass] = Rgb(0x9A55C9), [IconAccent.Warm] = Rgb(0xC79A1E),
-            [IconAccent.Green] = Rgb(0x159C8C), [IconAccent.White] = Rgb(0x5A6672),
-            [IconAccent.Brown] = Rgb(0x6C7885),
+            [IconAccent.Blue] = Rgb(0x2E8BD0), [IconAccent.Green] = Rgb(0x2E9E55),
+            [IconAccent.Yellow] = Rgb(0xD98A22), [IconAccent.Amber] = Rgb(0xC9762E),
+            [IconAccent.Orange] = Rgb(0xCF4A45), [IconAccent.Red] = Rgb(0xC43C33),
+            [IconAccent.Purple] = Rgb(0x9A55C9), [IconAccent.Violet] = Rgb(0xC79A1E),
+            [IconAccent.Teal] = Rgb(0x159C8C), [IconAccent.Accent] = Rgb(0x5A6672),
+            [IconAccent.DeepBlue] = Rgb(0x6C7885),
         });
 
     /// <param name="sizeDip">Side length in user-interface units.</param>

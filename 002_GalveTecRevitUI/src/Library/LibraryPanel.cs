@@ -166,5 +166,5 @@ public sealed class LibraryPanel : UserControl
     }
 
     // Localized UI states not provided by GalveTec.Contracts.Localization shared dictionary.
-    private string Text(string tr, string en) => _language == AppLanguage.Tr ? tr : en;
+    private string Text(string tr, string en) => _language == AppLanguage.Turkish ? tr : en;
 }

@@ -103,7 +103,7 @@ public sealed class LicenseWindow : Window
     /// <summary>
     /// Any language other than Turkish gets the English text.
     /// </summary>
-    private string T(string tr, string en) => _language == AppLanguage.Tr ? tr : en;
+    private string T(string tr, string en) => _language == AppLanguage.Turkish ? tr : en;
     private string T(LocalizedText text) => text.Get(_language);
 
     // -- layout ---------------------------------------------------------------------------------
@@ -314,8 +314,8 @@ public sealed class LicenseWindow : Window
                         Refresh(wasActive);
                         return;
                     case PairingState.Pending:
-                    case PairingState.Unreadable:
-                        // Pending and an unreadable answer both mean: keep waiting until the deadline.
+                    case PairingState.Error:
+                        // Pending and an error (such as an unreadable answer) both mean: keep waiting until the deadline.
                         break;
                     // Any other state ends pairing; a missing server message falls back to a
                     // generic failure text.

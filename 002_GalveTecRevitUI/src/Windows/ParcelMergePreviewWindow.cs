@@ -31,8 +31,8 @@ public sealed class ParcelMergePreviewWindow : Window
     private ParcelMergePreviewWindow(
         ParcelMergeResult result, IReadOnlyList<ParcelPlan> sources, AppLanguage language)
     {
-        // Turkish text only for AppLanguage.Tr; every other language falls back to English.
-        string T(string tr, string en) => language == AppLanguage.Tr ? tr : en;
+        // Turkish text only for AppLanguage.Turkish; every other language falls back to English.
+        string T(string tr, string en) => language == AppLanguage.Turkish ? tr : en;
 
         var merged = result.Plan;
         var removed = result.RemovedSharedEdges;
@@ -221,7 +221,7 @@ public sealed class ParcelMergePreviewWindow : Window
     private static FrameworkElement BuildDetails(
         ParcelPlan merged, IReadOnlyList<ParcelPlan> sources, AppLanguage language)
     {
-        string T(string tr, string en) => language == AppLanguage.Tr ? tr : en;
+        string T(string tr, string en) => language == AppLanguage.Turkish ? tr : en;
         var a = merged.Attributes;
 
         var grid = new Grid { Margin = new Thickness(0, 12, 0, 0) };

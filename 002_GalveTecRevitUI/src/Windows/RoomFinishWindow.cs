@@ -318,7 +318,7 @@ public sealed partial class RoomFinishWindow : Window
 
         var toolbar = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 10, 0, 0) };
         var add = SecondaryButton(T("Malzeme ekle", "Add material"));
-        add.Click += (_, _) => AddMaterial("", FinishHatch.Concrete, beginEdit: true);
+        add.Click += (_, _) => AddMaterial("", FinishHatch.Dots, beginEdit: true);
         var remove = SecondaryButton(T("Seçili malzemeyi sil", "Delete selected material"));
         remove.Margin = new Thickness(8, 0, 0, 0);
         remove.Click += (_, _) => RemoveSelectedMaterial();
@@ -524,12 +524,12 @@ public sealed partial class RoomFinishWindow : Window
         badge.SetBinding(TextBlock.TextProperty, new Binding(nameof(RoomFinishRow.Source))
         {
             Converter = new Conv(v => v is FinishSource.Rule ? T("kural", "rule")
-                : v is FinishSource.Manual ? T("elle", "manual") : T("eksik", "missing")),
+                : v is FinishSource.Override ? T("elle", "manual") : T("eksik", "missing")),
         });
         badge.SetBinding(TextBlock.ForegroundProperty, new Binding(nameof(RoomFinishRow.Source))
         {
             Converter = new Conv(v => v is FinishSource.Rule ? Muted
-                : v is FinishSource.Manual ? Teal : Warn),
+                : v is FinishSource.Override ? Teal : Warn),
         });
         badge.SetValue(TextBlock.FontWeightProperty, FontWeights.SemiBold);
         badge.SetValue(TextBlock.FontSizeProperty, 11.5);
@@ -538,7 +538,7 @@ public sealed partial class RoomFinishWindow : Window
         pill.SetBinding(Border.BackgroundProperty, new Binding(nameof(RoomFinishRow.Source))
         {
             Converter = new Conv(v => v is FinishSource.Rule ? Ink("#EEF2F6")
-                : v is FinishSource.Manual ? TealSoft : WarnSoft),
+                : v is FinishSource.Override ? TealSoft : WarnSoft),
         });
         pill.SetValue(Border.CornerRadiusProperty, new CornerRadius(9));
         pill.SetValue(Border.PaddingProperty, new Thickness(8, 1, 8, 2));
@@ -559,7 +559,7 @@ public sealed partial class RoomFinishWindow : Window
     {
         return source switch
         {
-            FinishSource.Manual => T("Tablodan elle verildi; kuraldan önce gelir. Kurala döndürmek için satırın sonundaki düğme.",
+            FinishSource.Override => T("Tablodan elle verildi; kuraldan önce gelir. Kurala döndürmek için satırın sonundaki düğme.",
                 "Set by hand in the table; takes precedence over the rules. Use the button at the end of the row to return to the rule."),
             FinishSource.Rule when keywords is IReadOnlyList<string> { Count: > 0 } elements =>
                 T("Kural: " + string.Join(", ", elements), "Rule: " + string.Join(", ", elements)),

@@ -90,7 +90,7 @@ public static class ColumnNumberingPlanner
 
         // Only the first run of ASCII digits is used: "Kat 02 / 5" gives "02". Other digit scripts
         // are not counted.
-        var firstDigits = new string(upper.SkipWhile(c => !c.IsAsciiDigit()).TakeWhile(c => c.IsAsciiDigit()).ToArray());
+        var firstDigits = new string(upper.SkipWhile(c => !char.IsAsciiDigit(c)).TakeWhile(char.IsAsciiDigit).ToArray());
         if (firstDigits.Length == 0) return null;
         // Leading zeros are dropped so "02" and "2" share a code. An all-zero run such as "000"
         // becomes "0", not an empty code.
@@ -102,7 +102,7 @@ public static class ColumnNumberingPlanner
     {
         // PadLeft never truncates. Prefix "S", code "Z", sequence 5, 3 digits gives "SZ005", but
         // sequence 1234 still gives "SZ1234".
-        var digits = digitCount.Clamp(1, 6);
+        var digits = Math.Clamp(digitCount, 1, 6);
         return (prefix ?? string.Empty).Trim() + floorCode + sequence.ToString(CultureInfo.InvariantCulture).PadLeft(digits, '0');
     }
 

@@ -197,7 +197,7 @@ public static class InteriorDimensionPlanner
         // The walls along the measured direction that overlap the span and sit close to the side,
         // into the room or a little behind it.
         var sideWalls = walls
-            .Where(w => w.Axis == (measuresAlongX ? WallAxis.X : WallAxis.Y)
+            .Where(w => w.Axis == (measuresAlongX ? WallAxis.Horizontal : WallAxis.Vertical)
                 && w.ToMm > from + CoverMarginMm && w.FromMm < to - CoverMarginMm)
             .Where(w =>
             {
@@ -248,7 +248,7 @@ public static class InteriorDimensionPlanner
         // A wall crosses the line when the line lies within its extent widened by CoverMarginMm at
         // both ends, so walls stopping just short still bound the room.
         var line = walls.Where(w =>
-            w.Axis == (measuresAlongX ? WallAxis.Y : WallAxis.X)
+            w.Axis == (measuresAlongX ? WallAxis.Vertical : WallAxis.Horizontal)
             && lineMm >= w.FromMm - CoverMarginMm && lineMm <= w.ToMm + CoverMarginMm);
 
         if (towardHigh)
@@ -492,7 +492,7 @@ public static class InteriorDimensionPlanner
         double lineMm)
     {
         var stubs = new List<WallBand>();
-        foreach (var w in walls.Where(w => w.Axis == (measuresAlongX ? WallAxis.Y : WallAxis.X)
+        foreach (var w in walls.Where(w => w.Axis == (measuresAlongX ? WallAxis.Vertical : WallAxis.Horizontal)
                      && lineMm >= w.FromMm - CoverMarginMm && lineMm <= w.ToMm + CoverMarginMm)
                      .OrderBy(w => w.FaceLowMm))
         {

@@ -70,8 +70,8 @@ public sealed class AccountClient : IDisposable
 			return new PairingStartResult(new PairingStart(
 				body.Code,
 				VerificationAddressWithCode(body.VerificationUrl, body.Code),
-				(body.PollSeconds ?? 5).Clamp(2, 30),
-				(body.ValiditySeconds ?? 600).Clamp(60, 3600)), new LocalizedText("", ""));
+				Math.Clamp(body.PollSeconds ?? 5, 2, 30),
+				Math.Clamp(body.ValiditySeconds ?? 600, 60, 3600)), new LocalizedText("", ""));
 		}
 		catch (OperationCanceledException) when (cancel.IsCancellationRequested) { throw; }
 		catch (Exception)

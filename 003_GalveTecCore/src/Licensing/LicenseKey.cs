@@ -121,8 +121,8 @@ namespace GalveTec.Core.Licensing
                     "Bu anahtar başka bir ürün için verilmiş (" + content.Product + ").",
                     "This key was issued for another product (" + content.Product + ").");
 
-            // Package.None covers any unrecognised package name.
-            if (content.Package == Package.None)
+            // Package.Unlicensed covers any unrecognised package name (Packages.Parse).
+            if (content.Package == Package.Unlicensed)
                 return KeyResult.Fail("Paket tanınmadı. Ücretsiz lisans bulunmuyor.",
                     "Package not recognised. There is no free license.");
 

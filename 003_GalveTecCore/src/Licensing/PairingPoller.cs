@@ -1,4 +1,3 @@
-using GalveTec.Contracts;
 using GalveTec.Contracts.Localization;
 
 namespace GalveTec.Core.Licensing;

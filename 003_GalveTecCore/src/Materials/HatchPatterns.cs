@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GalveTec.Core.Models;
 
 namespace GalveTec.Core.Materials;
 
@@ -22,7 +21,7 @@ public static class HatchPatterns
     /// between the solid ones.
     /// </summary>
     public static HatchPattern ReinforcedConcrete { get; } = P("Betonarme",
-        new HatchLine(Angle: 45, Spacing: 2.0, OriginX: 0, Pattern: Array.Empty<double>(), OriginY: 0),
+        new HatchLine(45, 2.0, 0, Array.Empty<double>(), 0),
         new HatchLine(45, 2.0, 1, new[] { 0.8, 0.4 }, 0));
 
     public static HatchPattern LeanConcrete { get; } = P("Grobeton",

@@ -60,14 +60,14 @@ public static class MaterialLibrary
     }
 
     private static MaterialLibraryItem ToItem(MaterialDefinition m, bool inProject) => new(
-        Name: m.Name,
+        Key: m.Name,
         Label: m.Name.StartsWith("WF_", StringComparison.Ordinal) ? m.Name.Substring(3) : m.Name,
         Details: Details(m),
         Source: m.Source,
         R: m.Shading.R,
         G: m.Shading.G,
         B: m.Shading.B,
-        RacDraw: m.Cut != MaterialCutBehavior.Solid,
+        HasCutPattern: m.Cut != CutFill.None,
         InProject: inProject);
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalveTec.Contracts.Geometry;
-using GalveTec.Core;
 
 namespace GalveTec.Core.Parcel;
 

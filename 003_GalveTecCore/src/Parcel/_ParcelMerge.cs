@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GalveTec.Contracts.Parcel;
 
 namespace GalveTec.Core.Parcel;
 

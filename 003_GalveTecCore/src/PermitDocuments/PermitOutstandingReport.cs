@@ -120,7 +120,7 @@ public static class PermitOutstandingReport
 
             return item.Signature switch
             {
-                SignatureState.Unsigned or SignatureState.Pending => new LocalizedText("imza bekleniyor", "awaiting signature"),
+                SignatureState.Unsigned or SignatureState.Partial => new LocalizedText("imza bekleniyor", "awaiting signature"),
                 SignatureState.Invalid => new LocalizedText("imza geçersiz; yeniden imzalanmalı", "invalid signature; must be re-signed"),
                 _ => null,
             };

@@ -37,7 +37,7 @@ public static class PermitTemplates
                 new PermitItemTemplate("owner.setting_out_sketch", "Yapı Aplikasyon Krokisi", DocumentForm.Any, 1, 6),
                 new PermitItemTemplate("owner.residence", "Mal Sahibi İkamet"),
                 new PermitItemTemplate("owner.id_copy", "Mal Sahibi Kimlik Fotokopisi", DocumentForm.Copy),
-                new PermitItemTemplate("owner.power_of_attorney", "Vekaletname", note: "Hissedar var ise"),
+                new PermitItemTemplate("owner.power_of_attorney", "Vekaletname", Condition: "Hissedar var ise"),
             }),
             new PermitGroupTemplate("contractor", "Yapı Müteahhit Evrakları", new[]
             {
@@ -81,16 +81,16 @@ public static class PermitTemplates
             }),
             new PermitGroupTemplate("projects", "İstenilen Projeler", new[]
             {
-                new PermitItemTemplate("projects.architectural", "Mimari Proje", copies: 4, admitOthers: true, admitRecords: true),
-                new PermitItemTemplate("projects.structural", "Statik Proje", copies: 4, admitOthers: true, admitRecords: true),
-                new PermitItemTemplate("projects.structural_calc", "Statik Hesap", copies: 2, admitOthers: true),
-                new PermitItemTemplate("projects.soil_report", "Zemin Etüt Raporu", copies: 2, admitOthers: true),
-                new PermitItemTemplate("projects.scaffolding", "İskele Projesi", copies: 4, admitOthers: true, admitRecords: true),
-                new PermitItemTemplate("projects.scaffolding_calc", "İskele Hesap", copies: 2, admitOthers: true),
-                new PermitItemTemplate("projects.electrical", "Elektrik Projesi (TEDAŞ Onaylı)", copies: 4, admitOthers: true, admitRecords: true),
-                new PermitItemTemplate("projects.mechanical", "Mekanik Projeler", copies: 4, admitOthers: true, admitRecords: true),
-                new PermitItemTemplate("projects.acoustic", "Akustik Proje", admitOthers: true),
-                new PermitItemTemplate("projects.waterproofing_report", "Su Yalıtım Raporu", admitOthers: true),
+                new PermitItemTemplate("projects.architectural", "Mimari Proje", Copies: 4, RequiresSignature: true, IsDrawing: true),
+                new PermitItemTemplate("projects.structural", "Statik Proje", Copies: 4, RequiresSignature: true, IsDrawing: true),
+                new PermitItemTemplate("projects.structural_calc", "Statik Hesap", Copies: 2, RequiresSignature: true),
+                new PermitItemTemplate("projects.soil_report", "Zemin Etüt Raporu", Copies: 2, RequiresSignature: true),
+                new PermitItemTemplate("projects.scaffolding", "İskele Projesi", Copies: 4, RequiresSignature: true, IsDrawing: true),
+                new PermitItemTemplate("projects.scaffolding_calc", "İskele Hesap", Copies: 2, RequiresSignature: true),
+                new PermitItemTemplate("projects.electrical", "Elektrik Projesi (TEDAŞ Onaylı)", Copies: 4, RequiresSignature: true, IsDrawing: true),
+                new PermitItemTemplate("projects.mechanical", "Mekanik Projeler", Copies: 4, RequiresSignature: true, IsDrawing: true),
+                new PermitItemTemplate("projects.acoustic", "Akustik Proje", RequiresSignature: true),
+                new PermitItemTemplate("projects.waterproofing_report", "Su Yalıtım Raporu", RequiresSignature: true),
             }),
             new PermitGroupTemplate("inspection", "Yapı Denetim Evrakları", new[]
             {

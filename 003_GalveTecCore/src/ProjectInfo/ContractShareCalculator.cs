@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GalveTec.Core.Geometry;
 
 namespace GalveTec.Core.ProjectInfo;
 
@@ -39,7 +38,7 @@ public static class ContractShareCalculator
         // Only a land-for-flats contract needs shares, so two blank fields pass silently for any
         // other kind.
         var bothEmpty = string.IsNullOrWhiteSpace(ownerText) && string.IsNullOrWhiteSpace(contractorText);
-        if (kind == ContractKind.KatKarsiligi && bothEmpty)
+        if (kind == ContractKind.FlatForLand && bothEmpty)
             problems.Add(ContractProblem.SharesMissing);
         // Blank text also parses to null, so only text that was typed but could not be read counts
         // as unreadable.

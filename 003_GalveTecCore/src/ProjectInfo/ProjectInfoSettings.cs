@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GalveTec.Contracts;
 using GalveTec.Contracts.Commands;
 
 namespace GalveTec.Core.ProjectInfo;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GalveTec.Core.Cost;
 
 namespace GalveTec.Core.Quantity {
     /// <summary>

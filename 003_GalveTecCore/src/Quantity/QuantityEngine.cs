@@ -314,11 +314,11 @@ public static class QuantityEngine
             .ThenBy(b => string.Join(" · ", b.Labels), StringComparer.Create(new CultureInfo("tr-TR"), false))
             .Select(b => new QuantityRow(
                 Label: string.Join(" · ", b.Labels.Where(l => l.Length > 0)),
-                Keys: b.Labels,
+                GroupValues: b.Labels,
                 Quantity: Math.Round(b.Quantity, recipe.Decimals, MidpointRounding.AwayFromZero),
                 Unit: recipe.Unit,
                 ItemCount: b.ItemCount,
-                SourceKeys: b.Keys.ToList()))
+                Keys: b.Keys.ToList()))
             .ToList();
 
         var total = Math.Round(rows.Sum(r => r.Quantity), recipe.Decimals, MidpointRounding.AwayFromZero);

@@ -1,5 +1,4 @@
 using System.Linq;
-using GalveTec.Contracts.Ai;
 
 namespace GalveTec.Core.Quantity;
 

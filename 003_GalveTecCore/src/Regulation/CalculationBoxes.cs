@@ -147,7 +147,7 @@ public static class CalculationBoxes
     {
         foreach (var level in report.Levels)
         {
-            var included = level.Deductions.Where(d => d.Emsal != DeductionEmsal.No).ToList();
+            var included = level.Deductions.Where(d => d.Emsal != EmsalStatus.Dahil).ToList();
             var lines = new List<string> { f.L("BRÜT ALAN", "GROSS AREA") + " = " + f.M2(level.GrossM2) };
             lines.AddRange(included.Select(d => d.KindLabel.ToUpper(f.Culture) + " = " + f.M2(d.AreaM2)));
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using GalveTec.Contracts;
-using GalveTec.Contracts.Domain.Regulation;
 
 namespace GalveTec.Core.Regulation;
 

@@ -389,7 +389,7 @@ public static class RegulationEngine
             && profile.BasementWithoutUnitsExcludedFromEmsal
                 ? 0
                 : Math.Max(0, gross
-                    - deductions.Where(d => d.Emsal != EmsalTreatment.Included).Sum(d => d.AreaM2));
+                    - deductions.Where(d => d.Emsal != EmsalStatus.Dahil).Sum(d => d.AreaM2));
 
         var thirty = deductions.Where(d => d.CountsTowardsThirtyPercent).Sum(d => d.AreaM2);
 

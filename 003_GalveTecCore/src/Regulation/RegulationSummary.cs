@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GalveTec.Core.Helpers;
-using GalveTec.Core.Search;
 
 namespace GalveTec.Core.Regulation;
 

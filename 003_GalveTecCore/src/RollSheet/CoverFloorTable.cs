@@ -45,12 +45,12 @@ public static class CoverFloorTable
         double totalConstructionM2,
         CultureInfo culture)
     {
-        // Only Basement counts below grade. Only Ground, Typical and Top count above it, so a
+        // Only Basement counts below grade. Only Ground, Normal and Roof count above it, so a
         // level of any other kind is left out of the storey count.
         var below = levels.Count(l => l.Kind == LevelKind.Basement);
         var above = levels.Count(l => l.Kind is LevelKind.Ground
-                                           or LevelKind.Typical
-                                           or LevelKind.Top);
+                                           or LevelKind.Normal
+                                           or LevelKind.Roof);
         var fields = new Dictionary<string, string>
         {
             ["BelowGradeCount"] = below.ToString(culture),

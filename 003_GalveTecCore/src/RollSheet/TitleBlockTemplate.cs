@@ -82,7 +82,7 @@ public sealed class TitleBlockTemplate
                 // Clamping makes a band below d add its full share, a band above d add nothing,
                 // and a band containing d add a linear part. Example: extra 4, two bands of length
                 // 10 and 30 give shares 1 and 3; d halfway up the second band lifts by 1 + 1.5.
-                double frac = ((d - b.From) / b.Length).Clamp(0, 1);
+                double frac = Math.Clamp((d - b.From) / b.Length, 0, 1);
                 up += space * frac;
             }
             return up;

@@ -3,7 +3,6 @@ namespace GalveTec.Core.RoomFinishes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GalveTec.Core;
 
 /// <summary>
 /// Pure decision logic for assigning room finishes from name rules and

@@ -133,6 +133,30 @@ namespace GalveTec.Core.RoomFinishes
 
         private readonly Dictionary<RoomFinishRow, List<RoomInput>> _roomsByRow;
 
+        /// <summary>
+        /// One row per room name (names equal after normalization share a row, spelled as the
+        /// first room has it), sorted by name with Turkish rules; then the first Refresh.
+        /// </summary>
+        public RoomFinishTable(RoomFinishSettings settings, RoomFinishProject project)
+        {
+            _settings = settings;
+            _project = project;
+            _roomsByRow = new Dictionary<RoomFinishRow, List<RoomInput>>();
+            Rows = new ObservableCollection<RoomFinishRow>();
+            var groups = project.Rooms
+                .GroupBy(room => Normalize(room.RoomName), StringComparer.Ordinal)
+                .OrderBy(group => group.First().RoomName, StringComparer.Create(Turkish, true));
+            foreach (var group in groups)
+            {
+                var rooms = group.ToList();
+                var row = new RoomFinishRow(this, rooms[0].RoomName, rooms.Count);
+                _roomsByRow[row] = rooms;
+                Rows.Add(row);
+            }
+
+            Refresh();
+        }
+
         public event EventHandler Changed;
 
         public ObservableCollection<RoomFinishRow> Rows { get; }

@@ -41,7 +41,7 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
     public override Type SettingsType => typeof(GridDimensionSettings);
 
     public override CommandAvailability Availability =>
-        new(true, false, ViewKind.Plan, true, false);
+        new(true, false, ViewKind.PlanLike, true, false);
 
     public override void PrepareSettings(ICommandContext context, object settings)
     {
@@ -503,8 +503,8 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
         var perpDir = orientation == GridOrientation.Vertical ? XYZ.BasisY : XYZ.BasisX;
         System.Func<XYZ, double> alongFeet = orientation == GridOrientation.Vertical ? p => p.X : p => p.Y;
         System.Func<XYZ, double> perpFeet = orientation == GridOrientation.Vertical ? p => p.Y : p => p.X;
-        // Any side other than Start takes the facade at the maximum depth.
-        var wantMax = side != DimensionSide.Start;
+        // Any side other than LowSide takes the facade at the maximum depth.
+        var wantMax = side != DimensionSide.LowSide;
 
         var walls = new FilteredElementCollector(document, view.Id)
             .OfCategory(BuiltInCategory.OST_Walls)
@@ -1171,10 +1171,10 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
             return axis;
         }
 
-        // Start is the bottom row for vertical grids and the left row for horizontal ones.
+        // LowSide is the bottom row for vertical grids and the left row for horizontal ones.
         var suffix = orientation == GridOrientation.Vertical
-            ? (side == DimensionSide.Start ? L(context, "alt", "bottom") : L(context, "üst", "top"))
-            : (side == DimensionSide.Start ? L(context, "sol", "left") : L(context, "sağ", "right"));
+            ? (side == DimensionSide.LowSide ? L(context, "alt", "bottom") : L(context, "üst", "top"))
+            : (side == DimensionSide.LowSide ? L(context, "sol", "left") : L(context, "sağ", "right"));
 
         return $"{axis} — {suffix}";
     }
@@ -1306,10 +1306,10 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
 
     private static GalveTec.Contracts.Localization.LocalizedText ErrorMessage(GridDimensionError error) => error switch
     {
-        GridDimensionError.NoGroups => new GalveTec.Contracts.Localization.LocalizedText(
+        GridDimensionError.NoGrids => new GalveTec.Contracts.Localization.LocalizedText(
             "Görünümde ölçülendirilebilecek aks grubu yok (her grupta en az 2 düz aks gerekir).",
             "No grid group can be dimensioned in this view (each group needs at least 2 straight grids)."),
-        GridDimensionError.InvalidSettings => new GalveTec.Contracts.Localization.LocalizedText(
+        GridDimensionError.InvalidOffset => new GalveTec.Contracts.Localization.LocalizedText(
             "Uzaklık değerleri geçersiz: akslardan uzaklık pozitif, sıra mesafesi negatif olmayan olmalı.",
             "Invalid offsets: grid offset must be positive and row spacing non-negative."),
         _ => new GalveTec.Contracts.Localization.LocalizedText("Bilinmeyen hata.", "Unknown error.")

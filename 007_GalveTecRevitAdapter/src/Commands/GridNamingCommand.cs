@@ -42,7 +42,7 @@ namespace GalveTec.Revit.Adapter.Commands
         public override Type SettingsType => typeof(GridNamingSettings);
 
         public override CommandAvailability Availability =>
-            new CommandAvailability(true, false, ViewKind.FloorPlan, true, false);
+            new CommandAvailability(true, false, ViewKind.PlanLike, true, false);
 
         public override PreviewResult Preview(ICommandContext context, object settings)
         {
@@ -250,11 +250,11 @@ namespace GalveTec.Revit.Adapter.Commands
         {
             switch (error)
             {
-                case GridNamingError.UnsupportedOrientation:
+                case GridNamingError.NoTargetGrids:
                     return new LocalizedText(
                         "Seçilen grupta isimlendirilecek aks bulunamadı.",
                         "No grids to rename in the chosen group.");
-                case GridNamingError.InvalidNumbering:
+                case GridNamingError.InvalidStartValue:
                     return new LocalizedText(
                         "Başlangıç değeri geçersiz: pozitif bir sayı veya atlanmayan harflerden oluşan bir değer girin.",
                         "Invalid start value: enter a positive number or letters that are not skipped.");

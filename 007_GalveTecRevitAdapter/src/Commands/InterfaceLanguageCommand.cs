@@ -107,14 +107,14 @@ namespace GalveTec.Revit.Adapter.Commands
                 }
 
                 var (status, revit, pack) = GalveTec.DilPaketi.SurumDenetimi.Denetle(folder);
-                // Any status other than Current or Stale is reported as not installed, meaning
+                // Any status other than Uyumlu or Eslesmemis is reported as not installed, meaning
                 // only the runtime translation applies.
                 return status switch
                 {
-                    GalveTec.DilPaketi.PaketDurumu.Current => new LocalizedText(
+                    GalveTec.DilPaketi.PaketDurumu.Uyumlu => new LocalizedText(
                         "\n\nTürkçe dil paketi kurulu ve güncel (" + pack + ").",
                         "\n\nTurkish language pack is installed and current (" + pack + ")."),
-                    GalveTec.DilPaketi.PaketDurumu.Stale => new LocalizedText(
+                    GalveTec.DilPaketi.PaketDurumu.Eslesmemis => new LocalizedText(
                         "\n\nUYARI: Dil paketi Revit sürümüyle uyumsuz (Revit " + revit + ", paket " + pack + "). Yeniden üretilmeli.",
                         "\n\nWARNING: The language pack does not match this Revit build (Revit " + revit + ", pack " + pack + "). It must be regenerated."),
                     _ => new LocalizedText(

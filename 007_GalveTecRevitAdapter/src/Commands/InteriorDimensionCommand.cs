@@ -58,7 +58,7 @@ public sealed class InteriorDimensionCommand : GalveTecExternalCommand
     public override Type SettingsType => typeof(InteriorDimensionSettings);
 
     public override CommandAvailability Availability =>
-        new(RequiresDocument: true, RequiresSelection: false, ViewScope: ViewKind.Plan);
+        new(RequiresDocument: true, RequiresSelection: false, ViewScope: ViewKind.PlanLike);
 
     public override void PrepareSettings(ICommandContext context, object settings)
     {
@@ -524,8 +524,8 @@ public sealed class InteriorDimensionCommand : GalveTecExternalCommand
     {
         InteriorDimensionKind.RoomWidth => L(context, "en", "width"),
         InteriorDimensionKind.RoomDepth => L(context, "boy", "depth"),
-        InteriorDimensionKind.OpeningAnchored when dimension.MeasuresAlongX => L(context, "yatay zincir — kapı/pencere detayı", "horizontal chain — door/window detail"),
-        InteriorDimensionKind.OpeningAnchored => L(context, "düşey zincir — kapı/pencere detayı", "vertical chain — door/window detail"),
+        InteriorDimensionKind.ChainDetail when dimension.MeasuresAlongX => L(context, "yatay zincir — kapı/pencere detayı", "horizontal chain — door/window detail"),
+        InteriorDimensionKind.ChainDetail => L(context, "düşey zincir — kapı/pencere detayı", "vertical chain — door/window detail"),
         InteriorDimensionKind.OpeningDetail when dimension.MeasuresAlongX => L(context, "yatay kapı/pencere detayı", "horizontal door/window detail"),
         InteriorDimensionKind.OpeningDetail => L(context, "düşey kapı/pencere detayı", "vertical door/window detail"),
         _ when dimension.MeasuresAlongX => L(context, "yatay zincir", "horizontal chain"),

@@ -33,7 +33,7 @@ public sealed class PermitDocumentsCommand : GalveTecExternalCommand
     public override string PanelKey => "mimari.proje";
     public override string IconKey => "permit_documents";
 
-    public override CommandAvailability Availability => new(true, false, ViewKind.All, false, false);
+    public override CommandAvailability Availability => new(true, false, ViewKind.Any, false, false);
 
     /// <summary>
     /// Evrak klasörü: projenin yanındaki "Ruhsat Evraklari" alt klasörü.

@@ -49,7 +49,7 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
 
     public override Type? SettingsType => typeof(ProjectCalculationsSettings);
 
-    public override CommandAvailability Availability => new(true, false, ViewKind.All, true, true);
+    public override CommandAvailability Availability => new(true, false, ViewKind.Any, true, true);
 
     public override PreviewResult Preview(ICommandContext context, object settings)
     {

@@ -70,11 +70,11 @@ namespace GalveTec.Revit.Adapter.Commands
 
             // Stored kind texts are read back through ParseKind. A blank parameter yields the
             // per-role default rather than an error.
-            typed.MalSahibiTuru = ParseKind(Shared(information, ParcelParameters.MalSahibiTuru), PersonKind.Real);
+            typed.MalSahibiTuru = ParseKind(Shared(information, ParcelParameters.MalSahibiTuru), PersonKind.Gercek);
             typed.MalSahibiKimlikNo = Shared(information, ParcelParameters.MalSahibiKimlikNo);
             typed.MalSahibiVergiDairesi = Shared(information, ParcelParameters.MalSahibiVergiDairesi);
             typed.Muteahhit = Shared(information, ParcelParameters.Muteahhit);
-            typed.MuteahhitTuru = ParseKind(Shared(information, ParcelParameters.MuteahhitTuru), PersonKind.Legal);
+            typed.MuteahhitTuru = ParseKind(Shared(information, ParcelParameters.MuteahhitTuru), PersonKind.Tuzel);
             typed.MuteahhitKimlikNo = Shared(information, ParcelParameters.MuteahhitKimlikNo);
             typed.MuteahhitVergiDairesi = Shared(information, ParcelParameters.MuteahhitVergiDairesi);
             typed.MuteahhitYambisNo = Shared(information, ParcelParameters.MuteahhitYambisNo);
@@ -333,8 +333,8 @@ namespace GalveTec.Revit.Adapter.Commands
         private static PersonKind ParseKind(string text, PersonKind fallback)
         {
             var t = text.Trim();
-            if (t.StartsWith("Tüzel", StringComparison.OrdinalIgnoreCase)) return PersonKind.Legal;
-            if (t.StartsWith("Gerçek", StringComparison.OrdinalIgnoreCase)) return PersonKind.Real;
+            if (t.StartsWith("Tüzel", StringComparison.OrdinalIgnoreCase)) return PersonKind.Tuzel;
+            if (t.StartsWith("Gerçek", StringComparison.OrdinalIgnoreCase)) return PersonKind.Gercek;
             return fallback;
         }
 
@@ -374,13 +374,13 @@ namespace GalveTec.Revit.Adapter.Commands
 
         private static string WarningText(ICommandContext context, ZoningWarning warning) => warning switch
         {
-            ZoningWarning.NoParcelArea => L(context,
+            ZoningWarning.ParcelAreaMissing => L(context,
                 "Parsel alanı okunamadı; izin verilen alanlar hesaplanamadı. Ada/Parsel komutunu çalıştırın ya da alanı elle girin.",
                 "The parcel area could not be read, so permitted areas were not computed. Run Block/Parcel or type the area."),
             ZoningWarning.TaksOutOfRange => L(context,
                 "TAKS 0 ile 1 arasında olmalı (örn. 0,30 ya da %30). Girilen değer yok sayıldı.",
                 "The site coverage ratio must be between 0 and 1 (e.g. 0.30 or 30%). The entered value was ignored."),
-            ZoningWarning.KaksOutOfRange => L(context,
+            ZoningWarning.KaksNotPositive => L(context,
                 "KAKS sıfırdan büyük olmalı. Girilen değer yok sayıldı.",
                 "The floor area ratio must be greater than zero. The entered value was ignored."),
             ZoningWarning.KaksBelowTaks => L(context,
@@ -400,8 +400,8 @@ namespace GalveTec.Revit.Adapter.Commands
             // checksum message names only the personal ID number.
             var problem = TurkishIdNumber.Check(idNumber, kind) switch
             {
-                IdNumberState.ContainsNonDigit => L(context, $"{role} {label} alanında rakam dışı karakter var.", $"The {role} {label} field contains non-digit characters."),
-                IdNumberState.WrongLength => L(context, $"{role} {label} hane sayısı yanlış ({(kind == PersonKind.Legal ? 10 : 11)} hane olmalı).", $"The {role} {label} has the wrong number of digits ({(kind == PersonKind.Legal ? 10 : 11)} expected)."),
+                IdNumberState.NotDigits => L(context, $"{role} {label} alanında rakam dışı karakter var.", $"The {role} {label} field contains non-digit characters."),
+                IdNumberState.WrongLength => L(context, $"{role} {label} hane sayısı yanlış ({(kind == PersonKind.Tuzel ? 10 : 11)} hane olmalı).", $"The {role} {label} has the wrong number of digits ({(kind == PersonKind.Tuzel ? 10 : 11)} expected)."),
                 IdNumberState.ChecksumFailed => L(context, $"{role} TC kimlik numarasının sağlaması tutmuyor; bir hane yanlış girilmiş olabilir.", $"The {role} ID number fails its checksum; a digit may be mistyped."),
                 _ => ""
             };
@@ -415,9 +415,9 @@ namespace GalveTec.Revit.Adapter.Commands
         /// </summary>
         private static string ContractWarningText(ICommandContext context, ContractProblem problem, ContractSplit contract) => problem switch
         {
-            ContractProblem.PersentageMissing => L(context, "Sözleşme kat karşılığı seçildi ama paylar girilmedi.", "The contract is flat-for-land but the shares were not entered."),
-            ContractProblem.InvalidText => L(context, "Sözleşme payı okunamadı. Kesir (1/2) ya da yüzde (%50) yazın.", "A contract share could not be read. Use a fraction (1/2) or a percentage (50%)."),
-            ContractProblem.DoesNotSumToWhole => L(context, $"Arsa sahibi ve müteahhit payları toplamı {contract.ToplamText} — 1/1 etmiyor.", $"The owner's and contractor's shares total {contract.ToplamText} — not 1/1."),
+            ContractProblem.SharesMissing => L(context, "Sözleşme kat karşılığı seçildi ama paylar girilmedi.", "The contract is flat-for-land but the shares were not entered."),
+            ContractProblem.ShareUnreadable => L(context, "Sözleşme payı okunamadı. Kesir (1/2) ya da yüzde (%50) yazın.", "A contract share could not be read. Use a fraction (1/2) or a percentage (50%)."),
+            ContractProblem.TotalNotWhole => L(context, $"Arsa sahibi ve müteahhit payları toplamı {contract.ToplamText} — 1/1 etmiyor.", $"The owner's and contractor's shares total {contract.ToplamText} — not 1/1."),
             _ => ""
         };
 
@@ -427,14 +427,14 @@ namespace GalveTec.Revit.Adapter.Commands
         /// </summary>
         private static string ShareWarningText(ICommandContext context, ShareProblem problem, ShareTotal total) => problem switch
         {
-            ShareProblem.MissingName => L(context, "Adı boş bırakılmış hissedar satırı var.", "A shareholder row has no name."),
-            ShareProblem.MissingDenominator => L(context, "Paydası boş ya da sıfır olan hissedar satırı var; o satır toplama katılmadı.", "A shareholder row has an empty or zero denominator; it was left out of the total."),
-            ShareProblem.MissingNumerator => L(context, "Payı boş ya da sıfır olan hissedar satırı var; o satır toplama katılmadı.", "A shareholder row has an empty or zero numerator; it was left out of the total."),
-            ShareProblem.SharesIncomplete => L(context, $"Hisseler toplamı {total.Text} — 1/1 etmiyor, pay eksik görünüyor.", $"The shares total {total.Text} — they do not add up to 1/1."),
-            ShareProblem.SharesExceedOne => L(context, $"Hisseler toplamı {total.Text} — 1/1'i aşıyor.", $"The shares total {total.Text} — they exceed 1/1."),
-            ShareProblem.BlockInvalid => L(context, "Paydalar toplanamayacak kadar büyük; hisseleri sadeleştirerek girin.", "The denominators are too large to add; enter the shares in reduced form."),
-            ShareProblem.InvalidIdNumber => L(context, "Hissedar tablosunda kimlik/vergi numarası hatalı olan satır var.", "A shareholder row has an invalid ID or tax number."),
-            ShareProblem.DuplicateIdNumber => L(context, "Aynı kimlik/vergi numarası birden çok hissedar satırında girilmiş; aynı kişinin payı iki kez sayılıyor olabilir.", "The same ID/tax number appears in more than one shareholder row; one person's share may be counted twice."),
+            ShareProblem.NameMissing => L(context, "Adı boş bırakılmış hissedar satırı var.", "A shareholder row has no name."),
+            ShareProblem.DenominatorInvalid => L(context, "Paydası boş ya da sıfır olan hissedar satırı var; o satır toplama katılmadı.", "A shareholder row has an empty or zero denominator; it was left out of the total."),
+            ShareProblem.NumeratorInvalid => L(context, "Payı boş ya da sıfır olan hissedar satırı var; o satır toplama katılmadı.", "A shareholder row has an empty or zero numerator; it was left out of the total."),
+            ShareProblem.TotalBelowWhole => L(context, $"Hisseler toplamı {total.Text} — 1/1 etmiyor, pay eksik görünüyor.", $"The shares total {total.Text} — they do not add up to 1/1."),
+            ShareProblem.TotalAboveWhole => L(context, $"Hisseler toplamı {total.Text} — 1/1'i aşıyor.", $"The shares total {total.Text} — they exceed 1/1."),
+            ShareProblem.TooLargeToAdd => L(context, "Paydalar toplanamayacak kadar büyük; hisseleri sadeleştirerek girin.", "The denominators are too large to add; enter the shares in reduced form."),
+            ShareProblem.IdNumberInvalid => L(context, "Hissedar tablosunda kimlik/vergi numarası hatalı olan satır var.", "A shareholder row has an invalid ID or tax number."),
+            ShareProblem.IdNumberDuplicated => L(context, "Aynı kimlik/vergi numarası birden çok hissedar satırında girilmiş; aynı kişinin payı iki kez sayılıyor olabilir.", "The same ID/tax number appears in more than one shareholder row; one person's share may be counted twice."),
             _ => ""
         };
 

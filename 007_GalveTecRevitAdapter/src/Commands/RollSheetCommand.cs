@@ -164,7 +164,7 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
         {
             // Title block data for each drawing page, keyed by page number.
             var pages = roll.Pages
-                .Where(p => p.Kind == RollPageKind.Drawing)
+                .Where(p => p.Kind == RollPageKind.Drawings)
                 .ToDictionary(p => p.Number, page => RollSheetFields.PageFields(
                     page, key => { return views.TryGetValue(key, out var view) ? view : null; }, fields.PageBase));
             // The timestamp makes each run's family names unique, so loading them never collides
@@ -236,7 +236,7 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
 
                 built_sheets.Add(
                     $"{sheet.SheetNumber} {sheet.Name}: {roll.Length / 1000.0:0.00} m, " +
-                    $"{roll.Pages.Count(p => p.Kind == RollPageKind.Drawing)} sayfa, " +
+                    $"{roll.Pages.Count(p => p.Kind == RollPageKind.Drawings)} sayfa, " +
                     $"{roll.Pages.Sum(p => p.Drawings.Count)} görünüm");
             }
 
@@ -379,7 +379,7 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
 
             chosen = reconciled.Where(k => !_infos[k].IsOnOtherSheet).ToList();
             // The list is the architect's deliberate order, not an arrangement suggestion.
-            _effectiveSettings.OrderMode = RollOrderMode.AsGiven;
+            _effectiveSettings.OrderMode = RollOrderMode.Manual;
             warnings.Insert(0, Tr(context, $"Pafta Düzeni'ndeki sıra kullanılıyor: {chosen.Count} görünüm.",
                                    $"Using the order from Sheet Layout: {chosen.Count} view(s)."));
         }
@@ -411,12 +411,12 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
 
     private static LocalizedText ErrorMessage(RollSheetError error) => error switch
     {
-        RollSheetError.NoViews => new LocalizedText(
+        RollSheetError.NoItems => new LocalizedText(
             "Dizilecek görünüm bulunamadı. Paftalama → Pafta Düzeni'nden ruloya girecek çizimleri seçin " +
             "ya da Proje Tarayıcısı'ndan görünüm seçip yeniden deneyin.",
             "No views to lay out. Choose the drawings for the roll in Sheets → Sheet Layout, " +
             "or select views in the Project Browser and try again."),
-        RollSheetError.InvalidParameter => new LocalizedText(
+        RollSheetError.InvalidSettings => new LocalizedText(
             "Ayarlar geçersiz: boşluklar negatif olamaz ve seçilen rulo eninde çizime yer kalmalı.",
             "Invalid settings: gaps cannot be negative and the chosen roll width must leave room for drawings."),
         _ => new LocalizedText("Bilinmeyen hata.", "Unknown error.")

@@ -148,7 +148,7 @@ namespace GalveTec.Revit.Adapter.Commands
 
         private static FinishColorScheme.Outcome ApplyHatch(IRevitCommandContext context, RoomFinishSettings settings, FinishPatternPlan? plan)
         {
-            if (settings.HatchMode == FinishHatchMode.None)
+            if (settings.HatchMode == FinishHatchMode.Off)
             {
                 return new FinishColorScheme.Outcome(Array.Empty<string>(), Array.Empty<string>());
             }

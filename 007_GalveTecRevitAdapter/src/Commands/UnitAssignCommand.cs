@@ -76,10 +76,10 @@ public sealed class UnitAssignCommand : GalveTecExternalCommand
         if (unitKind is not null)
             s.UnitKind = unitKind switch
             {
-                "dukkan" => UnitKindOption.Shop,
-                "ofis" => UnitKindOption.Office,
-                "diger" => UnitKindOption.Other,
-                _ => UnitKindOption.Apartment,
+                "dukkan" => UnitKindOption.Dukkan,
+                "ofis" => UnitKindOption.Ofis,
+                "diger" => UnitKindOption.Diger,
+                _ => UnitKindOption.Mesken,
             };
 
         // Seçimde tek bir oda sayısı varsa o alınır, aksi halde 0 kalır.

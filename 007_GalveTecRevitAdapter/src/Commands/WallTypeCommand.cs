@@ -167,7 +167,7 @@ public sealed class WallTypeCommand : GalveTecExternalCommand
     private static WallFunction ToRevit(WallUse use) => use switch
     {
         WallUse.Exterior => WallFunction.Exterior,
-        WallUse.Foundation => WallFunction.Retaining,
+        WallUse.BasementRetaining => WallFunction.Retaining,
         _ => WallFunction.Interior,
     };
 

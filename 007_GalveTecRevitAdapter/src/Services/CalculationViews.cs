@@ -32,7 +32,7 @@ namespace GalveTec.Revit.Adapter.Services
             System.Collections.Generic.IReadOnlyList<CalculationBox> boxes,
             AppLanguage language)
         {
-            var view = EnsureView(document, language == AppLanguage.Tr ? BoxesViewTr : BoxesViewEn);
+            var view = EnsureView(document, language == AppLanguage.Turkish ? BoxesViewTr : BoxesViewEn);
             var drawer = new Drawer(document, view);
             var top = 0d;
             foreach (var box in boxes)
@@ -44,7 +44,7 @@ namespace GalveTec.Revit.Adapter.Services
             System.Collections.Generic.IReadOnlyList<CalculationTable> tables,
             AppLanguage language)
         {
-            var view = EnsureView(document, language == AppLanguage.Tr ? TablesViewTr : TablesViewEn);
+            var view = EnsureView(document, language == AppLanguage.Turkish ? TablesViewTr : TablesViewEn);
             var drawer = new Drawer(document, view);
             var top = 0d;
             foreach (var table in tables)

@@ -31,7 +31,7 @@ public static class MaterialWriter
 
         var cutForegroundPattern = definition.Cut switch
         {
-            CutFill.Solid => SolidDraftingFill(document),
+            CutFill.SolidFill => SolidDraftingFill(document),
             CutFill.Hatch when definition.Hatch is { } hatch => EnsureHatch(document, hatch),
             _ => null,
         };

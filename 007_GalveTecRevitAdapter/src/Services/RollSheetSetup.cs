@@ -44,8 +44,8 @@ public static class RollSheetSetup
         var template = RollSheetFamilyBuilder.TryLoadTemplate("titleblock.json", out var sizeProblem, out var templatePath);
         if (sizeProblem is not null) problems.Add(sizeProblem);
         else log?.LogInfo($"rulo şablonu okundu: {templatePath}");
-        // With wall placement the user's title block width is kept even if the template loaded.
-        if (template is not null && settings.TitleBlockPlacement != TitleBlockPlacement.Wall)
+        // With bottom placement the user's title block width is kept even if the template loaded.
+        if (template is not null && settings.TitleBlockPlacement != TitleBlockPlacement.Bottom)
         {
             // Antet eni şablondaki titleblock.json'dan alınır.
             settings.TitleBlockSizeMm = template.Width;

@@ -105,13 +105,13 @@ public static class RollViewCatalog
         return view.ViewType switch
         {
             ViewType.AreaPlan when view.Name.StartsWith("WF ", StringComparison.Ordinal) =>
-                DrawingGroup.Parsel,
-            ViewType.FloorPlan when IsSitePlan(view) => DrawingGroup.Vaziyet,
+                DrawingGroup.Calculation,
+            ViewType.FloorPlan when IsSitePlan(view) => DrawingGroup.SitePlan,
             ViewType.FloorPlan or ViewType.CeilingPlan
-                or ViewType.EngineeringPlan or ViewType.AreaPlan => DrawingGroup.Plan,
-            ViewType.Section => DrawingGroup.Kesit,
-            ViewType.Elevation => DrawingGroup.Gorunus,
-            ViewType.DraftingView or ViewType.Detail => DrawingGroup.Detay,
+                or ViewType.EngineeringPlan or ViewType.AreaPlan => DrawingGroup.FloorPlan,
+            ViewType.Section => DrawingGroup.Section,
+            ViewType.Elevation => DrawingGroup.Elevation,
+            ViewType.DraftingView or ViewType.Detail => DrawingGroup.Detail,
             _ => null
         };
     }

@@ -7,10 +7,10 @@ namespace GalveTec.Contracts.Localization;
 public sealed record LocalizedText(string Tr, string En)
 {
     /// <summary>
-    /// Only Tr selects the Turkish text; any other language value, including one added later, falls
+    /// Only Turkish selects the Turkish text; any other language value, including one added later, falls
     /// back to English.
     /// </summary>
-    public string Get(AppLanguage language) => language == AppLanguage.Tr ? Tr : En;
+    public string Get(AppLanguage language) => language == AppLanguage.Turkish ? Tr : En;
 
     /// <summary>
     /// Debug output and string interpolation show the Turkish text regardless of the selected

@@ -35,7 +35,7 @@ internal static class DilPaketiDenetimi
 
             // Diyalog yalnız Revit'in Türkçe açıldığı oturumda ve yalnız
             // uyumsuzluk varken gösterilir.
-            if (durum != PaketDurumu.Uyumsuz || dil != AppLanguage.Turkish)
+            if (durum != PaketDurumu.Eslesmemis || dil != AppLanguage.Turkish)
                 return;
 
             // The key pairs the Revit version with the pack version, so a new Revit or a new pack

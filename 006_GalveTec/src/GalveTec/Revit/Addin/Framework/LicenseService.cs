@@ -117,14 +117,14 @@ internal sealed class LicenseService : ILicenseStatus
     {
         try
         {
-            // If reading fails, a Bad summary is returned instead, so callers treat an unreadable
+            // If reading fails, an Invalid summary is returned instead, so callers treat an unreadable
             // license as inactive.
             return _manager.Status();
         }
         catch (Exception ex)
         {
             _logger.Error("Lisans durumu okunamadı.", ex);
-            return new LicenseSummary(LicenseState.Bad, Package.Standard, "", "", null, null,
+            return new LicenseSummary(LicenseState.Invalid, Package.Unlicensed, "", "", null, null,
                 new LocalizedText("Lisans durumu okunamadı.", "The license status could not be read."));
         }
     }
