@@ -68,8 +68,8 @@ public sealed class CalculationViewsWindow : Window
 
         TabControl tabs = new();
         tabs.Items.Add(Tab(CalculationViewPurpose.Emsal, T("Emsal", "FAR")));
-        tabs.Items.Add(Tab(CalculationViewPurpose.Sinir30, T("%30", "30%")));
-        tabs.Items.Add(Tab(CalculationViewPurpose.BagBolum, T("Bağımsız Bölüm", "Units")));
+        tabs.Items.Add(Tab(CalculationViewPurpose.ThirtyPercent, T("%30", "30%")));
+        tabs.Items.Add(Tab(CalculationViewPurpose.Units, T("Bağımsız Bölüm", "Units")));
         root.Children.Add(tabs);
 
         Content = root;

@@ -10,6 +10,7 @@ using System.Windows.Media;
 using GalveTec.Contracts.Localization;
 using GalveTec.Core.Licensing;
 using GalveTec.Core.Updates;
+using LicenseManager = GalveTec.Core.Licensing.LicenseManager;
 
 namespace GalveTec.Revit.UI.Windows;
 
@@ -353,9 +354,9 @@ public sealed class LicenseWindow : Window
         try
         {
             Say(T("Lisans yenileniyor…", "Renewing the license…"));
-            // forceOnlineCheck: this button's promise is to reach the server. A fresh cached
+            // force: this button's promise is to reach the server. A fresh cached
             // verdict would answer "already active" and the click would do nothing.
-            var result = await _renewal.RunAsync(ProductInfo.Version, forceOnlineCheck: true);
+            var result = await _renewal.RunAsync(ProductInfo.Version, force: true);
             Say(T(result.Message));   // already a LocalizedText
         }
         finally

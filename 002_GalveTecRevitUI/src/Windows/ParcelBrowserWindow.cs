@@ -296,7 +296,7 @@ public sealed class ParcelBrowserWindow : Window, IParcelBrowser
             replace
                 ? $"Mevcut çizimde {_existingParcelLines} parsel sınırı var.{Environment.NewLine}{Environment.NewLine}Eskiler (ve parsel künyesi) silinip yeni seçim projeye alınsın mı?{Environment.NewLine}İptal ederseniz işlem iptal olur, proje değişmez."
                 : $"The drawing already has {_existingParcelLines} property line(s).{Environment.NewLine}{Environment.NewLine}Delete them (and the parcel caption) and import the new selection?{Environment.NewLine}Cancel stops the import; the project is left unchanged.",
-            replace ? "Sil ve yenisini al" : "Delete and import", replace ? "İptal" : "Cancel", danger: true);
+            replace ? "Sil ve yenisini al" : "Delete and import", replace ? "İptal" : "Cancel", destructive: true);
     }
 
     private void Take()
@@ -407,7 +407,7 @@ public sealed class ParcelBrowserWindow : Window, IParcelBrowser
             ParcelMergeError.NotAdjacent => _language == AppLanguage.Turkish
                 ? $"Seçilen parseller birbirine bitişik değil. Tevhit yalnız ortak sınırı olan parsellerle yapılır.{Environment.NewLine}{Environment.NewLine}Aradaki boşluklar:{Environment.NewLine}{GapList(merge)}{Environment.NewLine}{Environment.NewLine}Kopuk parseli seçimden çıkarın ya da aradaki parseli de seçin."
                 : $"The selected parcels are not adjacent. Only parcels that share a boundary can be merged.{Environment.NewLine}{Environment.NewLine}Gaps:{Environment.NewLine}{GapList(merge)}{Environment.NewLine}{Environment.NewLine}Drop the detached parcel from the selection, or select the parcel in between too.",
-            ParcelMergeError.PointSetMismatch => _language == AppLanguage.Turkish
+            ParcelMergeError.BoundariesDoNotMatch => _language == AppLanguage.Turkish
                 ? "Parseller bitişik ama ortak sınırları tam örtüşmüyor; bozuk bir sınır çizmemek için tevhit yapılmadı."
                 : "The parcels are adjacent but their shared boundaries do not line up; not merged to avoid a broken boundary.",
             _ => _language == AppLanguage.Turkish ? "Parseller birleştirilemedi." : "The parcels could not be merged.",

@@ -36,11 +36,11 @@ public sealed partial class ColumnNumberingCommand : GalveTecExternalCommand
     public override string IconKey => "column_numbering";
     public override Type? SettingsType => typeof(ColumnNumberingSettings);
     public override CommandAvailability Availability => new(
-        IsDetailViewSupported: true,
-        IsSheetViewSupported: false,
-        SupportedViewKinds: ViewKind.Any,
-        RequiresWritableDocument: true,
-        RequiresGalveTecSpace: true);
+        RequiresActiveDocument: true,
+        RequiresSelection: false,
+        AllowedViews: ViewKind.Any,
+        ModifiesDocument: true,
+        SuppressRevitWarnings: true);
 
     public override PreviewResult Preview(ICommandContext context, object? settings)
     {

@@ -58,7 +58,7 @@ public sealed class InteriorDimensionCommand : GalveTecExternalCommand
     public override Type SettingsType => typeof(InteriorDimensionSettings);
 
     public override CommandAvailability Availability =>
-        new(RequiresDocument: true, RequiresSelection: false, ViewScope: ViewKind.PlanLike);
+        new(RequiresActiveDocument: true, RequiresSelection: false, AllowedViews: ViewKind.PlanLike);
 
     public override void PrepareSettings(ICommandContext context, object settings)
     {
@@ -257,7 +257,7 @@ public sealed class InteriorDimensionCommand : GalveTecExternalCommand
                 $"{created.Count} interior dimensions created"
                 + (replaced > 0 ? $", {replaced} old ones replaced" : "")
                 + (issues.Count > 0 ? $", {issues.Count} issues." : ".")),
-            details: created) with { Errors = issues.Count > 0 ? issues : null };
+            changed: created) with { Errors = issues.Count > 0 ? issues : null };
     }
 
     private static Model ReadModel(IRevitCommandContext context, InteriorDimensionSettings settings)

@@ -30,11 +30,11 @@ public sealed class LibraryPanelCommand : GalveTecExternalCommand
     /// No open document is required, so the pane can be shown from the start screen.
     /// </summary>
     public override CommandAvailability Availability => new(
-        RequiresDocument: false,
-        RequiresLinkedModel: false,
+        RequiresActiveDocument: false,
+        RequiresSelection: false,
         AllowedViews: ViewKind.Any,
-        RequiresStandardModel: false,
-        SupportsEditSession: false);
+        ModifiesDocument: false,
+        SuppressRevitWarnings: false);
 
     public override ExecutionResult Execute(ICommandContext context, object? settings)
     {
@@ -58,8 +58,6 @@ public sealed class LibraryPanelCommand : GalveTecExternalCommand
         }
 
         return ExecutionResult.Ok(
-            new LocalizedText("Kütüphane paneli açıldı.", "Library panel opened."),
-            errors: null,
-            messages: null);
+            new LocalizedText("Kütüphane paneli açıldı.", "Library panel opened."));
     }
 }

@@ -34,7 +34,7 @@ public sealed class LicenseCommand : GalveTecExternalCommand
     public override string IconKey => "license";
 
     /// <inheritdoc />
-    public override CommandAvailability Availability => new(RequiresWritableDocument: false);
+    public override CommandAvailability Availability => new(ModifiesDocument: false);
 
     /// <inheritdoc />
     public override ExecutionResult Execute(ICommandContext context, object settings)

@@ -45,13 +45,13 @@ public sealed class MaterialsCommand : GalveTecExternalCommand
     public override string IconKey => "materials";
 
     /// <inheritdoc />
-    public override CommandAvailability Availability => new(RequiresWritableDocument: true);
+    public override CommandAvailability Availability => new(ModifiesDocument: false);
 
     /// <inheritdoc />
     public override ExecutionResult Execute(ICommandContext context, object settings)
     {
-        // Availability requires a writable document, but the explicit family and read-only check
-        // below still guards direct invocation.
+        // Availability leaves the writable check to this command (it opens its own transaction), so
+        // the explicit family and read-only check below guards every invocation.
         var revit = (IRevitCommandContext)context;
         Document document = revit.Document;
         AppLanguage language = context.Language;
@@ -139,7 +139,6 @@ public sealed class MaterialsCommand : GalveTecExternalCommand
                     outputs)
                     with
                     { Errors = result.Errors.Count > 0 ? result.Errors.ToArray() : null };
-            },
-            requireSheetChanges: false);
+            });
     }
 }

@@ -44,7 +44,7 @@ public sealed class OfficeProfileCommand : GalveTecExternalCommand
     public override Type SettingsType => typeof(OfficeProfileSettings);
 
     /// <inheritdoc />
-    public override CommandAvailability Availability => new(RequiresWritableDocument: false);
+    public override CommandAvailability Availability => new(ModifiesDocument: false);
 
     /// <inheritdoc />
     public override PreviewResult? Preview(ICommandContext context, object settings) => null;

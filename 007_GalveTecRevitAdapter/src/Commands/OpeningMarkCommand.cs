@@ -199,7 +199,7 @@ public sealed class OpeningMarkCommand : GalveTecExternalCommand
                 // tell doors and windows apart in the preview.
                 types.Add(new OpeningTypeInput(
                     Key: key,
-                    Label: L(context, trLabel, enLabel) + ": " + elementType.FamilyName + " - " +
+                    TypeName: L(context, trLabel, enLabel) + ": " + elementType.FamilyName + " - " +
                         elementType.Name,
                     CurrentMark: elementType.get_Parameter(
                         BuiltInParameter.ALL_MODEL_TYPE_MARK)?.AsString() ?? "",

@@ -48,12 +48,12 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
     public override string Id => "galvetec.parcel-import";
 
     /// <inheritdoc />
-    public override LocalizedText DisplayName => new(tr: "Ada/Parsel", en: "Block/Parcel");
+    public override LocalizedText DisplayName => new(Tr: "Ada/Parsel", En: "Block/Parcel");
 
     /// <inheritdoc />
     public override LocalizedText Description => new(
-        tr: "TKGM parsel sorgusunu açar; haritadan seçilen parseli sınır olarak projeye çizer.",
-        en: "Opens the TKGM parcel query; draws the parcel picked on the map as a property line.");
+        Tr: "TKGM parsel sorgusunu açar; haritadan seçilen parseli sınır olarak projeye çizer.",
+        En: "Opens the TKGM parcel query; draws the parcel picked on the map as a property line.");
 
     /// <inheritdoc />
     public override string TabKey => "galvetec.mimari";
@@ -113,7 +113,7 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
         var notes = new List<string>();
         // The warning fires when the difference exceeds 5% of the computed area. For example, a
         // 1,000 m² projection warns only when the deed differs by more than 50 m².
-        if (attributes.AreaDifferenceM2 is { } difference && difference > plan.ProjectedAreaM2 * 0.05)
+        if (attributes.DeclaredAreaM2 is { } declared && Math.Abs(declared - plan.ProjectedAreaM2) is var difference && difference > plan.ProjectedAreaM2 * 0.05)
         {
             notes.Add(L(
                 context,
@@ -177,8 +177,8 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
         if (_unsupported)
         {
             return ExecutionResult.Fail(new LocalizedText(
-                tr: "Parsel Al, Revit 2027 ister: parsel sınırını (Property Line) koddan oluşturan API bu Revit sürümünde yok.",
-                en: "Import Parcel requires Revit 2027: the API that creates property lines is not available in this Revit version."));
+                Tr: "Parsel Al, Revit 2027 ister: parsel sınırını (Property Line) koddan oluşturan API bu Revit sürümünde yok.",
+                En: "Import Parcel requires Revit 2027: the API that creates property lines is not available in this Revit version."));
         }
 
         var plan = _plan;
@@ -197,8 +197,8 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
             return merge is not null
                 ? ExecutionResult.Fail(MergeFailureText(merge))
                 : ExecutionResult.Fail(new LocalizedText(
-                    tr: "Parsel alınamadı — veri okunamadı. Ayrıntı günlükte.",
-                    en: "The parcel could not be imported — the data could not be read. Details in the log."));
+                    Tr: "Parsel alınamadı — veri okunamadı. Ayrıntı günlükte.",
+                    En: "The parcel could not be imported — the data could not be read. Details in the log."));
         }
 
         // The parcel is consumed before any document change, so a second Execute after this point
@@ -224,8 +224,8 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
             if (existing is null)
             {
                 return ExecutionResult.Fail(new LocalizedText(
-                    tr: "Projenin paylaşılan koordinat dönüşümü çözülemedi.",
-                    en: "The project's shared coordinate transform could not be resolved."));
+                    Tr: "Projenin paylaşılan koordinat dönüşümü çözülemedi.",
+                    En: "The project's shared coordinate transform could not be resolved."));
             }
 
             // Distance from the project's internal origin; past the limit the import is refused.
@@ -238,10 +238,10 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
             if (distanceFeet > RefusalDistanceFeet)
             {
                 return ExecutionResult.Fail(new LocalizedText(
-                    tr: $"Parsel, projenin iç orijininden {distanceKm:N1} km uzağa düşüyor. "
+                    Tr: $"Parsel, projenin iç orijininden {distanceKm:N1} km uzağa düşüyor. "
                         + "Revit bu uzaklıkta geometriyi güvenilir kuramaz. "
                         + "Önce projenin paylaşılan koordinatını parsele yakın bir noktaya taşıyın.",
-                    en: $"The parcel would land {distanceKm:N1} km from the project's internal origin. "
+                    En: $"The parcel would land {distanceKm:N1} km from the project's internal origin. "
                         + "Revit cannot build reliable geometry at that distance. "
                         + "Move the project's shared coordinates near the parcel first."));
             }
@@ -305,9 +305,9 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
 
         return ExecutionResult.Ok(
             new LocalizedText(
-                tr: $"{plan.Attributes.AdaParsel} parseli alındı — {plan.ProjectedAreaM2:N2} m².",
-                en: $"Parcel {plan.Attributes.AdaParsel} imported — {plan.ProjectedAreaM2:N2} m²."),
-            details: changed);
+                Tr: $"{plan.Attributes.AdaParsel} parseli alındı — {plan.ProjectedAreaM2:N2} m².",
+                En: $"Parcel {plan.Attributes.AdaParsel} imported — {plan.ProjectedAreaM2:N2} m²."),
+            changed: changed);
     }
 
     private static void WriteParameters(
@@ -489,7 +489,7 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
         var number = read is { IsValid: true, Plan: not null } && read.Plan.Attributes.AdaParsel.Length > 0
             ? read.Plan.Attributes.AdaParsel
             : "kayıtlı parsel";
-        return new ParcelStart(where.Easting, where.Northing, Number: number);
+        return new ParcelStart(where.Latitude, where.Longitude, Label: number);
     }
 
     private static double SquareFeetToSquareMetres(double squareFeet)
@@ -592,23 +592,23 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
     /// </summary>
     private static LocalizedText MergeFailureText(ParcelMergeResult merge) => merge.Error switch
     {
-        ParcelMergeError.CrsMismatch => new LocalizedText(
-            tr: $"Parseller farklı koordinat dilimlerinde ({merge.Detail}); birlikte alınamaz.",
-            en: $"The parcels are in different coordinate zones ({merge.Detail}); they cannot be combined."),
+        ParcelMergeError.DifferentZones => new LocalizedText(
+            Tr: $"Parseller farklı koordinat dilimlerinde ({merge.Detail}); birlikte alınamaz.",
+            En: $"The parcels are in different coordinate zones ({merge.Detail}); they cannot be combined."),
 
         ParcelMergeError.NotAdjacent => new LocalizedText(
-            tr: $"Seçilen parseller bitişik değil; tevhit yalnız ortak sınırı olan parsellerle yapılır. "
+            Tr: $"Seçilen parseller bitişik değil; tevhit yalnız ortak sınırı olan parsellerle yapılır. "
                 + $"Aradaki boşluklar: {string.Join("; ", merge.Gaps.Select(g => $"{g.First} ↔ {g.Second} {g.DistanceM:N2} m"))}.",
-            en: $"The selected parcels are not adjacent; only parcels sharing a boundary can be merged. "
+            En: $"The selected parcels are not adjacent; only parcels sharing a boundary can be merged. "
                 + $"Gaps: {string.Join("; ", merge.Gaps.Select(g => $"{g.First} ↔ {g.Second} {g.DistanceM:N2} m"))}."),
 
-        ParcelMergeError.Touching => new LocalizedText(
-            tr: "Parseller bitişik ama ortak sınırları tam örtüşmüyor; bozuk bir sınır çizmemek için tevhit yapılmadı.",
-            en: "The parcels are adjacent but their shared boundaries do not line up; not merged to avoid a broken boundary."),
+        ParcelMergeError.BoundariesDoNotMatch => new LocalizedText(
+            Tr: "Parseller bitişik ama ortak sınırları tam örtüşmüyor; bozuk bir sınır çizmemek için tevhit yapılmadı.",
+            En: "The parcels are adjacent but their shared boundaries do not line up; not merged to avoid a broken boundary."),
 
         _ => new LocalizedText(
-            tr: "Parseller birleştirilemedi. Ayrıntı günlükte.",
-            en: "The parcels could not be merged. Details in the log."),
+            Tr: "Parseller birleştirilemedi. Ayrıntı günlükte.",
+            En: "The parcels could not be merged. Details in the log."),
     };
 
     private string MergeSummary(ICommandContext context)

@@ -107,12 +107,12 @@ public sealed class PermitDocumentsCommand : GalveTecExternalCommand
         // evaluation all use the same date, even if the dialog stays open past midnight.
         DateOnly today = DateOnly.FromDateTime(DateTime.Today);
         // With no documents folder the file actions stay null, and the dialog shows
-        // FileActionsDisabledReason instead.
+        // FilesDisabledReason instead.
         PermitFileActions? actions = baseFolder is null ? null : new PermitFileActions(
-            baseFolder: baseFolder,
-            attachLabel: PermitDialogMapper.AttachLabel.Get(language),
-            detachLabel: PermitDialogMapper.DetachLabel.Get(language),
-            attach: (row, sources) =>
+            BaseFolder: baseFolder,
+            AttachLabel: PermitDialogMapper.AttachLabel.Get(language),
+            DetachLabel: PermitDialogMapper.DetachLabel.Get(language),
+            Attach: (row, sources) =>
             {
                 // Hata olsa bile o ana kadar bağlanan dosyalar satıra eklenir.
                 var linked = new List<LinkedFile>();
@@ -128,9 +128,9 @@ public sealed class PermitDocumentsCommand : GalveTecExternalCommand
                     PermitDialogMapper.AddFiles(row, linked, language);
                 }
             },
-            detach: (row, file) => PermitDialogMapper.RemoveFile(row, file, language),
-            ensureFolders: () => PermitFileLinker.EnsureFolders(checklist.Template, baseFolder),
-            printableFiles: row => PermitDialogMapper.PrintableFiles(row, baseFolder));
+            Detach: (row, file) => PermitDialogMapper.RemoveFile(row, file, language),
+            EnsureFolders: () => PermitFileLinker.EnsureFolders(checklist.Template, baseFolder),
+            PrintableFiles: row => PermitDialogMapper.PrintableFiles(row, baseFolder));
 
         // "Tüm eksikler" + şablonun grupları.
         var reportTargets = new List<PermitReportTarget>
@@ -141,9 +141,9 @@ public sealed class PermitDocumentsCommand : GalveTecExternalCommand
             g => new PermitReportTarget(g.Id, g.Title)));
 
         PermitReportActions? reportActions = new(
-            targets: reportTargets,
-            buildText: groupId => PermitOutstandingReport.Build(PermitDialogMapper.Draft(rows, checklist), groupId, today, language),
-            save: baseFolder is null ? null : (groupId, text) =>
+            Targets: reportTargets,
+            BuildText: groupId => PermitOutstandingReport.Build(PermitDialogMapper.Draft(rows, checklist), groupId, today, language),
+            Save: baseFolder is null ? null : (groupId, text) =>
             {
                 // Does nothing if the folder already exists, and creates it on the first report
                 // save before any file has been attached.
@@ -153,19 +153,19 @@ public sealed class PermitDocumentsCommand : GalveTecExternalCommand
                 File.WriteAllText(path, text, Encoding.UTF8);
                 return path;
             },
-            markSelected: groupId => PermitDialogMapper.MarkRequested(rows, groupId));
+            MarkRequested: groupId => PermitDialogMapper.MarkRequested(rows, groupId));
 
         var model = new PermitDialogModel(
             Title: DisplayName.Get(language) + " — " + checklist.Template.Name,
             StatusLabels: PermitDialogMapper.StatusLabels(language),
             Rows: rows,
             Recompute: current => PermitDialogMapper.Recompute(current, checklist, today, language),
-            FileActions: actions,
-            FileActionsDisabledReason: actions is null
+            Files: actions,
+            FilesDisabledReason: actions is null
                 ? new LocalizedText("Dosya bağlamak için önce projeyi diske kaydedin; evrak klasörü proje dosyasının yanında açılır.",
                                     "Save the project to disk first to attach files; the documents folder is created next to it.").Get(language)
                 : null,
-            ReportActions: reportActions);
+            Report: reportActions);
 
         // A false result returns before Apply, so neither the checklist nor the project is
         // changed.
@@ -193,6 +193,6 @@ public sealed class PermitDocumentsCommand : GalveTecExternalCommand
             return ExecutionResult.Ok(new LocalizedText(
                 $"Evrak listesi projeye kaydedildi: {evaluation.ReadyCount} / {evaluation.RequiredCount} hazır.",
                 $"Checklist saved to the project: {evaluation.ReadyCount} / {evaluation.RequiredCount} ready."));
-        }, commitTransaction: false);
+        });
     }
 }

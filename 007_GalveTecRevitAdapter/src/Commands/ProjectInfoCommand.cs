@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using GalveTec.Contracts.Commands;
-using GalveTec.Contracts.Events;
 using GalveTec.Contracts.Localization;
 using GalveTec.Core.ProjectInfo;
 using GalveTec.Revit.Adapter.Framework;
@@ -21,12 +20,12 @@ namespace GalveTec.Revit.Adapter.Commands
         public override string Id => "galvetec.project-info";
 
         public override LocalizedText DisplayName => new LocalizedText(
-            tr: "Proje Bilgileri",
-            en: "Project Info");
+            Tr: "Proje Bilgileri",
+            En: "Project Info");
 
         public override LocalizedText Description => new LocalizedText(
-            tr: "Mal sahibi, ada/parsel, adres ve imar durumu (TAKS/KAKS) tek pencerede; izin verilen alanları hesaplar.",
-            en: "Client, parcel, address and zoning (ratios) in one window; computes the permitted areas.");
+            Tr: "Mal sahibi, ada/parsel, adres ve imar durumu (TAKS/KAKS) tek pencerede; izin verilen alanları hesaplar.",
+            En: "Client, parcel, address and zoning (ratios) in one window; computes the permitted areas.");
 
         public override string TabKey => "galvetec.mimari";
         public override string PanelKey => "mimari.proje";
@@ -245,8 +244,8 @@ namespace GalveTec.Revit.Adapter.Commands
                 // message says the identity fields were written. Keep that order, or change the
                 // message along with it.
                 return ExecutionResult.Fail(new LocalizedText(
-                    tr: "Yer ve imar alanları yazılamadı; ayrıntı günlükte. Kimlik alanları yazıldı.",
-                    en: "Location and zoning fields could not be written; see the log. Identity fields were written."));
+                    Tr: "Yer ve imar alanları yazılamadı; ayrıntı günlükte. Kimlik alanları yazıldı.",
+                    En: "Location and zoning fields could not be written; see the log. Identity fields were written."));
             }
 
             // Only fields that actually changed are listed, so re-saving unchanged data produces

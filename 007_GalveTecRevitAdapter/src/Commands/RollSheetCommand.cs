@@ -40,7 +40,7 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
 
     public override Type SettingsType => typeof(RollSheetSettings);
 
-    public override CommandAvailability Availability => new(RequiresModel: true);
+    public override CommandAvailability Availability => new(RequiresActiveDocument: true, ModifiesDocument: false);
 
     public override PreviewResult Preview(ICommandContext context, object settings)
     {

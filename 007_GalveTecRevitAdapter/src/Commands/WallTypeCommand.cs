@@ -29,7 +29,7 @@ public sealed class WallTypeCommand : GalveTecExternalCommand
     public override string PanelKey => "mimari.kutuphane-cikti";
     public override string IconKey => "wall_types";
     public override CommandAvailability Availability =>
-        new(RequiresDocument: true, RequiresModifiableDocument: false);
+        new(RequiresActiveDocument: true, ModifiesDocument: false);
 
     public override ExecutionResult Execute(ICommandContext context, object? settings)
     {
@@ -96,8 +96,8 @@ public sealed class WallTypeCommand : GalveTecExternalCommand
                     errors.Add($"{definition.Name}: {ex.Message}");
                 }
             }
-            // With rollbackOnFailure false, a failure here still keeps any materials already
-            // installed.
+            // A failure here rolls the whole transaction back, materials installed above
+            // included.
             if (created.Count == 0 && rebuilt.Count == 0)
                 return ExecutionResult.Fail(new LocalizedText("Hiçbir duvar tipi kurulamadı.",
                     "No wall types could be created."), errors);
@@ -112,7 +112,7 @@ public sealed class WallTypeCommand : GalveTecExternalCommand
                 + (errors.Count > 0 ? $", {errors.Count} issues." : ".")
                 + (hasStructural ? " After drawing shear walls, tick Structural and set Structural Usage = Shear." : "")),
                 [.. created, .. rebuilt]) with { Errors = errors.Count > 0 ? errors : null };
-        }, rollbackOnFailure: false);
+        });
     }
 
     private static CompoundStructure BuildStructure(WallTypeDefinition definition, IReadOnlyDictionary<string, Material> materials)

@@ -28,25 +28,25 @@ public static class CalculationAreas
     public static readonly IReadOnlyDictionary<CalculationViewPurpose, string[]> TemplateNames =
         new Dictionary<CalculationViewPurpose, string[]>
         {
-            [CalculationViewPurpose.Far] = ["WF_Emsal"],
-            [CalculationViewPurpose.Percent] = ["WF_%30", "WF_Yüzde30", "WF_Yuzde30"],
-            [CalculationViewPurpose.Unit] = ["WF_Bağımsız Bölüm", "WF_Bagimsiz Bolum"],
+            [CalculationViewPurpose.Emsal] = ["WF_Emsal"],
+            [CalculationViewPurpose.ThirtyPercent] = ["WF_%30", "WF_Yüzde30", "WF_Yuzde30"],
+            [CalculationViewPurpose.Units] = ["WF_Bağımsız Bölüm", "WF_Bagimsiz Bolum"],
         };
 
     public static readonly IReadOnlyDictionary<CalculationViewPurpose, string[]> ViewPrefixes =
         new Dictionary<CalculationViewPurpose, string[]>
         {
-            [CalculationViewPurpose.Far] = ["WF Emsal · ", "WF FAR · "],
-            [CalculationViewPurpose.Percent] = ["WF %30 · ", "WF 30% · "],
-            [CalculationViewPurpose.Unit] = ["WF Bağımsız Bölüm · ", "WF Units · "],
+            [CalculationViewPurpose.Emsal] = ["WF Emsal · ", "WF FAR · "],
+            [CalculationViewPurpose.ThirtyPercent] = ["WF %30 · ", "WF 30% · "],
+            [CalculationViewPurpose.Units] = ["WF Bağımsız Bölüm · ", "WF Units · "],
         };
 
     public static readonly IReadOnlyDictionary<CalculationViewPurpose, string[]> SchemeNames =
         new Dictionary<CalculationViewPurpose, string[]>
         {
-            [CalculationViewPurpose.Far] = ["WF Emsal Taraması", "WF FAR Hatch"],
-            [CalculationViewPurpose.Percent] = ["WF %30 Taraması", "WF 30% Hatch"],
-            [CalculationViewPurpose.Unit] = ["WF Bağımsız Bölüm Renkleri", "WF Unit Colours"],
+            [CalculationViewPurpose.Emsal] = ["WF Emsal Taraması", "WF FAR Hatch"],
+            [CalculationViewPurpose.ThirtyPercent] = ["WF %30 Taraması", "WF 30% Hatch"],
+            [CalculationViewPurpose.Units] = ["WF Bağımsız Bölüm Renkleri", "WF Unit Colours"],
         };
 
     private static readonly Color[] Palette =
@@ -104,10 +104,10 @@ public static class CalculationAreas
 
             var farPlan = EnsureAreaPlan(document, gross, level,
                 (turkish ? "WF Emsal · " : "WF FAR · ") + level.Name,
-                CalculationViewPurpose.Far, notes);
+                CalculationViewPurpose.Emsal, notes);
             var percentPlan = EnsureAreaPlan(document, gross, level,
                 (turkish ? "WF %30 · " : "WF 30% · ") + level.Name,
-                CalculationViewPurpose.Percent, notes);
+                CalculationViewPurpose.ThirtyPercent, notes);
             views += 2;
             // Previous output for this level is deleted before drawing, so a rerun does not
             // duplicate areas. All text notes and area tags in these views are removed, not only
@@ -202,7 +202,7 @@ public static class CalculationAreas
             if (units is not null && unitRooms.Count > 0)
             {
                 var unitPlan = EnsureAreaPlan(document, units, level,
-                    (turkish ? "WF Bağımsız Bölüm · " : "WF Units · ") + level.Name, CalculationViewPurpose.Unit, notes);
+                    (turkish ? "WF Bağımsız Bölüm · " : "WF Units · ") + level.Name, CalculationViewPurpose.Units, notes);
                 views++;
                 ClearOurs(document, units, level, unitPlan);
                 var offsetLoop = new Dictionary<string, (UnitRow unit, List<Area> areas)>();

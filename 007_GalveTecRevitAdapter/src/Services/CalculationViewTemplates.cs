@@ -44,7 +44,7 @@ namespace GalveTec.Revit.Adapter.Services
 
         private static readonly CalculationViewPurpose[] Purposes =
         {
-            CalculationViewPurpose.Kat, CalculationViewPurpose.Npr, CalculationViewPurpose.Nfr, CalculationViewPurpose.Diger
+            CalculationViewPurpose.Emsal, CalculationViewPurpose.ThirtyPercent, CalculationViewPurpose.Units
         };
 
         /// <summary>Şablonlardaki ölçek, ayrıntı düzeyi ve görünür kategorileri okur; şablonu
@@ -87,12 +87,12 @@ namespace GalveTec.Revit.Adapter.Services
         {
             var bound = new List<string>();
             var notes = new List<string>();
-            // Item2 is the scheme for the Diger purpose and Item1 is used for all the others, as
+            // Item2 is the scheme for the Units purpose and Item1 is used for all the others, as
             // selected below.
             var schemes = CalculationAreas.Schemes(document, notes);
             foreach (var purpose in Purposes)
             {
-                var scheme = purpose == CalculationViewPurpose.Diger ? schemes.Item2 : schemes.Item1;
+                var scheme = purpose == CalculationViewPurpose.Units ? schemes.Item2 : schemes.Item1;
                 var template = CalculationAreas.FindTemplate(document, purpose)
                                ?? CreateTemplate(document, purpose, scheme, notes);
                 // If a template can neither be found nor created, the purpose is skipped; the

@@ -4,6 +4,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.Exceptions;
 using GalveTec.Contracts.Localization;
 using GalveTec.Core.Regulation;
+using ApplicationException = Autodesk.Revit.Exceptions.ApplicationException;
 
 namespace GalveTec.Revit.Adapter.Services
 {
@@ -259,7 +260,7 @@ namespace GalveTec.Revit.Adapter.Services
                 var maximum = TextElement.GetMaximumAllowedWidth(_document, typeId);
                 // The width is kept between the text type's allowed limits, because Revit rejects
                 // widths outside them.
-                note.Width = System.WafaExtNet48StaticExtensions.Clamp(requested, minimum, maximum);
+                note.Width = System.GalveTecNet48StaticExtensions.Clamp(requested, minimum, maximum);
             }
 
             private TextNoteOptions TextNoteOptionsCenter()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using GalveTec.Contracts.Localization;
 using GalveTec.Core.RoomFinishes;
 
 namespace GalveTec.Revit.Adapter.Services;
@@ -19,6 +20,58 @@ public static class FinishColorScheme
     public const string SchemeName = "WF_Döşeme Kaplaması";
 
     public sealed record Outcome(IReadOnlyList<string> Changes, IReadOnlyList<string> Warnings);
+
+    /// <summary>
+    /// Colours the view's rooms by the floor parameter: the view's own finish scheme is kept,
+    /// otherwise an isolated copy is made. Each spelling of a planned material gets its colour and
+    /// hatch (None draws nothing); unmatched values are written hidden.
+    /// </summary>
+    public static Outcome Apply(Document document, View? view, BuiltInParameter floorParameter,
+        FinishPatternPlan? plan, FinishHatchMode mode, AppLanguage language)
+    {
+        string L(string tr, string en) => language == AppLanguage.Turkish ? tr : en;
+        var changes = new List<string>();
+        var warnings = new List<string>();
+        if (mode == FinishHatchMode.Off || plan is null) return new Outcome(changes, warnings);
+        if (view is null)
+        {
+            warnings.Add(L("Etkin görünüm yok; kaplama taraması uygulanmadı.", "No active view; the finish hatch was not applied."));
+            return new Outcome(changes, warnings);
+        }
+
+        var roomsCategory = new ElementId(BuiltInCategory.OST_Rooms);
+        var scheme = document.GetElement(view.GetColorFillSchemeId(roomsCategory)) is ColorFillScheme own
+                     && own.Name.StartsWith(SchemeName, StringComparison.Ordinal)
+            ? own
+            : CreateIsolated(document, view, roomsCategory, changes, warnings, L);
+        if (scheme is null) return new Outcome(changes, warnings);
+        var parameterId = new ElementId(floorParameter);
+        if (scheme.ParameterDefinition != parameterId) scheme.ParameterDefinition = parameterId;
+
+        var existing = scheme.GetEntries().GroupBy(e => e.GetStringValue()).ToDictionary(g => g.Key, g => g.First());
+        var solid = MaterialWriter.SolidDraftingFill(document)?.Id ?? ElementId.InvalidElementId;
+        var patterns = new Dictionary<FinishHatch, ElementId>();
+        var written = 0;
+        foreach (var entry in plan.Entries)
+        {
+            if (!FinishColors.TryResolve(entry.Color, out var rgb))
+                warnings.Add(L($"'{entry.Material}' rengi '{entry.Color}' okunamadı; varsayılan gri kullanıldı.",
+                    $"The colour '{entry.Color}' of '{entry.Material}' could not be read; default grey used."));
+            if (!patterns.TryGetValue(entry.Hatch, out var patternId))
+                patterns[entry.Hatch] = patternId = PatternId(document, entry.Hatch, solid, scheme.Id);
+            foreach (var spelling in entry.Spellings)
+                if (Upsert(scheme, existing, spelling, new Color(rgb.R, rgb.G, rgb.B), patternId,
+                        entry.Hatch != FinishHatch.None, warnings, L)) written++;
+        }
+        var grey = FinishColors.Default;
+        foreach (var value in plan.HiddenValues)
+            if (Upsert(scheme, existing, value, new Color(grey.R, grey.G, grey.B), solid, false, warnings, L)) written++;
+        if (written > 0)
+            changes.Add(L($"'{SchemeName}' şemasına {written} girdi yazıldı.", $"{written} entries written to '{SchemeName}'."));
+
+        ApplyToView(document, view, scheme, roomsCategory, changes, warnings, L);
+        return new Outcome(changes, warnings);
+    }
 
     /// <summary>
     /// Returns null, with a warning, when no rooms scheme exists to copy or the copy fails; callers

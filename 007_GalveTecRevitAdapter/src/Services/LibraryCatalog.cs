@@ -94,6 +94,19 @@ public static class LibraryCatalog
             .ToList();
     }
 
+    private static string SymbolDetail(FamilySymbol symbol, AppLanguage language)
+    {
+        // Width and height from the door, window or generic size the type carries; a side with no
+        // positive value is left out, and neither gives an empty detail as for walls.
+        var english = language == AppLanguage.English;
+        var parts = new List<string>();
+        if (ReadCm(symbol, BuiltInParameter.DOOR_WIDTH, BuiltInParameter.WINDOW_WIDTH, BuiltInParameter.GENERIC_WIDTH) is { } width)
+            parts.Add((english ? "W " : "G ") + width.ToString("0.##"));
+        if (ReadCm(symbol, BuiltInParameter.DOOR_HEIGHT, BuiltInParameter.WINDOW_HEIGHT, BuiltInParameter.GENERIC_HEIGHT) is { } height)
+            parts.Add((english ? "H " : "Y ") + height.ToString("0.##"));
+        return parts.Count == 0 ? "" : string.Join(" × ", parts) + " cm";
+    }
+
     private static double? ReadCm(FamilySymbol symbol, params BuiltInParameter[] parameters)
     {
         // Built-in family-type sizes are feet-native values; the one

@@ -210,3 +210,6 @@ public static class LogoPlacer
         return true;
     }
 }
+
+/// <summary>How a logo file is placed: imported CAD, SVG drawn as lines, raster image, or not at all.</summary>
+public enum LogoKind { Unsupported, Cad, Svg, Raster }

@@ -1,6 +1,5 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
-using GalveTec.Core.Models;
 using GalveTec.Core.Parcel;
 
 namespace GalveTec.Revit.Adapter.Services;

@@ -1,7 +1,6 @@
 using System.Globalization;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using GalveTec.Core.Models;
 using GalveTec.Core.Parcel;
 
 namespace GalveTec.Revit.Adapter.Services;

@@ -5,10 +5,8 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using GalveTec.Contracts;
 using GalveTec.Contracts.Geometry;
-using GalveTec.Core.Common.Errors;
 using GalveTec.Core.ProjectInfo;
 using GalveTec.Core.Regulation;
-using GalveTec.Revit.Adapter.Extraction;
 
 namespace GalveTec.Revit.Adapter.Services;
 
@@ -69,11 +67,11 @@ public static class RegulationCollector
                 Name: room.get_Parameter(BuiltInParameter.ROOM_NAME)?.AsString() ?? room.Name,
                 LevelKey: levelKey,
                 UnitNo: NullIfEmpty(UnitParameters.Text(room, UnitParameters.UnitNo)),
-                UnitKindKey: UnitKinds.KeyOf(UnitParameters.Text(room, UnitParameters.UnitKind)),
+                UnitKind: UnitKinds.KeyOf(UnitParameters.Text(room, UnitParameters.UnitKind)),
                 KindKey: kindKey,
-                GrossM2: room.Area * SquareFeetToM2,
+                NetAreaM2: room.Area * SquareFeetToM2,
                 OuterLoop: OuterLoop(document, room, boundary, notes),
-                Bedrooms: bedrooms > 0 ? bedrooms : null,
+                BedroomOverride: bedrooms > 0 ? bedrooms : null,
                 Block: NullIfEmpty(UnitParameters.Text(room, UnitParameters.Block)),
                 Entrance: NullIfEmpty(UnitParameters.Text(room, UnitParameters.Entrance))));
         }
@@ -147,8 +145,8 @@ public static class RegulationCollector
                 Key: level.Id.Value.ToString(),
                 Name: level.Name,
                 Kind: LevelKindDetector.Detect(level.Name, elevationMm),
-                OrderInBuilding: ordinal++,
-                GrossM2: grossM2,
+                Order: ordinal++,
+                GrossAreaM2: grossM2,
                 GrossByBlock: hasBlocks && blocksOnLevel is { Count: > 0 } ? blocksOnLevel : null));
         }
         return result;

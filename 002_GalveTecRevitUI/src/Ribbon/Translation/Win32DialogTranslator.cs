@@ -1,3 +1,4 @@
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace GalveTec.Revit.UI.Ribbon.Translation;
