@@ -494,7 +494,7 @@ public sealed class LevelTableCommand : GalveTecExternalCommand
             {
                 // The temporary name is unique per level key, so no two levels hold the same name
                 // in the first pass even when two levels trade names.
-                level.Name = "GalveTec~" + change.Key;
+                level.Name = "GalveTec_" + change.Key;
                 pending.Add((level, change));
             }
             catch (ApplicationException problem)

@@ -68,7 +68,8 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
     public override Type SettingsType => typeof(EmptySettings);
 
     /// <summary>
-    /// Clears any parcel left over from a previous Generate/Cancel cycle.
+    /// Clears any parcel left over from a previous Generate/Cancel cycle, then takes the new one
+    /// from the parcel browser the add-in hands in.
     /// </summary>
     public override void PrepareSettings(ICommandContext context, object settings)
     {
@@ -79,10 +80,50 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
         _removedSharedEdges = 0;
         _replacedParcelLines = 0;
         _mergeError = null;
-        // Setting the flag on every prepare means Execute fails with the version message until
-        // something else clears it; nothing shown here clears it.
-        _unsupported = true;
+        var revit = (IRevitCommandContext)context;
+        _unsupported = !int.TryParse(revit.UiApplication.Application.VersionNumber, out var version) || version < 2027;
+        if (_unsupported || GalveTecRuntime.ParcelBrowser is not { } browser || revit.Document is not { } document)
+        {
+            return;
+        }
+
+        // The browser asks before replacing the lines already drawn; an empty result is a cancel.
+        _replacedParcelLines = ExistingParcelLines(document).Count;
+        var download = browser.Download(DownloadDirectory, revit.UiApplication.MainWindowHandle, context.Language, _options, StartFromProject(revit), _replacedParcelLines);
+        var reads = download.Result.Select(ParcelGeoJsonReader.Read).ToList();
+        var failed = reads.FirstOrDefault(read => !read.IsValid);
+        _readFailed = download.Failure is not null || failed is not null;
+        if (_readFailed)
+        {
+            context.LogError("Parsel: " + (download.Failure ?? $"{failed!.Error} — {failed.Detail}"));
+            return;
+        }
+
+        if (reads.Count <= 1)
+        {
+            _plan = reads.FirstOrDefault()?.Plan;
+            _geoJson = download.Result.FirstOrDefault();
+            return;
+        }
+
+        // Several parcels: merged into one; the raw GeoJSON of each is kept side by side.
+        var merge = ParcelMerger.Merge(reads.Select(read => read.Plan!).ToList());
+        if (!merge.IsValid)
+        {
+            _mergeError = merge;
+            _readFailed = true;
+            return;
+        }
+
+        _plan = merge.Plan;
+        _geoJson = $"{{\"type\":\"FeatureCollection\",\"features\":[{string.Join(",", download.Result)}]}}";
+        _mergedFrom = reads.Count;
+        _removedSharedEdges = merge.RemovedSharedEdges;
     }
+
+    /// <summary>Where the parcel browser saves the taken parcels and the site's downloads.</summary>
+    private static string DownloadDirectory => System.IO.Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GalveTec", "parsel");
 
     /// <inheritdoc />
     public override PreviewResult? Preview(ICommandContext context, object settings)
@@ -265,6 +306,8 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
         // happens before the parameters, address and caption are written, so DeleteOldParcel's
         // caption match cannot remove the caption placed by this run.
         var deleted = _replacedParcelLines > 0 ? DeleteOldParcel(document) : (Lines: 0, Captions: 0);
+        PropertyLine.Create(document, BuildLoop(plan.Outline, centre));
+        ParcelStorage.Save(document, new StoredParcel(geoJson, DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture), plan.Epsg, plan.SurveyEastingM, plan.SurveyNorthingM));
 
         var areaSquareMetres = plan.ProjectedAreaM2;
         var changed = new List<string>

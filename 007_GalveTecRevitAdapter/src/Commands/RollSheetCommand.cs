@@ -318,7 +318,7 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
 
     /// <summary>Deletes roll families that no placed title block instance uses any more,
     /// so repeated runs do not pile up roll families in the project.</summary>
-    private static void DeleteOrphanRollFamilies(Document document, ICommandContext context)
+    internal static void DeleteOrphanRollFamilies(Document document, ICommandContext context)
     {
         // Families are compared by id, so a roll family counts as in use as soon as any of its
         // symbols is placed on any sheet.

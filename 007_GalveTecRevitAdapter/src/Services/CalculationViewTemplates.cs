@@ -12,19 +12,26 @@ namespace GalveTec.Revit.Adapter.Services
     /// </summary>
     public static class CalculationViewTemplates
     {
-        /// <summary>Kategori kimliği (kayıtlı anahtar) → yerleşik kategoriler.</summary>
+        /// <summary>Kategori kimliği (kayıtlı anahtar, CalculationViewSettings.Categories) → yerleşik kategoriler.</summary>
         private static readonly IReadOnlyDictionary<string, BuiltInCategory[]> CategoryMap = new Dictionary<string, BuiltInCategory[]>
         {
-            ["Walls"] = new[] { BuiltInCategory.OST_Walls },
-            ["Windows"] = new[] { BuiltInCategory.OST_Windows },
-            ["Lines"] = new[] { BuiltInCategory.OST_Lines },
-            ["ModelText"] = new[] { BuiltInCategory.OST_TextNotes },
-            ["Furniture"] = new[] { BuiltInCategory.OST_Furniture, BuiltInCategory.OST_FurnitureSystems },
-            ["Casework"] = new[] { BuiltInCategory.OST_Casework },
-            ["Rooms"] = new[] { BuiltInCategory.OST_Rooms },
-            ["MassForm"] = new[] { BuiltInCategory.OST_Mass },
-            ["MassFloors"] = new[] { BuiltInCategory.OST_Levels },
-            ["MassSite"] = new[] { BuiltInCategory.OST_Site }
+            ["walls"] = new[] { BuiltInCategory.OST_Walls },
+            ["doors"] = new[] { BuiltInCategory.OST_Doors },
+            ["windows"] = new[] { BuiltInCategory.OST_Windows },
+            ["stairs"] = new[] { BuiltInCategory.OST_Stairs },
+            ["railings"] = new[] { BuiltInCategory.OST_StairsRailing },
+            ["columns"] = new[] { BuiltInCategory.OST_Columns },
+            ["structural_columns"] = new[] { BuiltInCategory.OST_StructuralColumns },
+            ["floors"] = new[] { BuiltInCategory.OST_Floors },
+            ["grids"] = new[] { BuiltInCategory.OST_Grids },
+            ["rooms"] = new[] { BuiltInCategory.OST_Rooms },
+            ["room_tags"] = new[] { BuiltInCategory.OST_RoomTags },
+            ["furniture"] = new[] { BuiltInCategory.OST_Furniture, BuiltInCategory.OST_FurnitureSystems },
+            ["plumbing"] = new[] { BuiltInCategory.OST_PlumbingFixtures },
+            ["dimensions"] = new[] { BuiltInCategory.OST_Dimensions },
+            ["spot_elevations"] = new[] { BuiltInCategory.OST_SpotElevations },
+            ["sections"] = new[] { BuiltInCategory.OST_Sections },
+            ["elevations"] = new[] { BuiltInCategory.OST_Elev }
         };
 
         /// <summary>Her zaman görünür kategoriler.</summary>

@@ -24,7 +24,7 @@ namespace Autodesk.Revit.Creation
             return Db.Add(curve);
         }
 
-        public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
+        private protected ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
         {
             ModelCurve curve = geometryCurve is Line ? new ModelLine(Db) : new ModelCurve(Db);
             curve.Init(geometryCurve);
@@ -52,29 +52,6 @@ namespace Autodesk.Revit.Creation
     public class Document : ItemFactoryBase
     {
         internal Document(DbDocument document) : base(document) { }
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) =>
-            FamilyInstance.Place(Db, symbol, location, null, ElementId.InvalidElementId, ElementId.InvalidElementId);
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType) =>
-            FamilyInstance.Place(Db, symbol, new XYZ(location.X, location.Y, level.Elevation), null, level.Id, ElementId.InvalidElementId);
-
-        // Doors and windows: hosted by a wall, placed on its location line.
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType) =>
-            FamilyInstance.Place(Db, symbol, location, host, level.Id, ElementId.InvalidElementId);
-
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, StructuralType structuralType) =>
-            FamilyInstance.Place(Db, symbol, location, host, ElementId.InvalidElementId, ElementId.InvalidElementId);
-
-        public Room NewRoom(Level level, UV point)
-        {
-            var room = new Room(Db) { LevelIdValue = level.Id };
-            room.Place(new XYZ(point.U, point.V, level.Elevation));
-            room.get_Parameter(BuiltInParameter.ROOM_NAME)!.StoredValue = "Room";
-            room.get_Parameter(BuiltInParameter.ROOM_NUMBER)!.StoredValue = SpatialElement.NextNumber<Room>(Db);
-            if (Db.AllElements.OfType<Phase>().LastOrDefault() is { } phase) room.get_Parameter(BuiltInParameter.ROOM_PHASE)!.StoredValue = phase.Id;
-            return Db.Add(room);
-        }
 
         // An area at the point in the area plan's scheme and level; its size comes from the boundary lines around it.
         public Area NewArea(ViewPlan areaView, UV point)
@@ -136,11 +113,11 @@ namespace Autodesk.Revit.DB
                     .SelectMany(b => new[] { b.Min, b.Max }).ToList();
                 family = Add(new Family(this)
                 {
-                    NameValue = name, CategoryId = source.FamilyCategoryId,
+                    NameValue = name,
                     Extent = points.Count == 0 ? null
                         : new BoundingBoxUV(points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X), points.Max(p => p.Y)),
                 });
-                var symbol = new FamilySymbol(this) { NameValue = name, FamilyId = family.Id, CategoryId = family.CategoryId };
+                var symbol = new FamilySymbol(this) { NameValue = name, FamilyId = family.Id, CategoryId = source.FamilyCategoryId };
                 symbol.Deactivate();
                 Add(symbol);
                 return true;

@@ -20,6 +20,12 @@ public enum BuiltInCategory
     OST_Furniture = -2000080,
     OST_ReferenceLines = -2000083,
     OST_Columns = -2000100,
+    OST_Stairs = -2000120,
+    OST_StairsRailing = -2000126,
+    OST_Sections = -2000200,
+    OST_SpotElevations = -2000263,
+    OST_Elev = -2000535,
+    OST_PlumbingFixtures = -2001160,
     OST_GenericModel = -2000151,
     OST_Rooms = -2000160,
     OST_ReferenceViewer = -2000198,
@@ -155,6 +161,7 @@ public enum BuiltInParameter
     RASTER_SHEETHEIGHT = -1151302,
 
     MATERIAL_NAME = -1140010,
+    STRUCTURAL_MATERIAL_PARAM = -1140362,
     PHASE_CREATED = -1012101,
     PHASE_DEMOLISHED = -1012102,
 }
@@ -292,6 +299,7 @@ internal static class BuiltInParameters
         Add(BuiltInParameter.RASTER_SHEETHEIGHT, D, "Height", group: GroupTypeId.Geometry, appliesTo: image);
 
         Add(BuiltInParameter.MATERIAL_NAME, S, "Name");
+        Add(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM, E, "Structural Material");
         Add(BuiltInParameter.PHASE_CREATED, E, "Phase Created", group: GroupTypeId.Phasing);
         Add(BuiltInParameter.PHASE_DEMOLISHED, E, "Phase Demolished", group: GroupTypeId.Phasing);
     }

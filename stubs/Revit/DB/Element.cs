@@ -15,7 +15,8 @@
 // - Named parameters: a model file may give parameters by plain name (family/project parameters); they answer
 //   LookupParameter(name) and Parameters.
 // Element JSON (base part): "class", "id", "uniqueId", "name", "category", "typeId", "levelId", "ownerViewId",
-// "pinned", "parameters" { BIP name | GUID | plain name : value }, "entities" { schemaGuid : { field : value } }.
+// "pinned", "parameters" { BIP name | GUID | plain name : value }, "entities" { schemaGuid : { field : value } };
+// a built-in given as { "value": .., "readOnly": true } is read-only.
 using System.Collections;
 using System.Text.Json;
 using Autodesk.Revit.DB.ExtensibleStorage;
@@ -294,7 +295,9 @@ public class Element
             else
             {
                 writer.WritePropertyName(((InternalDefinition)p.Definition).BuiltInParameter.ToString());
+                if (p.IsReadOnly) { writer.WriteStartObject(); writer.WriteBoolean("readOnly", true); writer.WritePropertyName("value"); }
                 Json.WriteValue(writer, p.StoredValue);
+                if (p.IsReadOnly) writer.WriteEndObject();
             }
         }
         foreach (var (guid, value) in _sharedValues)
@@ -340,10 +343,13 @@ public class Element
                     _sharedValues[guid] = Json.ReadValue(property.Value, null);
                 else if (Enum.TryParse<BuiltInParameter>(property.Name, out var bip) && !int.TryParse(property.Name, out _))
                 {
-                    var p = _parameters.FirstOrDefault(x => x.Definition is InternalDefinition d && d.BuiltInParameter == bip)
-                            ?? AddParameter(bip);
-                    if (p.IsStored) p.StoredValue = Json.ReadValue(property.Value, p.StorageType);
-                    else (PendingValues ??= []).Add((p, Json.ReadValue(property.Value, p.StorageType)));
+                    // { "value": .., "readOnly": true }: a stored built-in that cannot be set (IsReadOnly).
+                    var locked = property.Value.ValueKind == JsonValueKind.Object && property.Value.TryGetProperty("readOnly", out var ro) && ro.GetBoolean();
+                    var p = (locked ? null : _parameters.FirstOrDefault(x => x.Definition is InternalDefinition d && d.BuiltInParameter == bip))
+                            ?? AddParameter(bip, readOnly: locked);
+                    var value = locked ? property.Value.GetProperty("value") : property.Value;
+                    if (p.IsStored) p.StoredValue = Json.ReadValue(value, p.StorageType);
+                    else (PendingValues ??= []).Add((p, Json.ReadValue(value, p.StorageType)));
                 }
                 else if (property.Value.ValueKind == JsonValueKind.Object && property.Value.TryGetProperty("storage", out var s))
                 {

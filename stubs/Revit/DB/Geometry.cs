@@ -19,7 +19,6 @@ public class XYZ
     public double X { get; }
     public double Y { get; }
     public double Z { get; }
-    public double this[int index] => index switch { 0 => X, 1 => Y, 2 => Z, _ => throw new Exceptions.ArgumentOutOfRangeException(nameof(index)) };
 
     public static XYZ operator +(XYZ a, XYZ b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static XYZ operator -(XYZ a, XYZ b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -28,18 +27,11 @@ public class XYZ
     public static XYZ operator *(double s, XYZ a) => a * s;
     public static XYZ operator /(XYZ a, double s) => new(a.X / s, a.Y / s, a.Z / s);
 
-    public XYZ Add(XYZ other) => this + other;
-    public XYZ Subtract(XYZ other) => this - other;
-    public XYZ Multiply(double value) => this * value;
-    public XYZ Divide(double value) => this / value;
-    public XYZ Negate() => -this;
     public double DotProduct(XYZ other) => X * other.X + Y * other.Y + Z * other.Z;
     public XYZ CrossProduct(XYZ o) => new(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-    public double TripleProduct(XYZ middle, XYZ right) => DotProduct(middle.CrossProduct(right));
     public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
     public double DistanceTo(XYZ other) => (this - other).GetLength();
     public bool IsZeroLength() => GetLength() < 1e-9;
-    public bool IsUnitLength() => Math.Abs(GetLength() - 1) < 1e-9;
     public bool IsAlmostEqualTo(XYZ other) => IsAlmostEqualTo(other, 1e-9);
     public bool IsAlmostEqualTo(XYZ other, double tolerance) => DistanceTo(other) <= tolerance;
 
@@ -47,13 +39,6 @@ public class XYZ
     {
         var length = GetLength();
         return length < 1e-12 ? Zero : this / length;
-    }
-
-    // Angle (0..pi) between the two vectors.
-    public double AngleTo(XYZ other)
-    {
-        var cos = Normalize().DotProduct(other.Normalize());
-        return Math.Acos(Math.Clamp(cos, -1, 1));
     }
 
     // Angle of `this` to `right` counter-clockwise around `normal` (0..2pi).
@@ -69,8 +54,6 @@ public class XYZ
 public class UV
 {
     public static UV Zero { get; } = new(0, 0);
-    public static UV BasisU { get; } = new(1, 0);
-    public static UV BasisV { get; } = new(0, 1);
 
     public UV() { }
     public UV(double u, double v) { U = u; V = v; }
@@ -86,7 +69,6 @@ public class UV
     public double DotProduct(UV other) => U * other.U + V * other.V;
     public double GetLength() => Math.Sqrt(U * U + V * V);
     public double DistanceTo(UV other) => (this - other).GetLength();
-    public bool IsAlmostEqualTo(UV other) => DistanceTo(other) <= 1e-9;
     public UV Normalize() => GetLength() < 1e-12 ? Zero : this / GetLength();
 
     public override string ToString() => string.Create(CultureInfo.InvariantCulture, $"({U:0.000000000}, {V:0.000000000})");
@@ -111,8 +93,7 @@ public class Transform
 
     public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX)
                               && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-    public bool IsTranslation => BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-    public double Determinant => BasisX.TripleProduct(BasisY, BasisZ);
+    public double Determinant => BasisX.DotProduct(BasisY.CrossProduct(BasisZ));
     public double Scale => BasisX.GetLength();
 
     public static Transform CreateTranslation(XYZ vector) => new(vector, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
@@ -136,8 +117,6 @@ public class Transform
     public Transform Multiply(Transform right) =>
         new(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
 
-    public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
-
     public Transform Inverse
     {
         get
@@ -156,35 +135,24 @@ public class Transform
             return inverse;
         }
     }
-
-    public bool AlmostEqual(Transform other) =>
-        Origin.IsAlmostEqualTo(other.Origin) && BasisX.IsAlmostEqualTo(other.BasisX)
-        && BasisY.IsAlmostEqualTo(other.BasisY) && BasisZ.IsAlmostEqualTo(other.BasisZ);
 }
 
 public class GeometryObject
 {
-    public ElementId GraphicsStyleId { get; internal set; } = ElementId.InvalidElementId;
-    public Visibility Visibility { get; internal set; } = Visibility.Visible;
-    public bool IsElementGeometry => true;
 }
-
-public enum Visibility { Invisible = 0, Visible = 1 }
 
 public class IntersectionResult
 {
     internal IntersectionResult(XYZ point, UV? uv, double parameter, double distance)
     {
-        XYZPoint = point; UVPoint = uv; Parameter = parameter; Distance = distance;
+        XYZPoint = point; UVPoint = uv ?? UV.Zero; Parameter = parameter; Distance = distance;
     }
 
     public XYZ XYZPoint { get; }
-    public UV? UVPoint { get; }
+    public UV UVPoint { get; }
     public double Parameter { get; }
     public double Distance { get; }
 }
-
-public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
 
 public abstract class Curve : GeometryObject
 {
@@ -192,11 +160,10 @@ public abstract class Curve : GeometryObject
     internal const double ShortTolerance = 0.0025602645572916664;
     internal const double VertexTolerance = 0.0005233832795;
 
-    public Reference? Reference { get; internal set; }
+    // Null unless the curve came from element geometry with references (typed non-null as in Revit's API).
+    public Reference Reference { get; internal set; } = null!;
     public virtual bool IsBound => true;
-    public bool IsCyclic => false;
     public abstract double Length { get; }
-    public double ApproximateLength => Length;
 
     public abstract XYZ GetEndPoint(int index);
     public abstract double GetEndParameter(int index);
@@ -207,12 +174,6 @@ public abstract class Curve : GeometryObject
         var raw = normalized ? GetEndParameter(0) + parameter * (GetEndParameter(1) - GetEndParameter(0)) : parameter;
         return PointAt(raw);
     }
-
-    public double ComputeNormalizedParameter(double rawParameter) =>
-        (rawParameter - GetEndParameter(0)) / (GetEndParameter(1) - GetEndParameter(0));
-
-    public double ComputeRawParameter(double normalizedParameter) =>
-        GetEndParameter(0) + normalizedParameter * (GetEndParameter(1) - GetEndParameter(0));
 
     internal abstract XYZ PointAt(double rawParameter);
     internal abstract double ParameterOf(XYZ point);
@@ -231,8 +192,6 @@ public abstract class Curve : GeometryObject
     }
 
     public double Distance(XYZ point) => Project(point).Distance;
-
-    public bool IsInside(double parameter) => parameter >= GetEndParameter(0) - 1e-9 && parameter <= GetEndParameter(1) + 1e-9;
 
     internal abstract void WriteJson(Utf8JsonWriter writer);
 }
@@ -308,7 +267,6 @@ public class Arc : Curve
     public double Radius { get; }
     public XYZ XDirection { get; }
     public XYZ YDirection { get; }
-    public XYZ Normal => XDirection.CrossProduct(YDirection).Normalize();
     public override double Length => Radius * (_end - _start);
 
     public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis)
@@ -319,9 +277,6 @@ public class Arc : Curve
             throw new Exceptions.ArgumentException("xAxis and yAxis are not orthogonal.");
         return new Arc(center, radius, startAngle, endAngle, xAxis, yAxis);
     }
-
-    public static Arc Create(Plane plane, double radius, double startAngle, double endAngle) =>
-        Create(plane.Origin, radius, startAngle, endAngle, plane.XVec, plane.YVec);
 
     // Arc through three points: from end0 to end1 passing through pointOnArc.
     public static Arc Create(XYZ end0, XYZ end1, XYZ pointOnArc)
@@ -419,8 +374,6 @@ public class CurveLoop : IEnumerable<Curve>
         return loop;
     }
 
-    public static CurveLoop CreateViaCopy(CurveLoop original) => Create(original._curves.Select(c => c.Clone()).ToList());
-
     public void Append(Curve curve)
     {
         if (_curves.Count > 0 && _curves[^1].GetEndPoint(1).DistanceTo(curve.GetEndPoint(0)) > Curve.VertexTolerance)
@@ -430,12 +383,8 @@ public class CurveLoop : IEnumerable<Curve>
         _curves.Add(curve);
     }
 
-    public int NumberOfCurves() => _curves.Count;
-
     public bool IsOpen() =>
         _curves.Count == 0 || _curves[^1].GetEndPoint(1).DistanceTo(_curves[0].GetEndPoint(0)) > Curve.VertexTolerance;
-
-    public double GetExactLength() => _curves.Sum(c => c.Length);
 
     public bool IsCounterclockwise(XYZ normal) => GeometryMath.SignedArea(Points(), normal) > 0;
 
@@ -444,21 +393,6 @@ public class CurveLoop : IEnumerable<Curve>
         var reversed = _curves.Select(c => c.CreateReversed()).Reverse().ToList();
         _curves.Clear();
         _curves.AddRange(reversed);
-    }
-
-    public void Transform(Transform transform)
-    {
-        for (var i = 0; i < _curves.Count; i++) _curves[i] = _curves[i].CreateTransformed(transform);
-    }
-
-    public bool HasPlane() => _curves.Count > 0;
-
-    public Plane GetPlane()
-    {
-        var points = Points();
-        if (points.Count < 3) throw new Exceptions.InvalidOperationException("The curve loop has no plane.");
-        var normal = GeometryMath.NewellNormal(points);
-        return Plane.CreateByNormalAndOrigin(normal.IsZeroLength() ? XYZ.BasisZ : normal, points[0]);
     }
 
     // The tessellated polygon (no repeated closing point).
@@ -476,17 +410,6 @@ public class CurveLoop : IEnumerable<Curve>
 
     public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-}
-
-public class CurveArray : IEnumerable
-{
-    readonly List<Curve> _items = [];
-    public int Size => _items.Count;
-    public bool IsEmpty => _items.Count == 0;
-    public Curve this[int index] => _items[index];
-    public void Append(Curve curve) => _items.Add(curve);
-    public void Clear() => _items.Clear();
-    public IEnumerator GetEnumerator() => _items.GetEnumerator();
 }
 
 public class Plane : GeometryObject
@@ -509,16 +432,6 @@ public class Plane : GeometryObject
     public static Plane CreateByOriginAndBasis(XYZ origin, XYZ basisX, XYZ basisY) =>
         new(origin, basisX.Normalize(), basisY.Normalize(), basisX.CrossProduct(basisY).Normalize());
 
-    public static Plane CreateByThreePoints(XYZ point1, XYZ point2, XYZ point3) =>
-        CreateByNormalAndOrigin((point2 - point1).CrossProduct(point3 - point1), point1);
-
-    // Signed distance of a point from the plane, and its (u, v) in the plane's frame.
-    public void Project(XYZ point, out UV uv, out double distance)
-    {
-        var v = point - Origin;
-        uv = new UV(v.DotProduct(XVec), v.DotProduct(YVec));
-        distance = v.DotProduct(Normal);
-    }
 }
 
 public class BoundingBoxXYZ
@@ -530,9 +443,6 @@ public class BoundingBoxXYZ
     public XYZ Min { get; set; } = XYZ.Zero;
     public XYZ Max { get; set; } = XYZ.Zero;
     public Transform Transform { get; set; } = Transform.Identity;
-    public bool Enabled { get; set; } = true;
-    public bool get_MinEnabled(int dimension) => Enabled;
-    public bool get_MaxEnabled(int dimension) => Enabled;
 
     internal static BoundingBoxXYZ? Of(IEnumerable<XYZ> points)
     {
@@ -545,7 +455,7 @@ public class BoundingBoxXYZ
         return min is null ? null : new BoundingBoxXYZ(min, max!);
     }
 
-    internal BoundingBoxXYZ Copy() => new(Min, Max) { Transform = new Transform(Transform), Enabled = Enabled };
+    internal BoundingBoxXYZ Copy() => new(Min, Max) { Transform = new Transform(Transform) };
 }
 
 public class BoundingBoxUV
@@ -563,17 +473,6 @@ public class Outline
 
     public XYZ MinimumPoint { get; set; }
     public XYZ MaximumPoint { get; set; }
-    public bool IsEmpty => MinimumPoint.X > MaximumPoint.X || MinimumPoint.Y > MaximumPoint.Y || MinimumPoint.Z > MaximumPoint.Z;
-
-    public bool Contains(XYZ point, double tolerance) =>
-        point.X >= MinimumPoint.X - tolerance && point.X <= MaximumPoint.X + tolerance
-        && point.Y >= MinimumPoint.Y - tolerance && point.Y <= MaximumPoint.Y + tolerance
-        && point.Z >= MinimumPoint.Z - tolerance && point.Z <= MaximumPoint.Z + tolerance;
-
-    public bool Intersects(Outline other, double tolerance) =>
-        MinimumPoint.X <= other.MaximumPoint.X + tolerance && other.MinimumPoint.X <= MaximumPoint.X + tolerance
-        && MinimumPoint.Y <= other.MaximumPoint.Y + tolerance && other.MinimumPoint.Y <= MaximumPoint.Y + tolerance
-        && MinimumPoint.Z <= other.MaximumPoint.Z + tolerance && other.MinimumPoint.Z <= MaximumPoint.Z + tolerance;
 }
 
 // ---- solids, faces, edges ----
@@ -583,11 +482,8 @@ public class Edge : GeometryObject
     readonly Curve _curve;
     internal Edge(Curve curve) { _curve = curve; }
 
-    public double ApproximateLength => _curve.Length;
-    public Reference? Reference { get; internal set; }
     public Curve AsCurve() => _curve.Clone();
     public IList<XYZ> Tessellate() => _curve.Tessellate();
-    public XYZ Evaluate(double parameter) => _curve.Evaluate(parameter, true);
 }
 
 public class EdgeArray : IEnumerable
@@ -612,8 +508,8 @@ public class EdgeArrayArray : IEnumerable
 
 public abstract class Face : GeometryObject
 {
-    public Reference? Reference { get; internal set; }
-    public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
+    // Null unless the face came from element geometry with references (typed non-null as in Revit's API).
+    public Reference Reference { get; internal set; } = null!;
     public abstract double Area { get; }
     public abstract EdgeArrayArray EdgeLoops { get; }
     public abstract IList<CurveLoop> GetEdgesAsCurveLoops();
@@ -621,8 +517,6 @@ public abstract class Face : GeometryObject
     public abstract IntersectionResult? Project(XYZ point);
     public abstract bool IsInside(UV point);
     public abstract XYZ Evaluate(UV parameters);
-    public abstract XYZ ComputeNormal(UV point);
-    public abstract BoundingBoxUV GetBoundingBox();
     internal abstract Face Transformed(Transform transform);
 }
 
@@ -637,7 +531,7 @@ public class PlanarFace : Face
         XVector = xVector.Normalize();
         YVector = yVector.Normalize();
         _loops = loops;
-        Reference = reference;
+        Reference = reference!;
     }
 
     // Rectangle from corner `origin` spanning `u` and `v` (vectors with their lengths); normal u x v.
@@ -696,19 +590,10 @@ public class PlanarFace : Face
     }
 
     public override XYZ Evaluate(UV parameters) => Origin + XVector * parameters.U + YVector * parameters.V;
-    public override XYZ ComputeNormal(UV point) => FaceNormal;
-
-    public override BoundingBoxUV GetBoundingBox()
-    {
-        var points = _loops.SelectMany(ToUv).ToList();
-        if (points.Count == 0) return new BoundingBoxUV();
-        return new BoundingBoxUV(points.Min(p => p.U), points.Min(p => p.V), points.Max(p => p.U), points.Max(p => p.V));
-    }
 
     internal override Face Transformed(Transform transform) =>
         new PlanarFace(transform.OfPoint(Origin), transform.OfVector(XVector), transform.OfVector(YVector),
-            _loops.Select(l => l.Select(c => c.CreateTransformed(transform)).ToList()).ToList(), Reference)
-        { MaterialElementId = MaterialElementId };
+            _loops.Select(l => l.Select(c => c.CreateTransformed(transform)).ToList()).ToList(), Reference);
 
     List<UV> ToUv(List<Curve> loop)
     {
@@ -746,24 +631,6 @@ public class Solid : GeometryObject
 
     public FaceArray Faces { get; } = new();
     public double Volume { get; }
-    public double SurfaceArea => Faces.Items.Sum(f => f.Area);
-
-    public EdgeArray Edges
-    {
-        get
-        {
-            var edges = new EdgeArray();
-            foreach (var face in Faces.Items)
-                foreach (EdgeArray loop in face.EdgeLoops)
-                    foreach (Edge edge in loop) edges.Append(edge);
-            return edges;
-        }
-    }
-
-    public BoundingBoxXYZ GetBoundingBox() =>
-        BoundingBoxXYZ.Of(Faces.Items.SelectMany(f => f.EdgeLoops.Items.SelectMany(l => l.Items.SelectMany(e => e.Tessellate()))))
-        ?? new BoundingBoxXYZ();
-
     internal Solid Transformed(Transform transform) => new(Faces.Items.Select(f => f.Transformed(transform)), Volume);
 
     // Straight prism: a planar profile (counter-clockwise seen from +Z) swept from z0 to z1. Face references
@@ -797,7 +664,6 @@ public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
     readonly List<GeometryObject> _items;
     internal GeometryElement(IEnumerable<GeometryObject> items) { _items = items.ToList(); }
 
-    public int Count => _items.Count;
     public BoundingBoxXYZ GetBoundingBox() =>
         BoundingBoxXYZ.Of(_items.SelectMany(GeometryMath.PointsOf)) ?? new BoundingBoxXYZ();
 
@@ -819,9 +685,7 @@ public class GeometryInstance : GeometryObject
     public Transform Transform { get; }
     internal ElementId SymbolId { get; }
     public GeometryElement GetSymbolGeometry() => _symbolGeometry;
-    public GeometryElement GetSymbolGeometry(Transform transform) => _symbolGeometry.GetTransformed(transform);
     public GeometryElement GetInstanceGeometry() => _symbolGeometry.GetTransformed(Transform);
-    public GeometryElement GetInstanceGeometry(Transform transform) => _symbolGeometry.GetTransformed(transform.Multiply(Transform));
 }
 
 public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
@@ -831,16 +695,9 @@ public class Options
     public bool ComputeReferences { get; set; }
     public bool IncludeNonVisibleObjects { get; set; }
     public View? View { get; set; }
-    public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
 }
 
 // ---- references ----
-
-public enum ElementReferenceType
-{
-    REFERENCE_TYPE_NONE = 0, REFERENCE_TYPE_LINEAR = 1, REFERENCE_TYPE_SURFACE = 2,
-    REFERENCE_TYPE_FOREIGN = 3, REFERENCE_TYPE_INSTANCE = 4, REFERENCE_TYPE_CUT_EDGE = 5, REFERENCE_TYPE_MESH = 6,
-}
 
 // A reference names an element and, after its unique id, a path into its geometry. Stable form:
 // "{UniqueId}" (the element), "{UniqueId}:{n}:SURFACE" (face n), "{UniqueId}:{n}:LINEAR" (curve n),
@@ -866,15 +723,7 @@ public class Reference
     internal static Reference Linear(Element element, int index) => new(element.Id, $"{index}:LINEAR");
 
     public ElementId ElementId { get; }
-    public ElementId LinkedElementId => ElementId.InvalidElementId;
     internal string Path { get; }
-
-    public ElementReferenceType ElementReferenceType =>
-        Path.EndsWith("SURFACE", StringComparison.Ordinal) ? ElementReferenceType.REFERENCE_TYPE_SURFACE
-        : Path.EndsWith("LINEAR", StringComparison.Ordinal) ? ElementReferenceType.REFERENCE_TYPE_LINEAR
-        : ElementReferenceType.REFERENCE_TYPE_NONE;
-
-    public XYZ? GlobalPoint => null;
 
     public string ConvertToStableRepresentation(Document document)
     {
@@ -898,8 +747,6 @@ public class Reference
         return reference;
     }
 
-    public bool EqualTo(Reference other) => other is not null && other.ElementId == ElementId && other.Path == Path;
-
     public override string ToString() => Path.Length == 0 ? ElementId.ToString() : $"{ElementId}:{Path}";
 }
 
@@ -910,8 +757,6 @@ public class ReferenceArray : IEnumerable
     public bool IsEmpty => Items.Count == 0;
     public Reference this[int index] => Items[index];
     public void Append(Reference reference) => Items.Add(reference ?? throw new Exceptions.ArgumentNullException(nameof(reference)));
-    public void Insert(Reference reference, int index) => Items.Insert(index, reference);
-    public void Clear() => Items.Clear();
     public IEnumerator GetEnumerator() => Items.GetEnumerator();
 }
 

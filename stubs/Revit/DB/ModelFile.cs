@@ -18,7 +18,8 @@
 //       "parameters": { "ROOM_NAME": "Salon",                         built-in parameter by enum name (computed ones
 //                                                                     go through the kind's setter after its own fields)
 //                       "6f0c...-guid": "A-12",                      shared parameter value by GUID
-//                       "Width": 0.3 | { "storage": "Double", "value": 0.3 } },   plain named parameter
+//                       "Width": 0.3 | { "storage": "Double", "value": 0.3 },     plain named parameter
+//                       "ALL_MODEL_MARK": { "value": "K1", "readOnly": true } },   a read-only built-in
 //       "entities": { "<schema guid>": { "Field": "value" } },
 //       ...fields of the element kind (see each kind's ReadJson) }
 //   ]

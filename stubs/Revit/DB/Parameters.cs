@@ -692,6 +692,7 @@ public class Category
         BuiltInCategory.OST_Dimensions, BuiltInCategory.OST_TextNotes, BuiltInCategory.OST_RoomTags, BuiltInCategory.OST_AreaTags,
         BuiltInCategory.OST_Grids, BuiltInCategory.OST_Levels, BuiltInCategory.OST_TitleBlocks, BuiltInCategory.OST_GenericAnnotation,
         BuiltInCategory.OST_ReferenceViewer, BuiltInCategory.OST_Viewports, BuiltInCategory.OST_DoorTags, BuiltInCategory.OST_WindowTags,
+        BuiltInCategory.OST_SpotElevations, BuiltInCategory.OST_Sections, BuiltInCategory.OST_Elev,
     ];
 
     static readonly HashSet<BuiltInCategory> InternalCategories =
@@ -708,6 +709,8 @@ public class Category
         BuiltInCategory.OST_SiteProperty => "Property Lines",
         BuiltInCategory.OST_ColorFillSchema => "Color Fill Schema",
         BuiltInCategory.OST_RasterImages => "Raster Images",
+        BuiltInCategory.OST_StairsRailing => "Railings",
+        BuiltInCategory.OST_Elev => "Elevations",
         _ => BuiltInParameters.Words(category.ToString().Replace("OST_", "")),
     };
 

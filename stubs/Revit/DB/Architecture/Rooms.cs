@@ -9,7 +9,8 @@
 // centre), and consecutive edges are re-intersected. The outer loop runs counter-clockwise, holes clockwise.
 // Area = outer loop area minus holes, from the boundary at the project's boundary location (AreaVolumeSettings).
 // Areas are the same with the area boundary lines (ModelCurve, OST_AreaSchemeLines) of their area scheme and level.
-// An unplaced room (no point) or one that is not enclosed has Area 0 and no boundary.
+// An unplaced room (no point), one that is not enclosed, or a redundant one (a region already holding an earlier element
+// of its kind: same level, areas the same scheme) has Area 0 and no boundary.
 // JSON: SpatialElement "point" (absent: unplaced); Room "baseOffset", "limitOffset"; Area "areaScheme";
 // AreaScheme "gross"; AreaVolumeSettings "roomBoundaryLocation"; tags "tagged", "head", "hasLeader".
 using System.Text.Json;
@@ -23,7 +24,6 @@ namespace Autodesk.Revit.DB
     public class SpatialElementBoundaryOptions
     {
         public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; } = SpatialElementBoundaryLocation.Finish;
-        public bool StoreFreeBoundaryFaces { get; set; }
     }
 
     public class BoundarySegment
@@ -33,7 +33,6 @@ namespace Autodesk.Revit.DB
 
         public Curve GetCurve() => _curve.Clone();
         public ElementId ElementId { get; }
-        public ElementId LinkElementId => ElementId.InvalidElementId;
     }
 
     public class AreaVolumeSettings : Element
@@ -45,17 +44,8 @@ namespace Autodesk.Revit.DB
         public static AreaVolumeSettings GetAreaVolumeSettings(Document document) =>
             document.AllElements.OfType<AreaVolumeSettings>().FirstOrDefault() ?? document.AddWhileLoading(new AreaVolumeSettings(document));
 
-        public bool ComputeVolumes { get; set; }
-
         public SpatialElementBoundaryLocation GetSpatialElementBoundaryLocation(SpatialElementType spatialElementType) =>
             spatialElementType == SpatialElementType.Room ? _roomBoundary : SpatialElementBoundaryLocation.Finish;
-
-        public void SetSpatialElementBoundaryLocation(SpatialElementBoundaryLocation location, SpatialElementType spatialElementType)
-        {
-            Document.CheckModifiable();
-            if (spatialElementType == SpatialElementType.Room) _roomBoundary = location;
-            Document.Changed(Id);
-        }
 
         internal override bool VisibleIn(View view) => false;
 
@@ -111,7 +101,7 @@ namespace Autodesk.Revit.DB
         });
 
         public double Area => Boundary(DefaultBoundaryLocation) is { } loops ? RegionMath.Area(loops) : 0;
-        public double Perimeter => Boundary(DefaultBoundaryLocation)?.Sum(l => l.Sum(s => s.GetCurve().Length)) ?? 0;
+        internal double Perimeter => Boundary(DefaultBoundaryLocation)?.Sum(l => l.Sum(s => s.GetCurve().Length)) ?? 0;
 
         private protected virtual SpatialElementBoundaryLocation DefaultBoundaryLocation => SpatialElementBoundaryLocation.Finish;
 
@@ -119,7 +109,15 @@ namespace Autodesk.Revit.DB
             Boundary(options.SpatialElementBoundaryLocation)?.Select(l => (IList<BoundarySegment>)l).ToList() ?? [];
 
         internal List<List<BoundarySegment>>? Boundary(SpatialElementBoundaryLocation location) =>
-            _point is null ? null : RegionMath.Boundary(Document, Sources(), new UV(_point.X, _point.Y), location);
+            _point is null ? null : RegionMath.Boundary(Document, Sources(), new UV(_point.X, _point.Y), location, Earlier());
+
+        // Points of the elements of this kind placed before this one on the same boundaries: as in Revit, a region holds
+        // one of them and any later one is redundant (no boundary, Area 0).
+        IEnumerable<UV> Earlier() => Document.AllElements.OfType<SpatialElement>()
+            .Where(e => e.GetType() == GetType() && e.Id.Value < Id.Value && e.LevelIdValue == LevelIdValue && e._point is not null && SharesBoundaries(e))
+            .Select(e => new UV(e._point!.X, e._point.Y));
+
+        private protected virtual bool SharesBoundaries(SpatialElement other) => true;
 
         // The curves that bound this element, with their owners.
         private protected virtual IEnumerable<RegionMath.Source> Sources() => [];
@@ -178,7 +176,6 @@ namespace Autodesk.Revit.DB
 
         internal ElementId AreaSchemeIdValue { get; set; } = ElementId.InvalidElementId;
         public AreaScheme AreaScheme => (AreaScheme)Document.GetElement(AreaSchemeIdValue)!;
-        public bool IsGrossInterior => AreaScheme?.IsGrossBuildingArea == true;
 
         private protected override IEnumerable<RegionMath.Source> Sources()
         {
@@ -188,6 +185,8 @@ namespace Autodesk.Revit.DB
                             && (c.LevelIdValue == LevelIdValue || c.SketchPlane?.GetPlane() is { } p && Math.Abs(p.Origin.Z - elevation) < 0.001))
                 .Select(c => new RegionMath.Source(c.Id, c.GeometryCurve, _ => 0));
         }
+
+        private protected override bool SharesBoundaries(SpatialElement other) => ((Area)other).AreaSchemeIdValue == AreaSchemeIdValue;
 
         internal override bool DependsOn(ElementId id) => base.DependsOn(id) || AreaSchemeIdValue == id;
 
@@ -216,10 +215,9 @@ namespace Autodesk.Revit.DB
         internal AreaTag(Document document) : base(document) { CategoryId = new ElementId(BuiltInCategory.OST_AreaTags); }
 
         internal ElementId TaggedId { get; set; } = ElementId.InvalidElementId;
-        public Area? Area => Document.GetElement(TaggedId) as Area;
         public bool HasLeader { get => _hasLeader; set { Document.CheckModifiable(); _hasLeader = value; Document.Changed(Id); } }
         public XYZ TagHeadPosition { get => _head; set { Document.CheckModifiable(); _head = value; Document.Changed(Id); } }
-        public override Location? Location => new LocationPoint(() => _head, p => TagHeadPosition = p);
+        public override Location Location => new LocationPoint(() => _head, p => TagHeadPosition = p);
         public void TransformBy(Transform transform) => _head = transform.OfPoint(_head);
         internal void Init(XYZ head) => _head = head;
         internal override bool DependsOn(ElementId id) => base.DependsOn(id) || TaggedId == id;
@@ -400,7 +398,7 @@ namespace Autodesk.Revit.DB
 
         // Boundary loops of the region around `point` formed by the sources, at a boundary location.
         internal static List<List<BoundarySegment>>? Boundary(Document document, IEnumerable<Source> sourceList,
-            UV point, SpatialElementBoundaryLocation location)
+            UV point, SpatialElementBoundaryLocation location, IEnumerable<UV>? taken = null)
         {
             var sources = sourceList.ToList();
             var pieces = new List<(UV, UV, int)>();
@@ -416,7 +414,9 @@ namespace Autodesk.Revit.DB
                 if (document.RegionCache.Count > 256) document.RegionCache.Clear();
                 document.RegionCache[key] = arrangement = Build(pieces);
             }
-            if (arrangement.RegionAt(point) is not var (outer, holes)) return null;
+            if (arrangement.RegionAt(point) is not { } region) return null;
+            if (taken?.Any(p => arrangement.RegionAt(p)?.Outer == region.Outer) == true) return null;
+            var (outer, holes) = region;
             var z = sources.Count > 0 ? sources[0].Curve.GetEndPoint(0).Z : 0;
             var loops = new List<List<BoundarySegment>> { Loop(arrangement, outer, sources, location, z) };
             loops.AddRange(holes.Select(h => Loop(arrangement, h, sources, location, z)));
@@ -476,11 +476,9 @@ namespace Autodesk.Revit.DB
             for (var i = 0; i < n; i++)
             {
                 var end = steps[(i + 1) % n] is { } step ? step.Item1 : starts[(i + 1) % n];
-                if (steps[i] is { } own && i > 0 || steps[i] is { } && i == 0)
-                {
-                    var (a, b, s) = steps[i]!.Value;
-                    if (a.DistanceTo(b) > Curve.ShortTolerance) segments.Add(new BoundarySegment(Line.CreateBound(At(a, z), At(b, z)), sources[s].Id));
-                }
+                // A step between parallel runs at different offsets comes before the run.
+                if (steps[i] is (var a, var b, var s) && a.DistanceTo(b) > Curve.ShortTolerance)
+                    segments.Add(new BoundarySegment(Line.CreateBound(At(a, z), At(b, z)), sources[s].Id));
                 var from = starts[i];
                 if (from.DistanceTo(end) < Curve.ShortTolerance) continue;
                 var line = lines[i];
@@ -551,23 +549,11 @@ namespace Autodesk.Revit.DB.Architecture
             AddParameter(BuiltInParameter.ROOM_HEIGHT, StorageType.Double, () => UnboundedHeight, null);
         }
 
-        public Level? UpperLimit => Document.GetElement(get_Parameter(BuiltInParameter.ROOM_UPPER_LEVEL)?.AsElementId() ?? ElementId.InvalidElementId) as Level ?? Level;
-
-        public double BaseOffset
-        {
-            get => _baseOffset;
-            set { Document.CheckModifiable(); _baseOffset = value; Document.Changed(Id); }
-        }
-
-        public double LimitOffset
-        {
-            get => _limitOffset;
-            set { Document.CheckModifiable(); _limitOffset = value; Document.Changed(Id); }
-        }
+        Level? UpperLimit => Document.GetElement(get_Parameter(BuiltInParameter.ROOM_UPPER_LEVEL)?.AsElementId() ?? ElementId.InvalidElementId) as Level ?? Level;
 
         double BaseElevation => (Level?.Elevation ?? Point?.Z ?? 0) + _baseOffset;
-        public double UnboundedHeight => (UpperLimit?.Elevation ?? BaseElevation) + _limitOffset - BaseElevation;
-        public double Volume => Area * UnboundedHeight;
+        double UnboundedHeight => (UpperLimit?.Elevation ?? BaseElevation) + _limitOffset - BaseElevation;
+        double Volume => Area * UnboundedHeight;
 
         internal ElementId PhaseId => get_Parameter(BuiltInParameter.ROOM_PHASE)?.AsElementId() ?? ElementId.InvalidElementId;
 
@@ -583,7 +569,7 @@ namespace Autodesk.Revit.DB.Architecture
                 .Select(RegionMath.WallSource);
         }
 
-        public bool IsPointInRoom(XYZ point)
+        internal bool IsPointInRoom(XYZ point)
         {
             if (Point is null || point.Z < BaseElevation - 1e-6 || point.Z > BaseElevation + UnboundedHeight + 1e-6) return false;
             var loops = Boundary(SpatialElementBoundaryLocation.Finish);
@@ -626,18 +612,13 @@ namespace Autodesk.Revit.DB.Architecture
     public class RoomTag : Element, ITransformable
     {
         XYZ _head = XYZ.Zero;
-        bool _hasLeader;
 
         internal RoomTag(Document document) : base(document) { CategoryId = new ElementId(BuiltInCategory.OST_RoomTags); }
 
         internal ElementId TaggedId { get; set; } = ElementId.InvalidElementId;
         public Room? Room => Document.GetElement(TaggedId) as Room;
-        public ElementId TaggedLocalRoomId => TaggedId;
         public bool IsTaggingLink => false;
-        public bool IsOrphaned => Room is null;
-        public bool HasLeader { get => _hasLeader; set { Document.CheckModifiable(); _hasLeader = value; Document.Changed(Id); } }
-        public XYZ TagHeadPosition { get => _head; set { Document.CheckModifiable(); _head = value; Document.Changed(Id); } }
-        public override Location? Location => new LocationPoint(() => _head, p => TagHeadPosition = p);
+        public override Location Location => new LocationPoint(() => _head, p => { Document.CheckModifiable(); _head = p; Document.Changed(Id); });
         public void TransformBy(Transform transform) => _head = transform.OfPoint(_head);
         internal override bool DependsOn(ElementId id) => base.DependsOn(id) || TaggedId == id;
         public override BoundingBoxXYZ? get_BoundingBox(View? view) => new(_head - new XYZ(1, 0.5, 0), _head + new XYZ(1, 0.5, 0));
@@ -647,7 +628,6 @@ namespace Autodesk.Revit.DB.Architecture
             base.WriteJson(writer);
             writer.WriteNumber("tagged", TaggedId.Value);
             GeometryJson.WriteXyz(writer, "head", _head);
-            if (_hasLeader) writer.WriteBoolean("hasLeader", true);
         }
 
         internal override void ReadJson(JsonElement json)
@@ -655,7 +635,6 @@ namespace Autodesk.Revit.DB.Architecture
             base.ReadJson(json);
             TaggedId = Json.Id(json, "tagged", ElementId.InvalidElementId);
             _head = GeometryJson.ReadXyz(json, "head", XYZ.Zero)!;
-            _hasLeader = GeometryJson.Bool(json, "hasLeader");
         }
     }
 }

@@ -55,15 +55,12 @@ public class DimensionSegment
     internal DimensionSegment(Dimension dimension, int index) { _dimension = dimension; _index = index; }
 
     public double? Value => _dimension.SegmentValue(_index);
-    public string ValueString => Value is { } v ? (v * 304.8).ToString("0", System.Globalization.CultureInfo.InvariantCulture) : "";
 
     public bool IsLocked
     {
         get => _dimension.SegmentLocked(_index);
         set => _dimension.SetSegmentLocked(_index, value);
     }
-
-    public XYZ Origin => _dimension.SegmentOrigin(_index);
 }
 
 public class DimensionSegmentArray : IEnumerable
@@ -113,13 +110,9 @@ public class Dimension : Element, ITransformable
         }
     }
 
-    public Curve Curve => _line.Clone();
-    public DimensionType DimensionType => (DimensionType)Document.GetElement(TypeId)!;
-    public int NumberOfSegments => _references.Count > 2 ? _references.Count - 1 : 0;
-    public XYZ Origin => (_line.GetEndPoint(0) + _line.GetEndPoint(1)) / 2;
+    int NumberOfSegments => _references.Count > 2 ? _references.Count - 1 : 0;
 
     public double? Value => _references.Count == 2 ? SegmentValue(0) : null;
-    public string? ValueString => Value is { } v ? (v * 304.8).ToString("0", System.Globalization.CultureInfo.InvariantCulture) : null;
 
     public DimensionSegmentArray Segments =>
         new(Enumerable.Range(0, NumberOfSegments).Select(i => new DimensionSegment(this, i)).ToList());
@@ -181,18 +174,6 @@ public class Dimension : Element, ITransformable
         return double.IsFinite(value) ? value : null;
     }
 
-    // Point of the dimension line halfway between the segment's two references.
-    internal XYZ SegmentOrigin(int index)
-    {
-        var sorted = Sorted();
-        if (index + 1 >= sorted.Count || MeasureNormal is not { } normal || !double.IsFinite(sorted[index].Position)) return Origin;
-        var origin = _line.GetEndPoint(0);
-        var target = (sorted[index].Position + sorted[index + 1].Position) / 2;
-        return origin + _line.Direction * ((target - origin.DotProduct(normal)) / _line.Direction.DotProduct(normal));
-    }
-
-    XYZ? MeasureNormal { get; set; }
-
     List<(Reference Reference, double Position)> Measure(View? view)
     {
         var viewNormal = view?.ViewDirection ?? XYZ.BasisZ;
@@ -209,7 +190,6 @@ public class Dimension : Element, ITransformable
         }
         var along = normal!.DotProduct(_line.Direction);
         if (Math.Abs(along) < 1e-9) throw new Exceptions.ArgumentException("The dimension line runs along the references.");
-        MeasureNormal = along > 0 ? normal : -normal;
         if (along < 0) result = result.Select(r => (r.Item1, -r.Item2)).ToList();
         return result.OrderBy(r => r.Item2).ToList();
     }
@@ -293,8 +273,6 @@ public class TextNoteOptions
     public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
     public HorizontalTextAlignment HorizontalAlignment { get; set; } = HorizontalTextAlignment.Left;
     public VerticalTextAlignment VerticalAlignment { get; set; } = VerticalTextAlignment.Top;
-    public double Rotation { get; set; }
-    public bool KeepRotatedTextReadable { get; set; } = true;
 }
 
 public class TextNoteType : ElementType
@@ -342,9 +320,6 @@ public class TextElement : Element, ITransformable
         get => _vertical;
         set { Document.CheckModifiable(); _vertical = value; Document.Changed(Id); }
     }
-
-    public XYZ BaseDirection => XYZ.BasisX;
-    public XYZ UpDirection => XYZ.BasisY;
 
     // Width of the note on paper (feet): the wrap width, or the unwrapped text's own width.
     public double Width
@@ -434,8 +409,6 @@ public class TextNote : TextElement
 {
     internal TextNote(Document document) : base(document) { CategoryId = new ElementId(BuiltInCategory.OST_TextNotes); }
 
-    public TextNoteType TextNoteType => (TextNoteType)Document.GetElement(TypeId)!;
-
     public static TextNote Create(Document document, ElementId viewId, XYZ position, string text, ElementId typeId) =>
         Create(document, viewId, position, text, new TextNoteOptions(typeId));
 
@@ -449,13 +422,6 @@ public class TextNote : TextElement
         var note = new TextNote(document) { TypeId = options.TypeId, OwnerViewIdValue = viewId };
         note.Place(text, position, options.HorizontalAlignment, options.VerticalAlignment);
         return document.Add(note);
-    }
-
-    public static TextNote Create(Document document, ElementId viewId, XYZ position, double width, string text, TextNoteOptions options)
-    {
-        var note = Create(document, viewId, position, text, options);
-        note.Width = width;
-        return note;
     }
 }
 
@@ -472,8 +438,6 @@ public class CurveElement : Element, ITransformable
 
     public Curve GeometryCurve => _curve.Clone();
     public SketchPlane? SketchPlane => Document.GetElement(SketchPlaneId) as SketchPlane;
-    public CurveElementType CurveElementType => CategoryId.Value == (long)BuiltInCategory.OST_AreaSchemeLines
-        ? CurveElementType.AreaSchemeBoundary : OwnerViewIdValue != ElementId.InvalidElementId ? CurveElementType.DetailCurve : CurveElementType.ModelCurve;
 
     public void SetGeometryCurve(Curve curve, bool overrideJoins)
     {
@@ -484,7 +448,9 @@ public class CurveElement : Element, ITransformable
 
     internal void Init(Curve curve) => _curve = curve.Clone();
 
-    public override Location? Location => new LocationCurve(() => _curve.Clone(), c => SetGeometryCurve(c, false));
+    public override Location Location => new LocationCurve(() => _curve.Clone(), c => SetGeometryCurve(c, false));
+
+    internal override bool DependsOn(ElementId id) => base.DependsOn(id) || AreaSchemeId == id || SketchPlaneId == id;
 
     public override GeometryElement? get_Geometry(Options options) => new([GeometryCurve]);
 
@@ -516,8 +482,6 @@ public class CurveElement : Element, ITransformable
         AreaSchemeId = Json.Id(json, "areaScheme", ElementId.InvalidElementId);
     }
 }
-
-public enum CurveElementType { Invalid = 0, ModelCurve = 1, DetailCurve = 2, SymbolicCurve = 3, AreaSchemeBoundary = 4, RoomSeparation = 5 }
 
 public class DetailCurve : CurveElement
 {
@@ -551,11 +515,10 @@ public class ImageTypeOptions
         Path = path; UseRelativePath = useRelativePath; SourceType = sourceType;
     }
 
-    public string Path { get; set; }
-    public bool UseRelativePath { get; set; }
-    public ImageTypeSource SourceType { get; set; }
-    public int PageNumber { get; set; } = 1;
-    public double Resolution { get; set; } = 72;
+    internal string Path { get; }
+    internal bool UseRelativePath { get; }
+    internal ImageTypeSource SourceType { get; }
+    internal double Resolution => 72;
 }
 
 public class ImageType : ElementType
@@ -566,10 +529,6 @@ public class ImageType : ElementType
 
     internal ImageType(Document document) : base(document) { CategoryId = new ElementId(BuiltInCategory.OST_RasterImages); }
 
-    public string Path => _path;
-    public int WidthInPixels => _pixelWidth;
-    public int HeightInPixels => _pixelHeight;
-    public double Resolution => _resolution;
     internal double NaturalWidth => _pixelWidth / _resolution / 12.0;
     internal double NaturalHeight => _pixelHeight / _resolution / 12.0;
 
@@ -629,11 +588,10 @@ public class ImageType : ElementType
 
 public class ImagePlacementOptions
 {
-    public ImagePlacementOptions() { }
     public ImagePlacementOptions(XYZ location, BoxPlacement placementPoint) { Location = location; PlacementPoint = placementPoint; }
 
-    public XYZ Location { get; set; } = XYZ.Zero;
-    public BoxPlacement PlacementPoint { get; set; } = BoxPlacement.Center;
+    internal XYZ Location { get; }
+    internal BoxPlacement PlacementPoint { get; }
 }
 
 // A raster image in a view; its width (RASTER_SHEETWIDTH) can be set, the height follows the image's proportions.
@@ -669,8 +627,7 @@ public class ImageInstance : Element, ITransformable
         return document.Add(instance);
     }
 
-    public XYZ GetLocation(BoxPlacement placementPoint) => _center;
-    public override Location? Location => new LocationPoint(() => _center, p => { Document.CheckModifiable(); _center = p; Document.Changed(Id); });
+    public override Location Location => new LocationPoint(() => _center, p => { Document.CheckModifiable(); _center = p; Document.Changed(Id); });
 
     public override BoundingBoxXYZ? get_BoundingBox(View? view)
     {
@@ -706,7 +663,6 @@ public class DWGImportOptions
     public bool ThisViewOnly { get; set; }
     public ImportUnit Unit { get; set; } = ImportUnit.Default;
     public double CustomScale { get; set; } = 1;
-    public bool OrientToView { get; set; } = true;
 }
 
 // An imported CAD drawing: only its extents are kept (read from a DXF header).
@@ -716,8 +672,6 @@ public class ImportInstance : Element, ITransformable
     XYZ _min = XYZ.Zero, _max = XYZ.Zero;
 
     internal ImportInstance(Document document) : base(document) { CategoryId = new ElementId(BuiltInCategory.OST_ImportObjectStyles); }
-
-    public bool IsLinked => false;
 
     internal static ImportInstance? Import(Document document, string path, DWGImportOptions options, View view)
     {

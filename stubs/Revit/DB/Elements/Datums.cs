@@ -89,27 +89,11 @@ public class Grid : Element
     protected internal override bool NamesMustBeUnique => true;
 
     public Curve Curve => _curve.Clone();
-    public bool IsCurved => _curve is Arc;
-
-    public static Grid Create(Document document, Line line) => Create(document, (Curve)line);
-    public static Grid Create(Document document, Arc arc) => Create(document, (Curve)arc);
-
-    static Grid Create(Document document, Curve curve)
-    {
-        var grid = new Grid(document) { _curve = curve.Clone() };
-        grid.TypeId = document.AllElements.OfType<GridType>().FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
-        for (var i = document.AllElements.OfType<Grid>().Count() + 1; ; i++)
-        {
-            var name = i.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            if (!document.NameTaken(grid, name)) { grid.NameValue = name; break; }
-        }
-        return document.Add(grid);
-    }
 
     Curve Referenced(bool withReference)
     {
         var curve = _curve.Clone();
-        curve.Reference = withReference ? Reference.Linear(this, 0) : null;
+        curve.Reference = withReference ? Reference.Linear(this, 0) : null!;
         return curve;
     }
 
@@ -144,7 +128,7 @@ public class SketchPlane : Element
 
     internal SketchPlane(Document document) : base(document) { CategoryId = new ElementId(BuiltInCategory.OST_SketchLines); }
 
-    public static SketchPlane Create(Document document, Plane plane)
+    static SketchPlane Create(Document document, Plane plane)
     {
         var sketch = new SketchPlane(document) { _plane = plane };
         return document.Add(sketch);
@@ -165,11 +149,6 @@ public class SketchPlane : Element
         if (element is Level level) { sketch.LevelIdValue = level.Id; sketch.NameValue = level.NameValue; }
         return sketch;
     }
-
-    public static SketchPlane Create(Document document, ElementId levelId) =>
-        document.GetElement(levelId) is Level level
-            ? Create(document, level.GetPlaneReference())
-            : throw new Exceptions.ArgumentException("The id is not a level.");
 
     public Plane GetPlane() => _plane;
 
@@ -206,6 +185,13 @@ public class PropertyLine : Element
     List<List<Curve>> _profile = [];
 
     internal PropertyLine(Document document) : base(document) { CategoryId = new ElementId(BuiltInCategory.OST_SiteProperty); }
+
+    // A property line sketched from a closed loop.
+    public static PropertyLine Create(Document document, CurveLoop loop)
+    {
+        if (loop is null || loop.IsOpen()) throw new Exceptions.ArgumentException("The property line loop must be closed.");
+        return document.Add(new PropertyLine(document) { _profile = [loop.Select(c => c.Clone()).ToList()] });
+    }
 
     public override BoundingBoxXYZ? get_BoundingBox(View? view) => BoundingBoxXYZ.Of(_profile.SelectMany(l => l.SelectMany(c => c.Tessellate())));
 

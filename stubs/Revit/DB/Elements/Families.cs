@@ -10,7 +10,8 @@
 // family's reference planes ("{type}:PLANE"): left/right at -/+ half the width along the hand direction, front/back
 // at the host's faces, bottom/top at sill and head.
 // JSON: FamilySymbol "family", "active", "width", "depth"; FamilyInstance "point", "rotation", "host", "facingFlipped",
-// "handFlipped", "topLevel", "baseOffset", "topOffset", "height"; Family "extent" [minX, minY, maxX, maxY].
+// "handFlipped", "topLevel", "baseOffset", "topOffset", "height"; Family "extent" [minX, minY, maxX, maxY] (a Family's
+// "category" is ignored: its Category is null, as in Revit).
 using System.Text.Json;
 
 namespace Autodesk.Revit.DB;
@@ -28,11 +29,6 @@ public class Family : Element
     internal Family(Document document) : base(document) { }
 
     protected internal override bool NamesMustBeUnique => true;
-
-    public Category? FamilyCategory => Category;
-    public ElementId FamilyCategoryId => CategoryId;
-    public bool IsEditable => true;
-    public bool IsInPlace => false;
 
     public ISet<ElementId> GetFamilySymbolIds() =>
         Document.AllElements.OfType<FamilySymbol>().Where(s => s.FamilyId == Id).Select(s => s.Id).ToHashSet();
@@ -54,6 +50,8 @@ public class Family : Element
     internal override void ReadJson(JsonElement json)
     {
         base.ReadJson(json);
+        // As in Revit, the family element itself has no category (its symbols and instances carry it).
+        CategoryId = ElementId.InvalidElementId;
         _extent = json.TryGetProperty("extent", out var e) && e.ValueKind == JsonValueKind.Array
             ? new BoundingBoxUV(e[0].GetDouble(), e[1].GetDouble(), e[2].GetDouble(), e[3].GetDouble()) : null;
     }
@@ -118,8 +116,6 @@ public class FamilySymbol : ElementType
     }
 }
 
-public enum StructuralType { NonStructural = 0, Beam = 1, Brace = 2, Column = 3, Footing = 4, UnknownFraming = 5 }
-
 public class FamilyInstance : Element, ITransformable
 {
     XYZ _point = XYZ.Zero;
@@ -139,6 +135,7 @@ public class FamilyInstance : Element, ITransformable
             HostIdValue = host?.Id ?? ElementId.InvalidElementId, LevelIdValue = levelId, OwnerViewIdValue = ownerViewId,
             NameValue = symbol.NameValue,
         };
+        instance.RegisterKindParameters();
         if (host is Wall wall && wall.Location is LocationCurve { Curve: Line axis })
         {
             // Doors and windows sit on the wall's location line, facing its exterior.
@@ -156,14 +153,6 @@ public class FamilyInstance : Element, ITransformable
 
     public FamilySymbol Symbol => (FamilySymbol)Document.GetElement(TypeId)!;
     public Element? Host => Document.GetElement(HostIdValue);
-    public Element? SuperComponent => null;
-    public bool FacingFlipped => _facingFlipped;
-    public bool HandFlipped => _handFlipped;
-    public bool CanFlipFacing => true;
-    public bool CanFlipHand => true;
-
-    public bool flipFacing() { Document.CheckModifiable(); _facingFlipped = !_facingFlipped; Document.Changed(Id); return true; }
-    public bool flipHand() { Document.CheckModifiable(); _handFlipped = !_handFlipped; Document.Changed(Id); return true; }
 
     XYZ Axis => new(Math.Cos(_rotation), Math.Sin(_rotation), 0);
 
@@ -179,7 +168,7 @@ public class FamilyInstance : Element, ITransformable
         }
     }
 
-    public override Location? Location => new LocationPoint(() => _point, p =>
+    public override Location Location => new LocationPoint(() => _point, p =>
     {
         Document.CheckModifiable();
         _point = p;
@@ -191,6 +180,15 @@ public class FamilyInstance : Element, ITransformable
         _point = transform.OfPoint(_point);
         var axis = transform.OfVector(Axis);
         _rotation = Math.Atan2(axis.Y, axis.X);
+    }
+
+    // Columns carry their base level as FAMILY_BASE_LEVEL_PARAM (a model file may give it instead of "levelId").
+    void RegisterKindParameters()
+    {
+        if (!IsColumn) return;
+        if (get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM)?.AsElementId() is { } given && given != ElementId.InvalidElementId)
+            LevelIdValue = given;
+        AddParameter(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM, StorageType.ElementId, () => LevelIdValue, v => LevelIdValue = (ElementId)v!);
     }
 
     bool IsCategory(BuiltInCategory category) => CategoryId.Value == (long)category;
@@ -282,7 +280,7 @@ public class FamilyInstance : Element, ITransformable
         }
     }
 
-    public Transform GetTransform()
+    internal Transform GetTransform()
     {
         var t = Transform.CreateRotation(XYZ.BasisZ, _rotation);
         t.Origin = _point;
@@ -372,5 +370,6 @@ public class FamilyInstance : Element, ITransformable
         _topOffset = GeometryJson.Double(json, "topOffset");
         _height = GeometryJson.Double(json, "height", 10.0);
         if (CategoryId == ElementId.InvalidElementId && Document.GetElement(TypeId) is FamilySymbol symbol) CategoryId = symbol.CategoryId;
+        RegisterKindParameters();
     }
 }

@@ -13,7 +13,9 @@
 // face; an end lying on the middle of one (T) stops at its near face.
 // JSON: Wall "curve", "flipped", "locationLine"; HostObjAttributes "structure" {layers [{width, function, material,
 // capFlag, wraps}], exteriorShells, interiorShells, structuralMaterialIndex, endCap, openingWrapping, verticallyCompound};
-// WallType "kind", "width" (non-basic kinds); Floor "profile" (loops of curves or points, first outer).
+// WallType "kind", "width" (non-basic kinds); FloorType "thickness" (without a structure); Floor "profile" (loops of
+// curves or points, first outer) and "offset" (top face above the level). A floor's top face is reference "1:SURFACE",
+// its bottom "0:SURFACE", its straight edges' side faces "2:SURFACE".. in profile order.
 using System.Text.Json;
 
 namespace Autodesk.Revit.DB;
@@ -21,7 +23,6 @@ namespace Autodesk.Revit.DB;
 public enum MaterialFunctionAssignment { None = 0, Structure = 1, Substrate = 2, Insulation = 3, Finish1 = 4, Finish2 = 5, Membrane = 100, StructuralDeck = 200 }
 public enum ShellLayerType { Exterior = 0, Interior = 1 }
 public enum EndCapCondition { NoEndCap = 0, CapBothSides = 1, CapOtherSide = 2, NoEndsCapped = 3 }
-public enum OpeningWrappingCondition { None = 0, Exterior = 1, Interior = 2, ExteriorAndInterior = 3 }
 public enum WallFunction { Interior = 0, Exterior = 1, Foundation = 2, Retaining = 3, Soffit = 4, CoreShaft = 5 }
 public enum WallKind { Unknown = -1, Basic = 0, Curtain = 1, Stacked = 2 }
 public enum WallLocationLine { WallCenterline = 0, CoreCenterline = 1, FinishFaceExterior = 2, FinishFaceInterior = 3, CoreExterior = 4, CoreInterior = 5 }
@@ -37,12 +38,10 @@ public class CompoundStructureLayer
 
     public double Width { get; set; }
     public MaterialFunctionAssignment Function { get; set; }
-    public ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
+    internal ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
     public bool LayerCapFlag { get; set; }
-    public int LayerId { get; internal set; }
 
-    internal CompoundStructureLayer Copy() =>
-        new(Width, Function, MaterialId) { LayerCapFlag = LayerCapFlag, LayerId = LayerId };
+    internal CompoundStructureLayer Copy() => new(Width, Function, MaterialId) { LayerCapFlag = LayerCapFlag };
 }
 
 // Layers run from the exterior (index 0) to the interior. The core is the layers between the shells.
@@ -67,9 +66,6 @@ public class CompoundStructure
     public int LayerCount => _layers.Count;
     public bool IsVerticallyCompound { get; private set; }
     public EndCapCondition EndCap { get; set; } = EndCapCondition.NoEndCap;
-    public OpeningWrappingCondition OpeningWrapping { get; set; } = OpeningWrappingCondition.None;
-    public int VariableLayerIndex => -1;
-    public double MinimumSampleHeight => 0;
 
     public int StructuralMaterialIndex
     {
@@ -84,10 +80,10 @@ public class CompoundStructure
     public IList<CompoundStructureLayer> GetLayers() =>
         _layers.Select((l, i) => { var c = l.Copy(); c.LayerCapFlag = _wraps[i]; return c; }).ToList();
 
-    public void SetLayers(IList<CompoundStructureLayer> layers)
+    void SetLayers(IList<CompoundStructureLayer> layers)
     {
         if (layers.Any(l => l.Width < 0)) throw new Exceptions.ArgumentException("A layer width is negative.");
-        _layers = layers.Select((l, i) => { var c = l.Copy(); c.LayerId = i; return c; }).ToList();
+        _layers = layers.Select(l => l.Copy()).ToList();
         _wraps = layers.Select(l => l.LayerCapFlag).ToList();
         _exteriorShells = Math.Min(_exteriorShells, _layers.Count);
         _interiorShells = Math.Min(_interiorShells, _layers.Count - _exteriorShells);
@@ -95,18 +91,9 @@ public class CompoundStructure
     }
 
     public double GetWidth() => _layers.Sum(l => l.Width);
-    public double GetLayerWidth(int layerIndex) => Layer(layerIndex).Width;
-    public void SetLayerWidth(int layerIndex, double width) => Layer(layerIndex).Width = width >= 0 ? width : throw new Exceptions.ArgumentException("The width is negative.");
-    public MaterialFunctionAssignment GetLayerFunction(int layerIndex) => Layer(layerIndex).Function;
-    public void SetLayerFunction(int layerIndex, MaterialFunctionAssignment function) => Layer(layerIndex).Function = function;
-    public ElementId GetMaterialId(int layerIndex) => Layer(layerIndex).MaterialId;
-    public void SetMaterialId(int layerIndex, ElementId materialId) => Layer(layerIndex).MaterialId = materialId;
 
     public int GetFirstCoreLayerIndex() => _layers.Count == 0 ? -1 : _exteriorShells;
     public int GetLastCoreLayerIndex() => _layers.Count == 0 ? -1 : _layers.Count - 1 - _interiorShells;
-
-    public int GetNumberOfShellLayers(ShellLayerType shellLayerType) =>
-        shellLayerType == ShellLayerType.Exterior ? _exteriorShells : _interiorShells;
 
     public void SetNumberOfShellLayers(ShellLayerType shellLayerType, int numLayers)
     {
@@ -117,15 +104,11 @@ public class CompoundStructure
         else _interiorShells = numLayers;
     }
 
-    public bool ParticipatesInWrapping(int layerIndex) { Layer(layerIndex); return _wraps[layerIndex]; }
-
     public void SetParticipatesInWrapping(int layerIndex, bool participatesInWrapping)
     {
         Layer(layerIndex);
         _wraps[layerIndex] = participatesInWrapping;
     }
-
-    public bool IsLayerValid(int layerIndex, CompoundStructureLayer layer) => layerIndex >= 0 && layerIndex < _layers.Count && layer.Width >= 0;
 
     CompoundStructureLayer Layer(int index) =>
         index >= 0 && index < _layers.Count ? _layers[index] : throw new Exceptions.ArgumentOutOfRangeException(nameof(index));
@@ -160,7 +143,7 @@ public class CompoundStructure
     {
         _layers = _layers.Select(l => l.Copy()).ToList(), _wraps = [.. _wraps], _exteriorShells = _exteriorShells,
         _interiorShells = _interiorShells, _structuralIndex = _structuralIndex, EndCap = EndCap,
-        OpeningWrapping = OpeningWrapping, IsVerticallyCompound = IsVerticallyCompound,
+        IsVerticallyCompound = IsVerticallyCompound,
     };
 
     internal void WriteJson(Utf8JsonWriter writer)
@@ -181,7 +164,6 @@ public class CompoundStructure
         writer.WriteNumber("interiorShells", _interiorShells);
         writer.WriteNumber("structuralMaterialIndex", _structuralIndex);
         writer.WriteString("endCap", EndCap.ToString());
-        writer.WriteString("openingWrapping", OpeningWrapping.ToString());
         if (IsVerticallyCompound) writer.WriteBoolean("verticallyCompound", true);
         writer.WriteEndObject();
     }
@@ -194,14 +176,13 @@ public class CompoundStructure
             structure._layers.Add(new CompoundStructureLayer(
                 GeometryJson.Double(layer, "width"),
                 GeometryJson.Enum(layer, "function", MaterialFunctionAssignment.Structure),
-                Json.Id(layer, "material", ElementId.InvalidElementId)) { LayerId = structure._layers.Count });
+                Json.Id(layer, "material", ElementId.InvalidElementId)));
             structure._wraps.Add(GeometryJson.Bool(layer, "wraps") || GeometryJson.Bool(layer, "capFlag"));
         }
         structure._exteriorShells = GeometryJson.Int(json, "exteriorShells");
         structure._interiorShells = GeometryJson.Int(json, "interiorShells");
         structure._structuralIndex = GeometryJson.Int(json, "structuralMaterialIndex", -1);
         structure.EndCap = GeometryJson.Enum(json, "endCap", EndCapCondition.NoEndCap);
-        structure.OpeningWrapping = GeometryJson.Enum(json, "openingWrapping", OpeningWrappingCondition.None);
         structure.IsVerticallyCompound = GeometryJson.Bool(json, "verticallyCompound");
         return structure;
     }
@@ -267,12 +248,6 @@ public class WallType : HostObjAttributes
     public override string FamilyName => _kind switch { WallKind.Curtain => "Curtain Wall", WallKind.Stacked => "Stacked Wall", _ => "Basic Wall" };
     public double Width => Structure?.GetWidth() ?? _width;
 
-    public WallFunction Function
-    {
-        get => (WallFunction)(get_Parameter(BuiltInParameter.FUNCTION_PARAM)?.AsInteger() ?? 1);
-        set => get_Parameter(BuiltInParameter.FUNCTION_PARAM)?.Set((int)value);
-    }
-
     internal override void WriteJson(Utf8JsonWriter writer)
     {
         base.WriteJson(writer);
@@ -295,7 +270,6 @@ public class FloorType : HostObjAttributes
     internal FloorType(Document document) : base(document) { CategoryId = new ElementId(BuiltInCategory.OST_Floors); }
 
     public override string FamilyName => "Floor";
-    public bool IsFoundationSlab => false;
     internal double Thickness => Structure?.GetWidth() ?? _thickness;
 
     internal override void WriteJson(Utf8JsonWriter writer)
@@ -329,37 +303,10 @@ public class Wall : HostObject, ITransformable
         AddParameter(BuiltInParameter.HOST_AREA_COMPUTED, StorageType.Double, () => _curve.Length * (Top - Bottom), null);
     }
 
-    public static Wall Create(Document document, Curve curve, ElementId levelId, bool structural)
-    {
-        var type = document.AllElements.OfType<WallType>().FirstOrDefault(t => t.Kind == WallKind.Basic)
-                   ?? throw new Exceptions.InvalidOperationException("The document has no basic wall type.");
-        return Create(document, curve, type.Id, levelId, DefaultHeight, 0, false, structural);
-    }
-
-    public static Wall Create(Document document, Curve curve, ElementId wallTypeId, ElementId levelId, double height, double offset, bool flip, bool structural)
-    {
-        if (document.GetElement(wallTypeId) is not DB.WallType) throw new Exceptions.ArgumentException("The id is not a wall type.");
-        if (document.GetElement(levelId) is not Level) throw new Exceptions.ArgumentException("The id is not a level.");
-        var wall = new Wall(document) { _curve = curve.Clone(), _flipped = flip, TypeId = wallTypeId, LevelIdValue = levelId };
-        wall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM)!.StoredValue = height;
-        wall.get_Parameter(BuiltInParameter.WALL_BASE_OFFSET)!.StoredValue = offset;
-        return document.Add(wall);
-    }
-
     public WallType WallType => (WallType)Document.GetElement(TypeId)!;
     public double Width => (Document.GetElement(TypeId) as WallType)?.Width ?? 0;
-    public bool Flipped => _flipped;
-    public bool CanFlip => true;
-
-    public void Flip()
-    {
-        Document.CheckModifiable();
-        _flipped = !_flipped;
-        Document.Changed(Id);
-    }
-
     // Exterior side normal at the middle of the wall.
-    public XYZ Orientation
+    internal XYZ Orientation
     {
         get
         {
@@ -369,7 +316,7 @@ public class Wall : HostObject, ITransformable
         }
     }
 
-    public override Location? Location => new LocationCurve(() => _curve.Clone(), c =>
+    public override Location Location => new LocationCurve(() => _curve.Clone(), c =>
     {
         Document.CheckModifiable();
         _curve = c.Clone();
@@ -617,20 +564,6 @@ public class Floor : HostObject, ITransformable
         AddParameter(BuiltInParameter.HOST_VOLUME_COMPUTED, StorageType.Double, () => (TopFace(false)?.Area ?? 0) * Thickness, null);
     }
 
-    public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId)
-    {
-        if (document.GetElement(floorTypeId) is not DB.FloorType) throw new Exceptions.ArgumentException("The id is not a floor type.");
-        if (document.GetElement(levelId) is not Level) throw new Exceptions.ArgumentException("The id is not a level.");
-        if (profile is null || profile.Count == 0 || profile.Any(l => l.IsOpen()))
-            throw new Exceptions.ArgumentException("The floor profile must be closed curve loops.");
-        var floor = new Floor(document) { TypeId = floorTypeId, LevelIdValue = levelId };
-        floor._profile = profile.Select(loop => loop.Select(c => c.Clone()).ToList()).ToList();
-        floor.Orient();
-        return document.Add(floor);
-    }
-
-    public FloorType FloorType => (FloorType)Document.GetElement(TypeId)!;
-
     // Outer loop counter-clockwise, holes clockwise (seen from above).
     void Orient()
     {
@@ -756,13 +689,6 @@ public static class HostObjectUtils
     {
         Floor => [Reference.Surface(hostObject, 1)],
         Wall wall => wall.Location is LocationCurve { Curve: Line } ? [Reference.Surface(hostObject, 4)] : [],
-        _ => [],
-    };
-
-    public static IList<Reference> GetBottomFaces(HostObject hostObject) => hostObject switch
-    {
-        Floor => [Reference.Surface(hostObject, 0)],
-        Wall wall => wall.Location is LocationCurve { Curve: Line } ? [Reference.Surface(hostObject, 5)] : [],
         _ => [],
     };
 }

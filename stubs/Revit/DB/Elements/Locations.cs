@@ -8,10 +8,6 @@ public class Location
     readonly Action<Transform>? _transform;
     private protected Location(Action<Transform>? transform) { _transform = transform; }
 
-    public bool Move(XYZ translation) => Apply(Transform.CreateTranslation(translation));
-
-    public bool Rotate(Line axis, double angle) => Apply(Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
-
     internal bool Apply(Transform transform)
     {
         if (_transform is null) return false;
@@ -78,14 +74,6 @@ public static class ElementTransformUtils
     public static void MoveElement(Document document, ElementId elementId, XYZ translation) =>
         TransformElement(document, elementId, Transform.CreateTranslation(translation));
 
-    public static void MoveElements(Document document, ICollection<ElementId> elementIds, XYZ translation)
-    {
-        foreach (var id in elementIds) MoveElement(document, id, translation);
-    }
-
-    public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) =>
-        TransformElement(document, elementId, Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
-
     static void TransformElement(Document document, ElementId elementId, Transform transform)
     {
         var element = document.GetElement(elementId)
@@ -103,6 +91,7 @@ public static class ElementTransformUtils
                       ?? throw new Exceptions.ArgumentException($"The element {elementId} does not exist in the document.");
         if (element is ElementType type) return [type.Duplicate(UniqueCopyName(document, type)).Id];
         var copy = document.CopyOf(element);
+        if (copy.NamesMustBeUnique) copy.NameValue = UniqueCopyName(document, element);
         if (!translation.IsZeroLength() && (copy is ITransformable || copy.Location is not null)) MoveElement(document, copy.Id, translation);
         return [copy.Id];
     }
@@ -154,7 +143,7 @@ public static class ElementTransformUtils
 
     static string UniqueCopyName(Document document, Element element)
     {
-        for (var i = 2; ; i++)
+        for (var i = 1; ; i++)
         {
             var name = $"{element.NameValue} {i}";
             if (!document.NameTaken(element, name)) return name;
@@ -167,7 +156,6 @@ public enum DuplicateTypeAction { UseDestinationTypes = 0, Abort = 1 }
 public class DuplicateTypeNamesHandlerArgs
 {
     internal DuplicateTypeNamesHandlerArgs(ElementId typeId) { TypeIds = [typeId]; }
-    public ICollection<ElementId> GetTypeIds() => TypeIds;
     internal ICollection<ElementId> TypeIds { get; }
 }
 
@@ -180,5 +168,4 @@ public class CopyPasteOptions
 {
     internal IDuplicateTypeNamesHandler? Handler { get; private set; }
     public void SetDuplicateTypeNamesHandler(IDuplicateTypeNamesHandler handler) => Handler = handler;
-    public IDuplicateTypeNamesHandler? GetDuplicateTypeNamesHandler() => Handler;
 }

@@ -16,7 +16,6 @@ public class Color
     public byte Red { get; set; }
     public byte Green { get; set; }
     public byte Blue { get; set; }
-    public bool IsValid => true;
 
     internal static void Write(Utf8JsonWriter writer, string name, Color color)
     {
@@ -38,15 +37,11 @@ public class Material : Element
 {
     Color _color = new(127, 127, 127);
     Color _cutColor = new(0, 0, 0);
-    Color _surfaceColor = new(0, 0, 0);
     string _class = "";
-    string _category = "";
     ElementId _cutPattern = ElementId.InvalidElementId;
-    ElementId _surfacePattern = ElementId.InvalidElementId;
     ElementId _structural = ElementId.InvalidElementId;
     ElementId _thermal = ElementId.InvalidElementId;
     ElementId _appearance = ElementId.InvalidElementId;
-    int _transparency;
 
     internal Material(Document document) : base(document)
     {
@@ -65,14 +60,6 @@ public class Material : Element
         return document.Add(material).Id;
     }
 
-    public Material Duplicate(string name)
-    {
-        if (Document.NameTaken(this, name)) throw new Exceptions.ArgumentException($"The material name \"{name}\" is already in use.");
-        var copy = (Material)Document.CopyOf(this);
-        copy.NameValue = name;
-        return copy;
-    }
-
     T Set<T>(ref T field, T value)
     {
         Document.CheckModifiable();
@@ -83,15 +70,10 @@ public class Material : Element
 
     public Color Color { get => _color; set => Set(ref _color, value); }
     public string MaterialClass { get => _class; set => Set(ref _class, value ?? ""); }
-    public string MaterialCategory { get => _category; set => Set(ref _category, value ?? ""); }
     public ElementId CutForegroundPatternId { get => _cutPattern; set => Set(ref _cutPattern, value); }
     public Color CutForegroundPatternColor { get => _cutColor; set => Set(ref _cutColor, value); }
-    public ElementId SurfaceForegroundPatternId { get => _surfacePattern; set => Set(ref _surfacePattern, value); }
-    public Color SurfaceForegroundPatternColor { get => _surfaceColor; set => Set(ref _surfaceColor, value); }
-    public int Transparency { get => _transparency; set => Set(ref _transparency, Math.Clamp(value, 0, 100)); }
     public ElementId StructuralAssetId => _structural;
     public ElementId ThermalAssetId => _thermal;
-    public ElementId AppearanceAssetId { get => _appearance; set => Set(ref _appearance, value); }
 
     public void SetMaterialAspectByPropertySet(MaterialAspect aspect, ElementId propertySetId)
     {
@@ -112,12 +94,8 @@ public class Material : Element
         base.WriteJson(writer);
         Color.Write(writer, "color", _color);
         writer.WriteString("materialClass", _class);
-        writer.WriteString("materialCategory", _category);
         writer.WriteNumber("cutPattern", _cutPattern.Value);
         Color.Write(writer, "cutColor", _cutColor);
-        writer.WriteNumber("surfacePattern", _surfacePattern.Value);
-        Color.Write(writer, "surfaceColor", _surfaceColor);
-        writer.WriteNumber("transparency", _transparency);
         writer.WriteNumber("structuralAsset", _structural.Value);
         writer.WriteNumber("thermalAsset", _thermal.Value);
         writer.WriteNumber("appearanceAsset", _appearance.Value);
@@ -128,12 +106,8 @@ public class Material : Element
         base.ReadJson(json);
         _color = Color.Read(json, "color", new Color(127, 127, 127));
         _class = GeometryJson.String(json, "materialClass", "")!;
-        _category = GeometryJson.String(json, "materialCategory", "")!;
         _cutPattern = Json.Id(json, "cutPattern", ElementId.InvalidElementId);
         _cutColor = Color.Read(json, "cutColor", new Color(0, 0, 0));
-        _surfacePattern = Json.Id(json, "surfacePattern", ElementId.InvalidElementId);
-        _surfaceColor = Color.Read(json, "surfaceColor", new Color(0, 0, 0));
-        _transparency = GeometryJson.Int(json, "transparency");
         _structural = Json.Id(json, "structuralAsset", ElementId.InvalidElementId);
         _thermal = Json.Id(json, "thermalAsset", ElementId.InvalidElementId);
         _appearance = Json.Id(json, "appearanceAsset", ElementId.InvalidElementId);
@@ -156,7 +130,7 @@ public class FillGrid
     public double Offset { get; set; }
     public double Shift { get; set; }
 
-    public IList<double> GetSegments() => _segments.ToList();
+    internal IList<double> GetSegments() => _segments.ToList();
     public void SetSegments(IList<double> segments) => _segments = segments.ToList();
 
     internal FillGrid Copy() => new() { Angle = Angle, Origin = Origin, Offset = Offset, Shift = Shift, _segments = [.. _segments] };
@@ -166,30 +140,25 @@ public class FillPattern
 {
     List<FillGrid> _grids = [];
 
-    public FillPattern() : this("", FillPatternTarget.Drafting, FillPatternHostOrientation.ToView) { }
-
     public FillPattern(string name, FillPatternTarget target, FillPatternHostOrientation hostOrientation)
     {
         Name = name; Target = target; HostOrientation = hostOrientation;
     }
 
-    public string Name { get; set; }
-    public FillPatternTarget Target { get; set; }
-    public FillPatternHostOrientation HostOrientation { get; set; }
+    internal string Name { get; set; }
+    public FillPatternTarget Target { get; }
+    internal FillPatternHostOrientation HostOrientation { get; }
     public bool IsSolidFill => _grids.Count == 0;
-    public int GridCount => _grids.Count;
 
-    public IList<FillGrid> GetFillGrids() => _grids.Select(g => g.Copy()).ToList();
-    public FillGrid GetFillGrid(int index) => _grids[index].Copy();
+    internal IList<FillGrid> GetFillGrids() => _grids.Select(g => g.Copy()).ToList();
     public void SetFillGrids(IList<FillGrid> fillGrids) => _grids = fillGrids.Select(g => g.Copy()).ToList();
-    public void SetFillGrid(int index, FillGrid fillGrid) => _grids[index] = fillGrid.Copy();
 
     internal FillPattern Copy() => new(Name, Target, HostOrientation) { _grids = _grids.Select(g => g.Copy()).ToList() };
 }
 
 public class FillPatternElement : Element
 {
-    FillPattern _pattern = new();
+    FillPattern _pattern = new("", FillPatternTarget.Drafting, FillPatternHostOrientation.ToView);
 
     internal FillPatternElement(Document document) : base(document) { }
 
@@ -282,12 +251,12 @@ public class StructuralAsset
     public StructuralAsset(string name, StructuralAssetClass structuralAssetClass) { Name = name; StructuralAssetClass = structuralAssetClass; }
 
     public string Name { get; set; }
-    public StructuralAssetClass StructuralAssetClass { get; set; }
+    internal StructuralAssetClass StructuralAssetClass { get; set; }
     public StructuralBehavior Behavior { get; set; }
-    public XYZ YoungModulus { get; set; } = XYZ.Zero;
-    public XYZ PoissonRatio { get; set; } = XYZ.Zero;
-    public XYZ ShearModulus { get; set; } = XYZ.Zero;
-    public XYZ ThermalExpansionCoefficient { get; set; } = XYZ.Zero;
+    internal XYZ YoungModulus { get; set; } = XYZ.Zero;
+    internal XYZ PoissonRatio { get; set; } = XYZ.Zero;
+    internal XYZ ShearModulus { get; set; } = XYZ.Zero;
+    internal XYZ ThermalExpansionCoefficient { get; set; } = XYZ.Zero;
     public double Density { get; set; }
     public double ConcreteCompression { get; set; }
     public double MinimumYieldStress { get; set; }
@@ -336,7 +305,7 @@ public class ThermalAsset
     public ThermalAsset(string name, ThermalMaterialType thermalMaterialType) { Name = name; ThermalMaterialType = thermalMaterialType; }
 
     public string Name { get; set; }
-    public ThermalMaterialType ThermalMaterialType { get; set; }
+    internal ThermalMaterialType ThermalMaterialType { get; set; }
     public StructuralBehavior Behavior { get; set; }
     public double ThermalConductivity { get; set; }
     public double SpecificHeat { get; set; }
@@ -389,9 +358,6 @@ public class PropertySetElement : Element
         init(element);
         return document.Add(element);
     }
-
-    public StructuralAsset? GetStructuralAsset() => _structural?.Copy();
-    public ThermalAsset? GetThermalAsset() => _thermal?.Copy();
 
     public void SetStructuralAsset(StructuralAsset structuralAsset)
     {

@@ -47,11 +47,7 @@ public class ViewFamilyType : ElementType
     public ViewFamily ViewFamily => _family;
     public override string FamilyName => BuiltInParameters.Words(_family.ToString());
 
-    public ElementId DefaultTemplateId
-    {
-        get => _defaultTemplate;
-        set { Document.CheckModifiable(); _defaultTemplate = value; Document.Changed(Id); }
-    }
+    public ElementId DefaultTemplateId => _defaultTemplate;
 
     internal static ViewFamilyType? First(Document document, ViewFamily family) =>
         document.AllElements.OfType<ViewFamilyType>().FirstOrDefault(t => t._family == family);
@@ -74,23 +70,19 @@ public class ViewFamilyType : ElementType
 public class OverrideGraphicSettings
 {
     public OverrideGraphicSettings() { }
-    public OverrideGraphicSettings(OverrideGraphicSettings other) { Halftone = other.Halftone; ProjectionLineWeight = other.ProjectionLineWeight; }
+    public OverrideGraphicSettings(OverrideGraphicSettings other) { Halftone = other.Halftone; }
 
     public bool Halftone { get; private set; }
-    public int ProjectionLineWeight { get; private set; } = -1;
 
     public OverrideGraphicSettings SetHalftone(bool halftone) { Halftone = halftone; return this; }
-    public OverrideGraphicSettings SetProjectionLineWeight(int weight) { ProjectionLineWeight = weight; return this; }
 }
 
 public enum PlanViewPlane { TopClipPlane = 0, CutPlane = 1, BottomClipPlane = 2, UnderlayBottom = 3, ViewDepthPlane = 4 }
 
 public class PlanViewRange
 {
-    public static readonly ElementId Current = new(-2L);
-    public static readonly ElementId LevelAbove = new(-3L);
-    public static readonly ElementId LevelBelow = new(-4L);
-    public static readonly ElementId Unlimited = new(-5L);
+    // The view's own level.
+    internal static readonly ElementId Current = new(-2L);
 
     internal readonly Dictionary<PlanViewPlane, (ElementId Level, double Offset)> Planes = new()
     {
@@ -108,8 +100,6 @@ public class PlanViewRange
         Planes[plane].Level == Current ? GenLevel : Planes[plane].Level;
 
     public double GetOffset(PlanViewPlane plane) => Planes[plane].Offset;
-    public void SetLevelId(PlanViewPlane plane, ElementId levelId) => Planes[plane] = (levelId, Planes[plane].Offset);
-    public void SetOffset(PlanViewPlane plane, double offset) => Planes[plane] = (Planes[plane].Level, offset);
 
     internal PlanViewRange Copy()
     {
@@ -155,13 +145,8 @@ public class View : Element
 
     public ViewType ViewType => _viewType;
     public bool IsTemplate => _isTemplate;
-    public bool CanBePrinted => !_isTemplate && _viewType is not (ViewType.Schedule or ViewType.ProjectBrowser or ViewType.SystemBrowser);
     public Level? GenLevel => Document.GetElement(LevelIdValue) as Level;
-    public virtual XYZ ViewDirection => _viewDirection;
-    public XYZ UpDirection => Math.Abs(_viewDirection.Z) > 0.999 ? XYZ.BasisY : XYZ.BasisZ;
-    public XYZ RightDirection => UpDirection.CrossProduct(ViewDirection).Normalize();
-    public XYZ Origin => XYZ.Zero;
-    public string Title => NameValue;
+    internal XYZ ViewDirection => _viewDirection;
 
     internal void SetViewDirection(XYZ direction) => _viewDirection = direction.Normalize();
     private protected void SetViewType(ViewType viewType) => _viewType = viewType;
@@ -196,14 +181,6 @@ public class View : Element
     {
         if (!_isTemplate) throw new Exceptions.InvalidOperationException("The view is not a template.");
         return _nonControlled.Select(v => new ElementId(v)).ToList();
-    }
-
-    public void SetNonControlledTemplateParameterIds(ICollection<ElementId> newSet)
-    {
-        if (!_isTemplate) throw new Exceptions.InvalidOperationException("The view is not a template.");
-        Document.CheckModifiable();
-        _nonControlled = newSet.Select(i => i.Value).ToHashSet();
-        Document.Changed(Id);
     }
 
     void Settable(params ElementId[] ids)
@@ -462,7 +439,6 @@ public class View : Element
         {
             writer.WriteStartObject(category.ToString(CultureInfo.InvariantCulture));
             writer.WriteBoolean("halftone", o.Halftone);
-            writer.WriteNumber("lineWeight", o.ProjectionLineWeight);
             writer.WriteEndObject();
         }
         writer.WriteEndObject();
@@ -497,8 +473,7 @@ public class View : Element
         _overrides = [];
         if (json.TryGetProperty("overrides", out var overrides) && overrides.ValueKind == JsonValueKind.Object)
             foreach (var p in overrides.EnumerateObject())
-                _overrides[long.Parse(p.Name, CultureInfo.InvariantCulture)] = new OverrideGraphicSettings()
-                    .SetHalftone(GeometryJson.Bool(p.Value, "halftone")).SetProjectionLineWeight(GeometryJson.Int(p.Value, "lineWeight", -1));
+                _overrides[long.Parse(p.Name, CultureInfo.InvariantCulture)] = new OverrideGraphicSettings().SetHalftone(GeometryJson.Bool(p.Value, "halftone"));
         _colorSchemes = [];
         if (json.TryGetProperty("colorSchemes", out var schemes) && schemes.ValueKind == JsonValueKind.Object)
             foreach (var p in schemes.EnumerateObject())
@@ -537,13 +512,6 @@ public class ViewPlan : View
     internal PlanViewRange Range { get { _range.GenLevel = LevelIdValue; return _range; } }
 
     public PlanViewRange GetViewRange() => Range.Copy();
-
-    public void SetViewRange(PlanViewRange newViewRange)
-    {
-        Document.CheckModifiable();
-        _range = newViewRange.Copy();
-        Document.Changed(Id);
-    }
 
     public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
     {
@@ -604,34 +572,11 @@ public class ViewPlan : View
 public class ViewSection : View
 {
     internal ViewSection(Document document) : base(document, ViewType.Section) { }
-
-    // A section looking along the box's -Z (its BasisZ points at the viewer).
-    public static ViewSection CreateSection(Document document, ElementId viewFamilyTypeId, BoundingBoxXYZ sectionBox)
-    {
-        var typeId = TypeOf(document, viewFamilyTypeId, ViewFamily.Section, ViewFamily.Detail, ViewFamily.Elevation);
-        var section = new ViewSection(document) { TypeId = typeId };
-        section.SetViewDirection(sectionBox.Transform.BasisZ);
-        NameAfter(section, "Section 1");
-        var view = document.Add(section);
-        view.CropBox = sectionBox;
-        view.CropBoxActive = true;
-        return view;
-    }
 }
 
 public class View3D : View
 {
     internal View3D(Document document) : base(document, ViewType.ThreeD) { }
-
-    public bool IsPerspective => false;
-
-    public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
-    {
-        var view = new View3D(document) { TypeId = TypeOf(document, viewFamilyTypeId, ViewFamily.ThreeDimensional) };
-        view.SetViewDirection(new XYZ(-1, 1, 1));
-        NameAfter(view, "3D View 1");
-        return document.Add(view);
-    }
 }
 
 public class ViewDrafting : View
@@ -657,7 +602,9 @@ public class ViewSheet : View
 
     string _number = "";
 
-    // Sheet numbers are unique in the project.
+    // Sheet names may repeat; sheet numbers are unique in the project.
+    protected internal override bool NamesMustBeUnique => false;
+
     public string SheetNumber
     {
         get => _number;
@@ -671,8 +618,6 @@ public class ViewSheet : View
             Document.Changed(Id);
         }
     }
-
-    public bool IsPlaceholder => false;
 
     // A new sheet with an instance of the title block type at the origin (no title block for InvalidElementId).
     public static ViewSheet Create(Document document, ElementId titleBlockTypeId)
@@ -693,9 +638,6 @@ public class ViewSheet : View
 
     public ISet<ElementId> GetAllViewports() =>
         Document.AllElements.OfType<Viewport>().Where(v => v.OwnerViewIdValue == Id).Select(v => v.Id).ToHashSet();
-
-    public ISet<ElementId> GetAllPlacedViews() =>
-        Document.AllElements.OfType<Viewport>().Where(v => v.OwnerViewIdValue == Id).Select(v => v.ViewId).ToHashSet();
 
     // Sheet size: the title blocks' extent, or an A1 sheet.
     public override BoundingBoxUV Outline
@@ -732,9 +674,8 @@ public class Viewport : Element, ITransformable
     internal ElementId ViewIdValue { get; set; } = ElementId.InvalidElementId;
     public ElementId SheetId => OwnerViewIdValue;
     public ElementId ViewId => ViewIdValue;
-    public int Rotation => 0;
 
-    public static bool CanAddViewToSheet(Document document, ElementId viewSheetId, ElementId viewId) =>
+    internal static bool CanAddViewToSheet(Document document, ElementId viewSheetId, ElementId viewId) =>
         document.GetElement(viewSheetId) is ViewSheet
         && document.GetElement(viewId) is View { IsTemplate: false } view
         && view is not ViewSheet && view.ViewType is not (ViewType.Schedule or ViewType.ProjectBrowser or ViewType.SystemBrowser)
@@ -751,23 +692,21 @@ public class Viewport : Element, ITransformable
         return document.Add(viewport);
     }
 
-    public XYZ GetBoxCenter() => _center;
-
-    public void SetBoxCenter(XYZ point)
+    internal void SetBoxCenter(XYZ point)
     {
         Document.CheckModifiable();
         _center = point;
         Document.Changed(Id);
     }
 
-    public Outline GetBoxOutline()
+    internal Outline GetBoxOutline()
     {
         var outline = (Document.GetElement(ViewIdValue) as View)?.Outline ?? new BoundingBoxUV();
         var half = new XYZ((outline.Max.U - outline.Min.U) / 2, (outline.Max.V - outline.Min.V) / 2, 0);
         return new Outline(_center - half, _center + half);
     }
 
-    public override Location? Location => new LocationPoint(() => _center, SetBoxCenter);
+    public override Location Location => new LocationPoint(() => _center, SetBoxCenter);
 
     public override BoundingBoxXYZ? get_BoundingBox(View? view)
     {
@@ -822,7 +761,6 @@ public class SchedulableField
     public ScheduleFieldType FieldType { get; set; }
     public ElementId ParameterId { get; set; }
     internal string Label { get; init; } = "";
-    public string GetName(Document document) => Label;
 }
 
 public class ScheduleField
@@ -834,39 +772,28 @@ public class ScheduleField
 
     public ScheduleFieldId FieldId => new(Data.Id);
     public ElementId ParameterId => Data.Parameter;
-    public ScheduleFieldType FieldType => Data.Type;
-    public int FieldIndex => _definition.Order.IndexOf(Data.Id);
 
     public string ColumnHeading { get => Data.Heading; set => _definition.Edit(() => Data.Heading = value ?? ""); }
     public bool IsHidden { get => Data.Hidden; set => _definition.Edit(() => Data.Hidden = value); }
     public ScheduleFieldDisplayType DisplayType { get => Data.Display; set => _definition.Edit(() => Data.Display = value); }
     public ScheduleHorizontalAlignment HorizontalAlignment { get => Data.Alignment; set => _definition.Edit(() => Data.Alignment = value); }
-    public string GetName() => Data.Name;
 }
 
 public class ScheduleFilter
 {
-    public ScheduleFilter() { }
     public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType) { FieldId = fieldId; FilterType = filterType; }
-    public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, string value) : this(fieldId, filterType) { Value = value; }
 
-    public ScheduleFieldId FieldId { get; set; } = new(-1);
-    public ScheduleFilterType FilterType { get; set; }
-    internal string? Value { get; set; }
-    public string GetStringValue() => Value ?? "";
-    public void SetValue(string value) => Value = value;
+    internal ScheduleFieldId FieldId { get; }
+    internal ScheduleFilterType FilterType { get; }
+    internal string? Value { get; init; }
 }
 
 public class ScheduleSortGroupField
 {
-    public ScheduleSortGroupField() { }
-    public ScheduleSortGroupField(ScheduleFieldId fieldId) { FieldId = fieldId; }
     public ScheduleSortGroupField(ScheduleFieldId fieldId, ScheduleSortOrder sortOrder) { FieldId = fieldId; SortOrder = sortOrder; }
 
-    public ScheduleFieldId FieldId { get; set; } = new(-1);
-    public ScheduleSortOrder SortOrder { get; set; }
-    public bool ShowHeader { get; set; }
-    public bool ShowFooter { get; set; }
+    internal ScheduleFieldId FieldId { get; }
+    internal ScheduleSortOrder SortOrder { get; }
 }
 
 // The definition of a ViewSchedule; a live view on its state (changes need an open transaction).
@@ -904,13 +831,11 @@ public class ScheduleDefinition
         _schedule.Document.Changed(_schedule.Id);
     }
 
-    public ElementId CategoryId => S.Category;
     public bool IsItemized { get => S.Itemized; set => Edit(() => S.Itemized = value); }
     public bool ShowGrandTotal { get => S.GrandTotal; set => Edit(() => S.GrandTotal = value); }
     public bool ShowGrandTotalTitle { get => S.GrandTotalTitle; set => Edit(() => S.GrandTotalTitle = value); }
     public bool ShowGrandTotalCount { get => S.GrandTotalCount; set => Edit(() => S.GrandTotalCount = value); }
     public string GrandTotalTitle { get => S.GrandTotalTitleText; set => Edit(() => S.GrandTotalTitleText = value ?? ""); }
-    public int GetFieldCount() => S.Order.Count;
 
     // Built-in fields of the category plus the shared parameters bound to it.
     public IList<SchedulableField> GetSchedulableFields()
@@ -956,14 +881,10 @@ public class ScheduleDefinition
         return new ScheduleField(this, data!);
     }
 
-    public ScheduleField AddField(ScheduleFieldType fieldType, ElementId parameterId) => AddField(new SchedulableField(fieldType, parameterId));
-
     FieldData Field(ScheduleFieldId fieldId) =>
         S.Fields.FirstOrDefault(f => f.Id == fieldId.IntegerValue) ?? throw new Exceptions.ArgumentException("The field id is not in this schedule.");
 
     public ScheduleField GetField(ScheduleFieldId fieldId) => new(this, Field(fieldId));
-    public ScheduleField GetField(int index) => new(this, Field(new ScheduleFieldId(S.Order[index])));
-    public ScheduleFieldId GetFieldId(int index) => new(S.Order[index]);
     public IList<ScheduleFieldId> GetFieldOrder() => S.Order.Select(i => new ScheduleFieldId(i)).ToList();
 
     public void SetFieldOrder(IList<ScheduleFieldId> fieldIds)
@@ -992,18 +913,11 @@ public class ScheduleDefinition
         Edit(() => S.Filters.Add(new ScheduleFilter(filter.FieldId, filter.FilterType) { Value = filter.Value }));
     }
 
-    public int GetFilterCount() => S.Filters.Count;
-    public IList<ScheduleFilter> GetFilters() => S.Filters.Select(f => new ScheduleFilter(f.FieldId, f.FilterType) { Value = f.Value }).ToList();
-    public void RemoveFilter(int index) => Edit(() => S.Filters.RemoveAt(index));
-
     public void AddSortGroupField(ScheduleSortGroupField sortGroupField)
     {
         Field(sortGroupField.FieldId);
         Edit(() => S.Sorts.Add(new ScheduleSortGroupField(sortGroupField.FieldId, sortGroupField.SortOrder)));
     }
-
-    public int GetSortGroupFieldCount() => S.Sorts.Count;
-    public IList<ScheduleSortGroupField> GetSortGroupFields() => S.Sorts.Select(s => new ScheduleSortGroupField(s.FieldId, s.SortOrder)).ToList();
 
     internal static void Write(Utf8JsonWriter writer, State s)
     {
@@ -1138,12 +1052,6 @@ public class ColorFillSchemeEntry
 
     public void SetStringValue(string value) { CheckStorage(StorageType.String); Value = value; if (Caption.Length == 0) Caption = value; }
     public string GetStringValue() => Value as string ?? "";
-    public void SetIntegerValue(int value) { CheckStorage(StorageType.Integer); Value = value; }
-    public int GetIntegerValue() => Value is int i ? i : 0;
-    public void SetDoubleValue(double value) { CheckStorage(StorageType.Double); Value = value; }
-    public double GetDoubleValue() => Value is double d ? d : 0;
-    public void SetElementIdValue(ElementId value) { CheckStorage(StorageType.ElementId); Value = value; }
-    public ElementId GetElementIdValue() => Value as ElementId ?? ElementId.InvalidElementId;
 
     void CheckStorage(StorageType storage)
     {
@@ -1170,8 +1078,6 @@ public class ColorFillScheme : Element
 
     public new ElementId CategoryId { get => _categoryId; internal set => _categoryId = value; }
     public ElementId AreaSchemeId => _areaScheme;
-    public bool IsByRange => false;
-    public StorageType StorageType => _entries.FirstOrDefault()?.StorageType ?? StorageType.String;
 
     public string Title
     {
@@ -1210,8 +1116,6 @@ public class ColorFillScheme : Element
         Document.Changed(Id);
     }
 
-    public bool CanUpdateEntry(ColorFillSchemeEntry entry) => _entries.Any(e => e.SameValue(entry));
-
     public void AddEntry(ColorFillSchemeEntry entry)
     {
         if (_entries.Any(e => e.SameValue(entry))) throw new Exceptions.ArgumentException("An entry with this value already exists.");
@@ -1229,14 +1133,8 @@ public class ColorFillScheme : Element
         Document.Changed(Id);
     }
 
-    public void RemoveEntry(ColorFillSchemeEntry entry)
-    {
-        Document.CheckModifiable();
-        _entries.RemoveAll(e => e.SameValue(entry));
-        Document.Changed(Id);
-    }
-
     internal override bool VisibleIn(View view) => false;
+    internal override bool DependsOn(ElementId id) => base.DependsOn(id) || _areaScheme == id;
 
     internal override void WriteJson(Utf8JsonWriter writer)
     {
