@@ -44,7 +44,7 @@ var context = new RevitCommandContext(uiApplication, logger, language);
 var title = command.DisplayName.Get(language);
 Console.WriteLine($"{title} ({command.Id}) on {document.Title}, active view: {document.ActiveView?.Name ?? "-"}");
 
-var refusal = Refusal(command, context);
+var refusal = CommandAvailabilityCheck.Refusal(command, context);
 if (refusal != null)
     return Stop(3, "Refused: " + refusal.Get(language));
 
@@ -103,26 +103,6 @@ if (outputPath != null)
 return result.Success ? 0 : 1;
 
 static int Stop(int code, string message) { Console.Error.WriteLine(message); return code; }
-
-// 006 CommandRunner.Refusal without its licence line: the host runs behind the licence gate.
-static LocalizedText? Refusal(IGalveTecCommand command, IRevitCommandContext context)
-{
-    var availability = command.Availability;
-    var document = context.Document;
-    if (!availability.RequiresActiveDocument)
-        return null;
-    if (document == null)
-        return new LocalizedText("Önce bir proje açın.", "Open a project first.");
-    if (availability.ModifiesDocument && (document.IsFamilyDocument || document.IsReadOnly))
-        return new LocalizedText("Bu komut yalnızca düzenlenebilir bir proje dosyasında çalışır.",
-            "This command only runs in an editable project file.");
-    if (availability.RequiresSelection && context.UiDocument?.Selection.GetElementIds().Count == 0)
-        return new LocalizedText("Önce öğe seçin.", "Select elements first.");
-    var viewType = document.ActiveView?.ViewType;
-    return availability.AllowedViews == ViewKind.Any || viewType is { } type && ViewKindMapper.Map(type) == availability.AllowedViews
-        ? null
-        : new LocalizedText("Bu komut etkin görünümde çalışmaz.", "This command does not run in the active view.");
-}
 
 // The settings store reads <store dir>/<command id>.json; the given file is put there under that name.
 static object LoadSettings(IGalveTecCommand command, string path)

@@ -66,29 +66,10 @@ internal sealed class CommandRunner : ICommandRunner
     /// The reason the command may not run now, or null. A missing licence service counts as
     /// inactive.
     /// </summary>
-    internal static LocalizedText? Refusal(IGalveTecCommand command, IRevitCommandContext context)
-    {
-        if (LicenseGate.RequiresLicense(command.Id) && GalveTecRuntime.License is not { IsActive: true })
-            return new LocalizedText("Bu komut lisans ister.", "This command requires a license.");
-
-        var availability = command.Availability;
-        var document = context.Document;
-        if (!availability.RequiresActiveDocument)
-            return null;
-        if (document == null)
-            return new LocalizedText("Önce bir proje açın.", "Open a project first.");
-        if (availability.ModifiesDocument && (document.IsFamilyDocument || document.IsReadOnly))
-            return new LocalizedText("Bu komut yalnızca düzenlenebilir bir proje dosyasında çalışır.",
-                "This command only runs in an editable project file.");
-        if (availability.RequiresSelection && context.UiDocument?.Selection.GetElementIds().Count == 0)
-            return new LocalizedText("Önce öğe seçin.", "Select elements first.");
-        return Allowed(availability.AllowedViews, document.ActiveView?.ViewType)
-            ? null
-            : new LocalizedText("Bu komut etkin görünümde çalışmaz.", "This command does not run in the active view.");
-    }
-
-    private static bool Allowed(ViewKind allowed, Autodesk.Revit.DB.ViewType? viewType) =>
-        allowed == ViewKind.Any || viewType is { } type && ViewKindMapper.Map(type) == allowed;
+    private static LocalizedText? Refusal(IGalveTecCommand command, IRevitCommandContext context) =>
+        LicenseGate.RequiresLicense(command.Id) && GalveTecRuntime.License is not { IsActive: true }
+            ? new LocalizedText("Bu komut lisans ister.", "This command requires a license.")
+            : CommandAvailabilityCheck.Refusal(command, context);
 
     private static bool Edit(IGalveTecCommand command, object settings, AppLanguage language, nint owner)
     {
