@@ -85,6 +85,14 @@ public sealed class CommandHarness
         return new CommandRun(settings, preview, result);
     }
 
+    /// <summary>What each dimension in the document measures (mm, by id): one value, or its segments.</summary>
+    public List<string> DimensionValuesMm() => new FilteredElementCollector(Document)
+        .OfClass(typeof(Dimension)).Cast<Dimension>().OrderBy(d => d.Id.Value)
+        .Select(d => d.Segments.Size == 0 ? Mm(d.Value) : string.Join(" ", d.Segments.Cast<DimensionSegment>().Select(s => Mm(s.Value))))
+        .ToList();
+
+    private static string Mm(double? feet) => feet is { } f ? Math.Round(UnitConversion.FeetToMm(f)).ToString() : "?";
+
     /// <summary>Saves the model and opens it again, as the next Revit session would see it.</summary>
     public Document Reload()
     {

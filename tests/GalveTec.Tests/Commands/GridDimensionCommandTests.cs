@@ -1,20 +1,11 @@
 using Autodesk.Revit.DB;
 using GalveTec.Core.GridDimensioning;
 using GalveTec.Revit.Adapter.Commands;
-using GalveTec.Revit.Adapter.Services;
 
 namespace GalveTec.Tests.Commands;
 
 public sealed class GridDimensionCommandTests
 {
-    // What each dimension in the document measures (mm, by id): one value, or its segments.
-    private static List<string> Dimensions(CommandHarness revit) => new FilteredElementCollector(revit.Document)
-        .OfClass(typeof(Dimension)).Cast<Dimension>().OrderBy(d => d.Id.Value)
-        .Select(d => d.Segments.Size == 0 ? Mm(d.Value) : string.Join(" ", d.Segments.Cast<DimensionSegment>().Select(s => Mm(s.Value))))
-        .ToList();
-
-    private static string Mm(double? feet) => feet is { } f ? Math.Round(UnitConversion.FeetToMm(f)).ToString() : "?";
-
     [Fact]
     public void PlacesGridChainOverallAndOpeningRows_ReplacingTheEarlierTaggedDimension()
     {
@@ -36,7 +27,7 @@ public sealed class GridDimensionCommandTests
         Assert.Null(run.Result.Errors);
         // The earlier ground-floor dimension (legacy id) is gone; the upper floor's stays. The opening row runs
         // from the outer face of the left wall over the door's jambs to the outer face of the right wall.
-        Assert.Equal(["12192", "6096 6096", "12192", "2698 900 8794"], Dimensions(revit));
+        Assert.Equal(["12192", "6096 6096", "12192", "2698 900 8794"], revit.DimensionValuesMm());
         Assert.Null(revit.Document.GetElement(new ElementId(901L)));
         Assert.All(new FilteredElementCollector(revit.Document, new ElementId(2001L)).OfClass(typeof(Dimension)),
             d => Assert.Equal(330L, d.GetTypeId().Value));
@@ -56,7 +47,7 @@ public sealed class GridDimensionCommandTests
             run.Result.Message.En);
         Assert.Equal("Vertical grids — bottom: no suitable walls/openings for the opening row, skipped.", run.Result.Errors![0]);
         Assert.Equal(4, run.Result.Errors.Count);
-        Assert.Equal(["12192", "12192"], Dimensions(revit));
+        Assert.Equal(["12192", "12192"], revit.DimensionValuesMm());
     }
 
     [Fact]

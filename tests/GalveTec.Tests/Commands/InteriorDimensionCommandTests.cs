@@ -1,20 +1,11 @@
 using Autodesk.Revit.DB;
 using GalveTec.Core.InteriorDimensioning;
 using GalveTec.Revit.Adapter.Commands;
-using GalveTec.Revit.Adapter.Services;
 
 namespace GalveTec.Tests.Commands;
 
 public sealed class InteriorDimensionCommandTests
 {
-    // What each dimension in the document measures (mm, by id): one value, or its segments.
-    private static List<string> Dimensions(CommandHarness revit) => new FilteredElementCollector(revit.Document)
-        .OfClass(typeof(Dimension)).Cast<Dimension>().OrderBy(d => d.Id.Value)
-        .Select(d => d.Segments.Size == 0 ? Mm(d.Value) : string.Join(" ", d.Segments.Cast<DimensionSegment>().Select(s => Mm(s.Value))))
-        .ToList();
-
-    private static string Mm(double? feet) => feet is { } f ? Math.Round(UnitConversion.FeetToMm(f)).ToString() : "?";
-
     [Fact]
     public void DimensionsRoomWidthsDepthsAndDoorDetails_ReplacingTheEarlierTaggedDimension()
     {
@@ -33,7 +24,7 @@ public sealed class InteriorDimensionCommandTests
         Assert.Equal("7 interior dimensions created, 1 old ones replaced, 1 issues.", run.Result.Message.En);
         Assert.Equal("1: width = 590", run.Result.ChangedItems![0]);
         Assert.Null(revit.Document.GetElement(new ElementId(950L)));
-        Assert.Equal(["5896", "2498 900 2498", "8944", "4022 900 4022", "5896", "8944", "4022 900 4022"], Dimensions(revit));
+        Assert.Equal(["5896", "2498 900 2498", "8944", "4022 900 4022", "5896", "8944", "4022 900 4022"], revit.DimensionValuesMm());
     }
 
     [Fact]
@@ -48,7 +39,7 @@ public sealed class InteriorDimensionCommandTests
         Assert.Equal(["No rooms to dimension."], run.Preview.Warnings!);
         Assert.False(run.Result.Success);
         Assert.Equal("No rooms to dimension.", run.Result.Message.En);
-        Assert.Single(Dimensions(revit));
+        Assert.Single(revit.DimensionValuesMm());
     }
 
     [Fact]
