@@ -114,7 +114,7 @@ public sealed class PermitChecklistWindow : Window
             Binding = new Binding(nameof(PermitRow.IssueDate)) { StringFormat = "d", TargetNullValue = "", ConverterCulture = Culture },
             Width = new DataGridLength(0.9, DataGridLengthUnitType.Star)
         });
-        _grid.Columns.Add(Text(T("Adet", "Copies"), nameof(PermitRow.Copies), 0.5, readOnly: false));
+        _grid.Columns.Add(Text(T("Adet", "Copies"), nameof(PermitRow.Copies), 0.5, readOnly: true));
         _grid.Columns.Add(Text(T("Not", "Note"), nameof(PermitRow.Note), 1.4, readOnly: false));
         _grid.Columns.Add(Text(T("Dosya", "File"), nameof(PermitRow.FileLabel), 1.0, readOnly: true));
         _grid.Columns.Add(Text(T("Değerlendirme", "Assessment"), nameof(PermitRow.StateText), 1.6, readOnly: true));

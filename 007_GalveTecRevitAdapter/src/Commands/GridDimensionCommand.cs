@@ -400,8 +400,8 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
 
         // Only the building-envelope total mode bounds the plan by the building outline.
         var buildingBounds = settings.TotalReference == TotalReferenceKind.Building;
-        // _building is dereferenced only in the building-envelope mode.
-        return GridDimensionPlanner.Plan(inputs, settings, buildingBounds ? _building!.Bounds : null);
+        // A view without walls, floors or columns has no building geometry; the plan then falls back to the grid extents.
+        return GridDimensionPlanner.Plan(inputs, settings, buildingBounds ? _building?.Bounds : null);
     }
 
     private static DimensionType? ResolveDimensionType(Document document, string? name)

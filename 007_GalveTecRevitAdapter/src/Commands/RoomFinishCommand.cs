@@ -315,8 +315,8 @@ namespace GalveTec.Revit.Adapter.Commands
         /// </summary>
         private static BuiltInParameter FloorParameterOf(RoomFinishSettings settings) =>
             settings.FloorTarget != FloorFinishTarget.FloorFinish
-                ? (BuiltInParameter)(-1006903)
-                : (BuiltInParameter)(-1006906);
+                ? (BuiltInParameter)(-1006906)
+                : (BuiltInParameter)(-1006903);
 
         /// <summary>
         /// A missing parameter and an unset value both read as an empty string, so the planner

@@ -46,7 +46,10 @@ namespace GalveTec.Revit.Adapter.Services
             BuiltInCategory.OST_CLines,
             BuiltInCategory.OST_ReferenceLines,
             BuiltInCategory.OST_ReferenceViewer,
-            BuiltInCategory.OST_Areas
+            BuiltInCategory.OST_Areas,
+            BuiltInCategory.OST_TextNotes,
+            BuiltInCategory.OST_Lines,
+            BuiltInCategory.OST_AreaSchemeLines
         };
 
         private static readonly CalculationViewPurpose[] Purposes =

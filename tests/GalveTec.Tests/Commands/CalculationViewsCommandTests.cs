@@ -25,6 +25,9 @@ public sealed class CalculationViewsCommandTests
         Assert.Equal(50, emsal.Scale);
         Assert.False(emsal.GetCategoryHidden(new ElementId(BuiltInCategory.OST_Rooms)));
         Assert.True(emsal.GetCategoryHidden(new ElementId(BuiltInCategory.OST_Doors)));
+        // The calculation notes and the area boundaries (Lines, with their Area Boundary subcategory) always stay.
+        Assert.All([BuiltInCategory.OST_TextNotes, BuiltInCategory.OST_Lines, BuiltInCategory.OST_AreaSchemeLines],
+            c => Assert.False(emsal.GetCategoryHidden(new ElementId(c))));
         Assert.Equal(950, emsal.GetColorFillSchemeId(new ElementId(BuiltInCategory.OST_Areas)).Value);
         Assert.Equal("WF_%30", CalculationAreas.FindTemplate(revit.Document, CalculationViewPurpose.ThirtyPercent)!.Name);
         Assert.Equal("WF_Bağımsız Bölüm", CalculationAreas.FindTemplate(revit.Document, CalculationViewPurpose.Units)!.Name);

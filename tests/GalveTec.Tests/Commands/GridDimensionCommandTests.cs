@@ -51,6 +51,27 @@ public sealed class GridDimensionCommandTests
     }
 
     [Fact]
+    public void TotalToTheBuilding_OnAPlanWithoutBuildingGeometry_SkipsTheOverallInsteadOfThrowing()
+    {
+        var revit = CommandHarness.Open("GridDimension");
+        revit.UiApplication.ActiveUIDocument!.ActiveView = revit.Get<View>(2002);
+
+        var run = revit.Run<GridDimensionSettings>(new GridDimensionCommand(), s =>
+        {
+            s.TotalReference = TotalReferenceKind.Building;
+            s.IncludeDetail = false;
+            s.ReplaceExisting = false;
+            s.Group = DimensionGroupFilter.Vertical;
+            s.Side = DimensionSide.LowSide;
+        });
+
+        Assert.True(run.Result.Success, run.Result.Message.En);
+        Assert.Equal("1 dimensions created, 1 issues.", run.Result.Message.En);
+        Assert.Equal(["Vertical grids — bottom: no references at the building extremes including balconies; overall skipped."],
+            run.Result.Errors!);
+    }
+
+    [Fact]
     public void WithoutADocument_PrepareSettingsLeavesTheTypeList()
     {
         var revit = CommandHarness.Open(null);

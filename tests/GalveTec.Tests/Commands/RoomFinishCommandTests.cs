@@ -8,9 +8,9 @@ namespace GalveTec.Tests.Commands;
 
 public sealed class RoomFinishCommandTests
 {
-    // The default floor target writes the room's base-finish parameter (-1006906), as the command maps it.
+    // The default floor target writes the room's floor-finish parameter (-1006903).
     private static string Finishes(Element room) => string.Join("|", new[]
-        { BuiltInParameter.ROOM_FINISH_BASE, BuiltInParameter.ROOM_FINISH_WALL, BuiltInParameter.ROOM_FINISH_CEILING }
+        { BuiltInParameter.ROOM_FINISH_FLOOR, BuiltInParameter.ROOM_FINISH_WALL, BuiltInParameter.ROOM_FINISH_CEILING }
         .Select(p => room.get_Parameter(p)?.AsString() ?? ""));
 
     [Fact]
