@@ -30,7 +30,8 @@ var command = commands.FirstOrDefault(c => c.Id == commandId);
 if (command == null)
     return Stop(2, $"Unknown command id: {commandId}. Known ids: {string.Join(", ", commands.Select(c => c.Id).Order())}");
 
-var application = new Application();
+// Revit's own family templates: the stand-ins that stubs/Revit copies beside this program.
+var application = new Application { FamilyTemplatePath = Path.Combine(AppContext.BaseDirectory, "FamilyTemplates") };
 Document document;
 try { document = application.OpenDocumentFile(modelPath); }
 catch (Exception ex) { return Stop(2, "The model could not be opened: " + ex.Message); }

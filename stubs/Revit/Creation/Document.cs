@@ -7,6 +7,8 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using DbDocument = Autodesk.Revit.DB.Document;
 
+using System.Text.Json;
+
 namespace Autodesk.Revit.Creation
 {
     public class ItemFactoryBase
@@ -116,6 +118,7 @@ namespace Autodesk.Revit.DB
                     NameValue = name,
                     Extent = points.Count == 0 ? null
                         : new BoundingBoxUV(points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X), points.Max(p => p.Y)),
+                    Content = JsonDocument.Parse(File.ReadAllBytes(filename)).RootElement.Clone(),
                 });
                 var symbol = new FamilySymbol(this) { NameValue = name, FamilyId = family.Id, CategoryId = source.FamilyCategoryId };
                 symbol.Deactivate();

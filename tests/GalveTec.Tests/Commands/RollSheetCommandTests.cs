@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Autodesk.Revit.DB;
 using GalveTec.Revit.Adapter.Commands;
 using GalveTec.Revit.Adapter.Services;
@@ -9,7 +10,8 @@ public sealed class RollSheetCommandTests
     private static CommandHarness Open(string model = "RollSheet")
     {
         var revit = CommandHarness.Open(model);
-        revit.Application.FamilyTemplatePath = Path.Combine(AppContext.BaseDirectory, "Models", "FamilyTemplates");
+        // Revit's own family templates: the stand-ins in stubs/Revit/FamilyTemplates, copied beside the stand-in.
+        revit.Application.FamilyTemplatePath = Path.Combine(AppContext.BaseDirectory, "FamilyTemplates");
         return revit;
     }
 
@@ -29,6 +31,15 @@ public sealed class RollSheetCommandTests
         Assert.Equal(sheet.Id, revit.Document.ActiveView!.Id);
         Assert.Equal([501L, 502L], sheet.GetAllViewports().Select(id => ((Viewport)revit.Document.GetElement(id)!).ViewId.Value).Order());
         Assert.StartsWith(RollViewCatalog.RollFamilyPrefix, Assert.Single(new FilteredElementCollector(revit.Document).OfClass(typeof(Family))).Name);
+        // The shipped cover and title-block templates are filled: the saved model's roll family holds the texts.
+        Assert.DoesNotContain(run.Preview.Warnings!, w => w.StartsWith("Template problem"));
+        revit.Document.Save();
+        using var saved = JsonDocument.Parse(File.ReadAllText(revit.Document.PathName));
+        var texts = saved.RootElement.GetProperty("elements").EnumerateArray().Single(e => e.GetProperty("class").GetString() == "Family")
+            .GetProperty("content").GetProperty("elements").EnumerateArray()
+            .Where(e => e.GetProperty("class").GetString() == "TextNote").Select(e => e.GetProperty("text").GetString()).ToList();
+        Assert.Equal(2, texts.Count(t => t == "Bahçe Evleri"));   // the cover's and the page's
+        Assert.Contains("M-01", texts);
     }
 
     [Fact]

@@ -12,11 +12,7 @@ public sealed class RollSheetUpdateCommandTests
     public void RebuildsTheTitleBlockFamilyOfTheStoredRoll_KeepingTheSheetAndItsViewports()
     {
         var revit = CommandHarness.Open("RollSheetUpdate");
-        var templates = Path.Combine(revit.Folder, "Family Templates");
-        Directory.CreateDirectory(Path.Combine(templates, "Titleblocks"));
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "Models", "RollSheetUpdateTemplate.json"),
-            Path.Combine(templates, "Titleblocks", "New Size metric.rft"));
-        revit.Application.FamilyTemplatePath = templates;
+        revit.Application.FamilyTemplatePath = Path.Combine(AppContext.BaseDirectory, "FamilyTemplates");
 
         var run = revit.Run(new RollSheetUpdateCommand());
 

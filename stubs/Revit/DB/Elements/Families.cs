@@ -10,8 +10,9 @@
 // family's reference planes ("{type}:PLANE"): left/right at -/+ half the width along the hand direction, front/back
 // at the host's faces, bottom/top at sill and head.
 // JSON: FamilySymbol "family", "active", "width", "depth"; FamilyInstance "point", "rotation", "host", "facingFlipped",
-// "handFlipped", "topLevel", "baseOffset", "topOffset", "height"; Family "extent" [minX, minY, maxX, maxY] (a Family's
-// "category" is ignored: its Category is null, as in Revit).
+// "handFlipped", "topLevel", "baseOffset", "topOffset", "height"; Family "extent" [minX, minY, maxX, maxY] and "content"
+// (the loaded family file, kept in the project as Revit keeps a loaded family; a Family's "category" is ignored: its
+// Category is null, as in Revit).
 using System.Text.Json;
 
 namespace Autodesk.Revit.DB;
@@ -36,11 +37,19 @@ public class Family : Element
     // Extent of the family's drawing (title blocks), in family coordinates.
     internal BoundingBoxUV? Extent { get => _extent; set => _extent = value; }
 
+    // The loaded family file (a model file), saved with the project.
+    internal JsonElement? Content { get; set; }
+
     internal override bool VisibleIn(View view) => false;
 
     internal override void WriteJson(Utf8JsonWriter writer)
     {
         base.WriteJson(writer);
+        if (Content is { } content)
+        {
+            writer.WritePropertyName("content");
+            content.WriteTo(writer);
+        }
         if (_extent is null) return;
         writer.WriteStartArray("extent");
         foreach (var v in new[] { _extent.Min.U, _extent.Min.V, _extent.Max.U, _extent.Max.V }) writer.WriteNumberValue(v);
@@ -54,6 +63,7 @@ public class Family : Element
         CategoryId = ElementId.InvalidElementId;
         _extent = json.TryGetProperty("extent", out var e) && e.ValueKind == JsonValueKind.Array
             ? new BoundingBoxUV(e[0].GetDouble(), e[1].GetDouble(), e[2].GetDouble(), e[3].GetDouble()) : null;
+        Content = json.TryGetProperty("content", out var c) ? c.Clone() : null;
     }
 }
 
