@@ -1,9 +1,11 @@
 // Stand-in for Revit's own part (opening a model and clicking a command), not Revit: a console host over stubs/Revit.
 // It opens a model file through the Revit stand-in, creates the GalveTec command that an id names and runs it the
 // way 006's CommandRunner does, behind the licence gate (where tests begin: no licence key is made, the licence
-// service is not touched): availability (refused as the runner refuses), settings from a settings file (the settings
-// store's JSON) or their defaults, PrepareSettings, Preview (printed; no dialog, so nothing to confirm or edit),
-// Execute in one transaction when the command modifies the document, then the result and what changed in the model.
+// service is not touched): availability (refused as the runner refuses), settings from the add-in's settings store
+// (GalveTecRuntime.SettingsStore, where other commands read them) or, given a settings file (the store's JSON), from
+// that file, PrepareSettings, the file's settings saved into the store where the runner saves its editor's, Preview
+// (printed; no dialog, so nothing to confirm or edit), Execute in one transaction when the command modifies the
+// document, then the result and what changed in the model.
 // Usage: RevitHost <model file> <command id> [settings file] [output model file]
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
@@ -12,6 +14,7 @@ using GalveTec.Contracts.Commands;
 using GalveTec.Contracts.Localization;
 using GalveTec.Contracts.Services;
 using GalveTec.Core.Infrastructure;
+using GalveTec.Core.Interface;
 using GalveTec.Revit.Adapter.Framework;
 using GalveTec.Revit.Adapter.Services;
 
@@ -40,6 +43,8 @@ var modified = new HashSet<ElementId>();
 application.DocumentChanged += (_, e) => modified.UnionWith(e.GetModifiedElementIds());
 
 var logger = new ConsoleLogger();
+// The add-in's own store (GalveTecApplication), so settings carry over between runs and between commands.
+GalveTecRuntime.SettingsStore = new JsonSettingsStore(InterfaceSettings.DefaultDirectory, logger);
 var language = GalveTecRuntime.Language;
 var context = new RevitCommandContext(uiApplication, logger, language);
 var title = command.DisplayName.Get(language);
@@ -56,8 +61,11 @@ try
 {
     var settings = command.SettingsType == typeof(EmptySettings) ? EmptySettings.Instance
         : settingsPath != null ? LoadSettings(command, settingsPath)
-        : Activator.CreateInstance(command.SettingsType)!;
+        : GalveTecRuntime.SettingsStore.Load(command.SettingsType, command.Id);
     command.PrepareSettings(context, settings);
+    // The file stands in for the editor: saved as the runner saves after its editor or settings window.
+    if (settingsPath != null && settings is not EmptySettings && (command.EditorKey.Length == 0 || command.PersistsEditorSettings))
+        GalveTecRuntime.SettingsStore.Save(command.Id, settings);
 
     if (command.Preview(context, settings) is { } preview)
     {
