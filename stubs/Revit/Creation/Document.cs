@@ -7,8 +7,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using DbDocument = Autodesk.Revit.DB.Document;
 
-using System.Text.Json;
-
 namespace Autodesk.Revit.Creation
 {
     public class ItemFactoryBase
@@ -108,7 +106,8 @@ namespace Autodesk.Revit.DB
                 family = existing;
                 return false;
             }
-            var source = ModelFile.Open(Application, filename, family: true);
+            using var json = ModelFile.ReadFile(filename);
+            var source = ModelFile.Open(Application, filename, family: true, json.RootElement);
             try
             {
                 var points = source.AllElements.Select(e => e.get_BoundingBox(null)).OfType<BoundingBoxXYZ>()
@@ -118,7 +117,7 @@ namespace Autodesk.Revit.DB
                     NameValue = name,
                     Extent = points.Count == 0 ? null
                         : new BoundingBoxUV(points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X), points.Max(p => p.Y)),
-                    Content = JsonDocument.Parse(File.ReadAllBytes(filename)).RootElement.Clone(),
+                    Content = json.RootElement.Clone(),
                 });
                 var symbol = new FamilySymbol(this) { NameValue = name, FamilyId = family.Id, CategoryId = source.FamilyCategoryId };
                 symbol.Deactivate();

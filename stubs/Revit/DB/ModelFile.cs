@@ -44,30 +44,36 @@ public static class ModelFile
 
     internal static Document Open(ApplicationServices.Application application, string path, bool? family)
     {
+        using var json = ReadFile(path);
+        return Open(application, path, family, json.RootElement);
+    }
+
+    // The model file's JSON, for Open (LoadFamily also keeps it as the loaded family's content).
+    internal static JsonDocument ReadFile(string path)
+    {
         if (!File.Exists(path)) throw new Exceptions.FileArgumentNotFoundException($"The model file {path} does not exist.");
-        JsonDocument json;
-        try { json = JsonDocument.Parse(File.ReadAllBytes(path), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }); }
+        try { return JsonDocument.Parse(File.ReadAllBytes(path), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }); }
         catch (JsonException e) { throw new Exceptions.CorruptModelException($"The model file {path} is not valid JSON: {e.Message}", e); }
-        using (json)
+    }
+
+    internal static Document Open(ApplicationServices.Application application, string path, bool? family, JsonElement root)
+    {
+        var isFamily = family ?? (root.TryGetProperty("isFamilyDocument", out var f) && f.GetBoolean());
+        var document = new Document(application, isFamily)
         {
-            var root = json.RootElement;
-            var isFamily = family ?? (root.TryGetProperty("isFamilyDocument", out var f) && f.GetBoolean());
-            var document = new Document(application, isFamily)
-            {
-                PathName = Path.GetFullPath(path),
-                Title = Path.GetFileNameWithoutExtension(path),
-                // Unique ids of elements without one in the file stay the same from one opening to the next.
-                EpisodeGuid = new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(Path.GetFileName(path)))),
-            };
-            try { Read(document, root); }
-            catch (Exception e) when (e is not Exceptions.CorruptModelException)
-            {
-                application.OpenDocuments.Remove(document);
-                throw new Exceptions.CorruptModelException($"The model file {path} could not be read: {e.Message}", e);
-            }
-            document.IsModified = false;
-            return document;
+            PathName = Path.GetFullPath(path),
+            Title = Path.GetFileNameWithoutExtension(path),
+            // Unique ids of elements without one in the file stay the same from one opening to the next.
+            EpisodeGuid = new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(Path.GetFileName(path)))),
+        };
+        try { Read(document, root); }
+        catch (Exception e) when (e is not Exceptions.CorruptModelException)
+        {
+            application.OpenDocuments.Remove(document);
+            throw new Exceptions.CorruptModelException($"The model file {path} could not be read: {e.Message}", e);
         }
+        document.IsModified = false;
+        return document;
     }
 
     // Reads a model from its JSON text into a new document (tests may build models in code this way).
