@@ -109,7 +109,7 @@ public sealed class CalculationViewsWindow : Window
             scale.Items.Add(value.ToString());
         scale.SelectedItem = style.Scale.ToString();
         // Aşağı listede seçilen düz metin olarak gelir; yazılarken de düz metin.
-        scale.LostFocus += (_, _) => { if (int.TryParse(scale.Text, out int typed) && typed > 0) style.Scale = typed; };
+        scale.AddHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler((_, _) => { if (int.TryParse(scale.Text, out int typed) && typed > 0) style.Scale = typed; }));
         // Items are added as strings, so SelectedItem is a string here; unlike the typed path,
         // this accepts any parsed value, including zero or negatives, if the list holds them.
         scale.SelectionChanged += (_, _) =>
