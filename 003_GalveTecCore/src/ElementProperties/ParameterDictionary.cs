@@ -86,7 +86,7 @@ public sealed class ParameterDictionary
     /// </summary>
     public bool Knows(string? builtInName, string? original)
         => (builtInName is not null && _parameters.ContainsKey(builtInName))
-            || _texts.ContainsKey(Normalize(original));
+            || (original is not null && _texts.ContainsKey(Normalize(original)));
 
     /// <summary>Grup id'sinin sonundaki sürüm ekini atar: "...-6.2.0" → "...".</summary>
     public static string NormalizeGroupId(string id) => VersionSuffix.Replace(id.Trim(), "");
