@@ -79,7 +79,7 @@ public static class AreaText
         else if (lastDot >= 0)
         {
             // "12.500" is read as 12500, so a decimal written with exactly three places is taken
-            // as thousands.
+            // as thousands unless its integer part starts with 0 ("0.125" stays 0.125).
             normalized = IsGrouping(cleaned, '.') ? cleaned.Replace(".", "") : cleaned;
         }
         else
@@ -95,7 +95,7 @@ public static class AreaText
     }
 
     /// <summary>
-    /// Ayraç birden çok kez geçiyorsa ya da tek ayracın ardından tam 3 hane geliyorsa binlik ayracıdır.
+    /// Ayraç birden çok kez geçiyorsa ya da tek ayracın ardından tam 3 hane gelip tam sayı kısmı 0 ile başlamıyorsa binlik ayracıdır.
     /// </summary>
     private static bool IsGrouping(string cleaned, char separator)
     {
@@ -104,6 +104,8 @@ public static class AreaText
         // Two occurrences of the same separator mark it as grouping. Example: "1.234.567" gives
         // 1234567.
         if (first != cleaned.LastIndexOf(separator)) return true;
+        // A leading zero before the only separator marks a decimal. Example: "0.125" gives 0.125.
+        if (cleaned.Substring(0, first).TrimStart('-').StartsWith('0')) return false;
         return cleaned.Length - first - 1 == 3;
     }
 }

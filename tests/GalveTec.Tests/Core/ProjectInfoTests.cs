@@ -70,6 +70,7 @@ public sealed class ProjectInfoTests
     [InlineData(ContractKind.FlatForLand, "yarısı", "1/2", ContractProblem.ShareUnreadable)]
     [InlineData(ContractKind.FlatForLand, "1/2", "%40", ContractProblem.TotalNotWhole)]
     [InlineData(ContractKind.BuildAndSell, "", "", null)]
+    [InlineData(ContractKind.FlatForLand, "0,375", "0,625", null)]
     public void Contract_Problems(ContractKind kind, string owner, string contractor, ContractProblem? problem) =>
         Assert.Equal(problem is { } p ? [p] : [], ContractShareCalculator.Calculate(kind, owner, contractor).Problems);
 
