@@ -186,6 +186,7 @@ public static class QuantityEngine
                 && groupBy.Contains(QuantityGrouping.Material)
                 && materials.Count > 0)
             {
+                var anyMaterial = false;
                 foreach (var material in materials)
                 {
                     var perMaterial = recipe.Measure == QuantityMeasure.Volume
@@ -195,11 +196,12 @@ public static class QuantityEngine
                     // warning. The element raises "olcu-yok" only when it falls through to the
                     // path below.
                     if (perMaterial <= 0) continue;
+                    anyMaterial = true;
 
                     var labelsByMaterial = groupBy.Select(g => ElementGroupValue(element, material.Name, g)).ToList();
                     Accumulate(buckets, labelsByMaterial, LevelIndex(model, element.LevelName), perMaterial, element.Key);
                 }
-                continue;
+                if (anyMaterial) continue;
             }
 
             var quantity = ElementQuantity(element, recipe, materials);
@@ -237,8 +239,8 @@ public static class QuantityEngine
         QuantityMeasure.Length => element.LengthMm is > 0 ? element.LengthMm / 1000d : null,
 
         // Malzemeden okunduysa onu; okunamadıysa elemanın kendi değeri.
-        QuantityMeasure.Volume => materials.Count > 0 ? materials.Sum(m => m.VolumeM3) : element.VolumeM3,
-        QuantityMeasure.Area => materials.Count > 0 ? materials.Sum(m => m.AreaM2) : element.AreaM2,
+        QuantityMeasure.Volume => materials.Sum(m => m.VolumeM3) is > 0 and var materialVolume ? materialVolume : element.VolumeM3,
+        QuantityMeasure.Area => materials.Sum(m => m.AreaM2) is > 0 and var materialArea ? materialArea : element.AreaM2,
         _ => null,
     };
 
