@@ -17,7 +17,7 @@ public static class SvgOutline
     /// as 1.5 and .5, as in compact path data.
     /// </summary>
     private static readonly Regex NumberPattern = new(@"-?(?:\d+\.?\d*|\.\d+)(?:[eE][-+]?\d+)?", RegexOptions.Compiled);
-    private static readonly Regex TagPattern = new(@"<(path|line|polyline|polygon|rect|circle|ellipse|g|/g)\b([^>]*)>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex TagPattern = new(@"<(path|line|polyline|polygon|rect|circle|ellipse|g|/g|defs|/defs|marker|/marker|clipPath|/clipPath)\b([^>]*)>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     /// <summary>
     /// Only double-quoted values are read; a repeated attribute keeps its last value.
     /// </summary>
@@ -34,10 +34,14 @@ public static class SvgOutline
         var outlines = new List<SvgPolyline>();
         var stack = new Stack<Matrix>();
         stack.Push(Matrix.Identity);
+        int hidden = 0;
 
         foreach (Match m in TagPattern.Matches(svg))
         {
             string tag = m.Groups[1].Value.ToLowerInvariant();
+            bool selfClosing = m.Groups[2].Value.TrimEnd().EndsWith('/');
+            if (tag is "defs" or "marker" or "clippath") { if (!selfClosing) hidden++; continue; }
+            if (tag is "/defs" or "/marker" or "/clippath") { if (hidden > 0) hidden--; continue; }
             if (tag == "/g")
             {
                 // The identity at the bottom is never popped, so a stray closing tag cannot empty
@@ -52,7 +56,8 @@ public static class SvgOutline
             // (12,0).
             if (attrs.TryGetValue("transform", out var transform)) current = current.Times(ParseTransform(transform));
 
-            if (tag == "g") { stack.Push(current); continue; }
+            if (tag == "g") { if (!selfClosing) stack.Push(current); continue; }
+            if (hidden > 0) continue;
 
             foreach (var raw in ShapeToPolylines(tag, attrs))
             {
