@@ -115,9 +115,10 @@ namespace System
                 Path.GetFullPath(p).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             var baseUri = new Uri(Folder(relativeTo));
             var pathUri = new Uri(Path.GetFullPath(path));
-            // Paths on different schemes cannot be made relative, so the input is returned
+            // Paths on different schemes or roots cannot be made relative, so the input is returned
             // unchanged.
-            if (!string.Equals(baseUri.Scheme, pathUri.Scheme, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(baseUri.Scheme, pathUri.Scheme, StringComparison.OrdinalIgnoreCase) ||
+                baseUri.MakeRelativeUri(pathUri).IsAbsoluteUri)
             {
                 return path;
             }
