@@ -98,7 +98,11 @@ public sealed class Uretici
                 if (d + pd + md > 0 && Imza.Temizle(dosya))
                     temizlenen++;
             }
-            catch (KaynakHatasi) { }
+            catch (KaynakHatasi hata)
+            {
+                File.Copy(Path.Combine(this.KaynakKlasor, ad), dosya, true);
+                reddedilen.Add($"{ad}: {hata.Message}");
+            }
         }
 
         // Qt entries are added to the same counters, so the result totals cover both DLL resources
