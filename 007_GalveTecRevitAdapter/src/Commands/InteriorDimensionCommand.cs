@@ -71,12 +71,12 @@ public sealed class InteriorDimensionCommand : GalveTecExternalCommand
         var interiorSettings = (InteriorDimensionSettings)settings;
         
         var options = new List<string>();
-        // Only linear and diameter dimension type names are offered, without duplicates and sorted
+        // Only linear dimension type names are offered, without duplicates and sorted
         // case-insensitively by the current culture.
         options.AddRange(new FilteredElementCollector(document)
             .OfClass(typeof(DimensionType))
             .Cast<DimensionType>()
-            .Where(dt => dt.StyleType == DimensionStyleType.Linear || dt.StyleType == DimensionStyleType.Diameter)
+            .Where(dt => dt.StyleType == DimensionStyleType.Linear)
             .Select(dt => dt.Name)
             .Where(n => !string.IsNullOrWhiteSpace(n))
             .Distinct()

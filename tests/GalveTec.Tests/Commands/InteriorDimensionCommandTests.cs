@@ -12,7 +12,7 @@ public sealed class InteriorDimensionCommandTests
         var revit = CommandHarness.Open("InteriorDimension");
 
         var run = revit.Run<InteriorDimensionSettings>(new InteriorDimensionCommand(), s =>
-            Assert.Equal(["Çap", "Doğrusal 2.5"], s.AvailableDimensionTypes));
+            Assert.Equal(["Doğrusal 2.5"], s.AvailableDimensionTypes));
 
         Assert.Equal(["1|width|590", "1|horizontal door/window detail|250 · 90 · 250  (Σ 590)", "1|depth|894",
                 "1|vertical door/window detail|402 · 90 · 402  (Σ 894)", "2|width|590", "2|depth|894",
