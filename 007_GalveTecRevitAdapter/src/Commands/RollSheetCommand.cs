@@ -190,6 +190,11 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
             if (extra.Count > 0)
                 document.Delete(extra);
 
+            // Every reused sheet is cleared before any viewport is placed, so a view can move from
+            // one roll sheet to another.
+            foreach (var reused in layout_sheets.Take(plan.Rolls.Count))
+                ClearSheet(document, reused);
+
             // index pairs each roll with its family path and family name, both built in plan.Rolls
             // order above.
             for (var index = 0; index < plan.Rolls.Count; index++)
