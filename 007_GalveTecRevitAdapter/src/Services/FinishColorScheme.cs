@@ -57,12 +57,8 @@ public static class FinishColorScheme
             if (!FinishColors.TryResolve(entry.Color, out var rgb))
                 warnings.Add(L($"'{entry.Material}' rengi '{entry.Color}' okunamadı; varsayılan gri kullanıldı.",
                     $"The colour '{entry.Color}' of '{entry.Material}' could not be read; default grey used."));
-            // A pattern this scheme already got on an earlier run is reused, so a rerun changes nothing.
             if (!patterns.TryGetValue(entry.Hatch, out var patternId))
-                patterns[entry.Hatch] = patternId = (FinishHatches.PatternFor(entry.Hatch) is { } hatch
-                    ? new FilteredElementCollector(document).OfClass(typeof(FillPatternElement)).FirstOrDefault(
-                        p => p.Name.StartsWith($"{hatch.Name} - {scheme.Id.Value} - ", StringComparison.Ordinal))?.Id
-                    : null) ?? PatternId(document, entry.Hatch, solid, scheme.Id);
+                patterns[entry.Hatch] = patternId = PatternId(document, entry.Hatch, solid, scheme.Id);
             foreach (var spelling in entry.Spellings)
                 if (Upsert(scheme, existing, spelling, new Color(rgb.R, rgb.G, rgb.B), patternId,
                         entry.Hatch != FinishHatch.None, warnings, L)) written++;
@@ -140,7 +136,7 @@ public static class FinishColorScheme
             return solid;
         }
         // Şemaya özgü benzersiz desen adı verilir.
-        var uniqueName = $"{pattern.Name} - {schemeId.Value} - {Guid.NewGuid():N}";
+        var uniqueName = $"{pattern.Name} - {schemeId.Value}";
         return MaterialWriter.EnsureHatch(document, pattern with { Name = uniqueName }).Id;
     }
 

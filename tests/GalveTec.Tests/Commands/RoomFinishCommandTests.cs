@@ -35,6 +35,12 @@ public sealed class RoomFinishCommandTests
         Assert.StartsWith(FinishColorScheme.SchemeName, scheme!.Name);
         Assert.Equal(61, revit.Get<RoomTag>(401).GetTypeId().Value);
         Assert.Equal(60, revit.Get<RoomTag>(402).GetTypeId().Value);
+
+        // A rerun reuses the scheme's hatch patterns instead of making new ones.
+        int Patterns() => new FilteredElementCollector(revit.Document).OfClass(typeof(FillPatternElement)).GetElementCount();
+        var patterns = Patterns();
+        revit.Run<RoomFinishSettings>(new RoomFinishCommand(), s => s.HatchMode = FinishHatchMode.Filled);
+        Assert.Equal(patterns, Patterns());
     }
 
     [Fact]
