@@ -127,10 +127,9 @@ public static class PropertySnapshotReader
         // The first element fixes which parameters appear and their order; the others only filter
         // and compare.
         var ordered = elements[0].GetOrderedParameters();
-        // Each later element's parameters keyed by ParameterKey; ToDictionary throws if one
-        // element has two parameters with the same key, e.g. two non-shared parameters of the same
-        // name.
-        var maps = elements.Skip(1).Select(e => e.Parameters.Cast<Parameter>().ToDictionary(ParameterKey, p => p)).ToList();
+        // Each later element's parameters keyed by ParameterKey; if one element has two parameters
+        // with the same key, e.g. two non-shared parameters of the same name, the first is kept.
+        var maps = elements.Skip(1).Select(e => e.Parameters.Cast<Parameter>().GroupBy(ParameterKey).ToDictionary(g => g.Key, g => g.First())).ToList();
         var groups = new List<(string Key, string Title, List<PropertyRow> Rows)>();
         foreach (var parameter in ordered)
         {
