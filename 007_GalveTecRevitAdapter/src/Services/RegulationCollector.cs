@@ -262,8 +262,9 @@ public static class RegulationCollector
             var outer = loops
                 .Select(loop => (loop, points: Tessellate(loop)))
                 .Where(loop => loop.points.Count >= 3)
-                .MaxBy(loop => Math.Abs(SignedArea(loop.points)));
-            // If no loop has 3 or more points, the default tuple from MaxBy has a null loop, and
+                .OrderByDescending(loop => Math.Abs(SignedArea(loop.points)))
+                .FirstOrDefault();
+            // If no loop has 3 or more points, the default tuple from FirstOrDefault has a null loop, and
             // an empty edge list is returned.
             if (outer.loop == null) return [];
 
