@@ -28,7 +28,10 @@ public static class TransactionRunner
         {
             var result = body();
             if (result.Success)
-                transaction.Commit();
+            {
+                if (transaction.Commit() != TransactionStatus.Committed)
+                    throw new InvalidOperationException($"Transaction '{name}' did not commit.");
+            }
             else
                 transaction.RollBack();
             return result;

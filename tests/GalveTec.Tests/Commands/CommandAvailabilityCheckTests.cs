@@ -1,6 +1,9 @@
 using Autodesk.Revit.DB;
 using GalveTec.Revit.Adapter.Commands;
+using GalveTec.Contracts.Commands;
+using GalveTec.Contracts.Localization;
 using GalveTec.Revit.Adapter.Framework;
+using GalveTec.Revit.Adapter.Services;
 
 namespace GalveTec.Tests.Commands;
 
@@ -31,5 +34,19 @@ public class CommandAvailabilityCheckTests
         Assert.Equal("This command only runs in an editable project file.",
             CommandAvailabilityCheck.Refusal(new OpeningMarkCommand(), readOnly.Context)?.En);
         Assert.Null(CommandAvailabilityCheck.Refusal(new MaterialsCommand(), readOnly.Context));
+    }
+
+    [Fact]
+    public void AnEditThatRevitRollsBackAtCommit_IsNotReportedAsDone()
+    {
+        var revit = CommandHarness.Open("RoomFinish");
+        var overlap = new FailureDefinitionId(Guid.NewGuid());
+        FailureDefinition.CreateFailureDefinition(overlap, FailureSeverity.Error, "Elements overlap.");
+
+        Assert.Throws<InvalidOperationException>(() => TransactionRunner.RunSingle(revit.Document, "Edit", () =>
+        {
+            revit.Document.PostFailure(new FailureMessage(overlap));
+            return ExecutionResult.Ok(new LocalizedText("Tamam.", "Done."));
+        }));
     }
 }
