@@ -36,9 +36,11 @@ public static class UnitSchedule
         var added = new Dictionary<ElementId, ScheduleField>();
         foreach (var column in Columns(document))
         {
-            var candidate = fieldable.FirstOrDefault(f => f.ParameterId == column.ParameterId);
-            // The lookup falls back to InvalidElementId, which matches no schedulable field, so
-            // any column whose shared parameter is not loaded is skipped as well.
+            var candidate = column.ParameterId == ElementId.InvalidElementId
+                ? null
+                : fieldable.FirstOrDefault(f => f.ParameterId == column.ParameterId);
+            // The lookup falls back to InvalidElementId, which can match the Count field, so any
+            // column whose shared parameter is not loaded is skipped before the search.
             if (candidate is not { } sf)
             {
                 continue; // a shared parameter can be absent; skip that column
@@ -127,7 +129,9 @@ public static class UnitSchedule
         };
         foreach (var m in mirrors)
         {
-            var candidate = fieldable.FirstOrDefault(f => f.ParameterId == m.ParamsId);
+            var candidate = m.ParamsId == ElementId.InvalidElementId
+                ? null
+                : fieldable.FirstOrDefault(f => f.ParameterId == m.ParamsId);
             if (candidate is not { } sf)
             {
                 continue;
