@@ -81,7 +81,9 @@ public sealed class WallCoreFaces
                 .Any(l => l.LayerCapFlag && l.Width > Tolerance),
             EndCapCondition.CapOtherSide => layers.Skip(lastCore + 1)
                 .Any(l => l.LayerCapFlag && l.Width > Tolerance),
-            EndCapCondition.NoEndCap or EndCapCondition.CapBothSides => false,
+            EndCapCondition.CapBothSides => layers.Take(firstCore).Concat(layers.Skip(lastCore + 1))
+                .Any(l => l.LayerCapFlag && l.Width > Tolerance),
+            EndCapCondition.NoEndCap => false,
             _ => true,
         };
         if (finishReturns)
