@@ -71,11 +71,13 @@ internal static class GalveTecNet48StringExtensions
         // Ordinal matches the native Replace exactly, so the faster built-in path is used.
         if (comparison == StringComparison.Ordinal)
             return text.Replace(oldValue, newValue);
+        if (oldValue?.Length == 0)
+            throw new ArgumentException("String cannot be of zero length.", nameof(oldValue));
         var builder = new StringBuilder(text.Length);
         var start = 0;
         int index;
         // Searching resumes after the replaced text, so a newValue that contains oldValue is never
-        // matched again. An empty oldValue matches at start every time and the loop never ends.
+        // matched again. An empty oldValue is rejected above, as the native Replace does.
         while ((index = text.IndexOf(oldValue, start, comparison)) >= 0)
         {
             builder.Append(text, start, index - start).Append(newValue);
