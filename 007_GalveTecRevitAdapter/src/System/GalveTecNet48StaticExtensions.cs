@@ -93,9 +93,10 @@ internal static class GalveTecNet48StaticExtensions
 
         var baseUri = new Uri(Folder(relativeTo));
         var fileUri = new Uri(global::System.IO.Path.GetFullPath(path));
-        // Paths on different schemes cannot be made relative, so the input path is returned
-        // unchanged.
-        if (!string.Equals(baseUri.Scheme, fileUri.Scheme, StringComparison.OrdinalIgnoreCase))
+        // Paths on different schemes or roots cannot be made relative, so the input path is
+        // returned unchanged.
+        if (!string.Equals(baseUri.Scheme, fileUri.Scheme, StringComparison.OrdinalIgnoreCase) ||
+            baseUri.MakeRelativeUri(fileUri).IsAbsoluteUri)
             return path;
 
         // MakeRelativeUri escapes spaces and similar characters and uses forward slashes; both are
