@@ -100,6 +100,10 @@ namespace System
             {
                 return text.Replace(oldValue, newValue);
             }
+            if (oldValue?.Length == 0)
+            {
+                throw new ArgumentException("String cannot be of zero length.", nameof(oldValue));
+            }
             var builder = new System.Text.StringBuilder(text.Length);
             var at = 0;
             int found;

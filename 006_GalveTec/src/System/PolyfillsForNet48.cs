@@ -124,10 +124,13 @@ namespace System
                 return text.Replace(oldValue, newValue);
             }
 
+            if (oldValue?.Length == 0)
+            {
+                throw new ArgumentException("String cannot be of zero length.", nameof(oldValue));
+            }
+
             var result = new System.Text.StringBuilder(text.Length);
             int start = 0, index;
-            // An empty oldValue makes IndexOf match at the same index every time, and this loop
-            // never ends.
             while ((index = text.IndexOf(oldValue, start, comparison)) >= 0)
             {
                 result.Append(text, start, index - start).Append(newValue);

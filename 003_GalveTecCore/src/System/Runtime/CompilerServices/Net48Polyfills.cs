@@ -95,6 +95,8 @@ namespace System
             // The ordinal case uses the built-in Replace. Other comparisons scan manually because
             // 4.8 has no comparison overload.
             if (comparison == StringComparison.Ordinal) return text.Replace(oldValue, newValue);
+            if (oldValue?.Length == 0)
+                throw new ArgumentException("String cannot be of zero length.", nameof(oldValue));
             var sb = new System.Text.StringBuilder(text.Length);
             var last = 0;
             int hit;
