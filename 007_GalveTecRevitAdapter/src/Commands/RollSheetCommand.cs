@@ -249,13 +249,15 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
             // were deleted or cleared count as unused; the families loaded in this run stay in
             // use.
             DeleteOrphanRollFamilies(document, context);
-            transaction.Commit();
+            // An error that Revit cannot resolve rolls the commit back without an exception.
+            if (transaction.Commit() != TransactionStatus.Committed)
+                throw new InvalidOperationException("Revit işlemi geri aldı.");
         }
         catch (Exception ex)
         {
             // The rollback also undoes the sheet deletions made at the start, which is why the
             // message can say no changes were made.
-            if (transaction.HasStarted())
+            if (transaction.HasStarted() && !transaction.HasEnded())
                 transaction.RollBack();
             context.LogError("Rulo pafta kurulamadı.", ex);
             return Contracts.Commands.ExecutionResult.Fail(new LocalizedText(

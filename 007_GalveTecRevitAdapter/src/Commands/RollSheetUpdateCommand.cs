@@ -87,11 +87,13 @@ public sealed class RollSheetUpdateCommand : GalveTecExternalCommand
             }
 
             RollSheetCommand.DeleteOrphanRollFamilies(document, context);
-            transaction.Commit();
+            // An error that Revit cannot resolve rolls the commit back without an exception.
+            if (transaction.Commit() != TransactionStatus.Committed)
+                throw new InvalidOperationException("Revit işlemi geri aldı.");
         }
         catch (Exception ex)
         {
-            if (transaction.HasStarted())
+            if (transaction.HasStarted() && !transaction.HasEnded())
                 transaction.RollBack();
             context.LogError("Rulo antetleri güncellenemedi.", ex);
             return ExecutionResult.Fail(new LocalizedText(
