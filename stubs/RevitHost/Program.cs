@@ -1,6 +1,6 @@
 // Stand-in for Revit's own part (opening a model and clicking a command), not Revit: a console host over stubs/Revit.
 // It opens a model file through the Revit stand-in, creates the GalveTec command that an id names and runs it the
-// way 006's CommandRunner does, behind the licence gate (where tests begin: no licence key is made, the licence
+// way the add-in's CommandRunner does, behind the licence gate (where tests begin: no licence key is made, the licence
 // service is not touched): availability (refused as the runner refuses), settings from the add-in's settings store
 // (GalveTecRuntime.SettingsStore, where other commands read them) or, given a settings file (the store's JSON), from
 // that file, PrepareSettings, the file's settings saved into the store where the runner saves its editor's, Preview
