@@ -16,18 +16,17 @@ public readonly record struct BuildingBounds2D(double MinX, double MinY, double 
 /// parallelen Linien (grob, Achsenzug, fein).
 /// </summary>
 /// <param name="Orientation">Vertikal (nummeriert) oder Horizontal (benannt).</param>
-/// <param name="Side">Hohe oder niedrige Koordinatenseite (§3.4).</param>
+/// <param name="Side">Hohe oder niedrige Koordinatenseite.</param>
 /// <param name="GridKeys">Die Schlüssel der Mitglieder, sortiert nach Lage der Mittelachse
 /// und danach nach Name.</param>
 /// <param name="DetailAxisMm">Lage der Feinlinie, <see langword="null"/> bei
 /// <see cref="GridDimensionSettings.IncludeDetail"/> = aus.</param>
-/// <param name="ChainLine">Lage der Achsenzuglinie (§6.6).</param>
+/// <param name="ChainLine">Lage der Achsenzuglinie.</param>
 /// <param name="TotalLine">Lage der Gesamtlinie; entfällt ohne Gebäudegrenzen bei höchstens
-/// zwei Achsen, wenn der Achsenzug bemaßt wird (§6.6).</param>
-/// <param name="IntervalsMm">Abstände zwischen aufeinanderfolgenden sortierten Mittelachsen
-/// (§3.6).</param>
+/// zwei Achsen, wenn der Achsenzug bemaßt wird.</param>
+/// <param name="IntervalsMm">Abstände zwischen aufeinanderfolgenden sortierten Mittelachsen.</param>
 /// <param name="TotalMm">Gesamtstrecke erste bis letzte Mittelachse, mit Gebäudegrenzen
-/// deren Ausdehnung (§6.6).</param>
+/// deren Ausdehnung.</param>
 public sealed record GridDimensionGroup(
 	GridOrientation Orientation,
 	DimensionSide Side,
@@ -65,7 +64,7 @@ public static class GridDimensionPlanner
 	/// <summary>
 	/// Plant Linien. Sätze mit weniger als zwei Achsen werden ohne Gebäudegrenzen übersprungen
 	/// und auf <see cref="GridDimensionPlan.SkippedGroups"/> ausgewiesen; entsteht kein Satz,
-	/// wird <see cref="GridDimensionError.NoGrids"/> gemeldet (§3.8, §6.6).
+	/// wird <see cref="GridDimensionError.NoGrids"/> gemeldet.
 	/// </summary>
 	public static GridDimensionPlan Plan(
 		IReadOnlyList<GridInput> grids,
@@ -99,7 +98,7 @@ public static class GridDimensionPlanner
 		{
 			var members = grids.Where(g => GridNamingPlanner.Classify(g.Line) == orientation).ToList();
 			// Ein Satz braucht mindestens zwei Mittelachsen für Intervalle; mit
-			// Gebäudegrenzen entsteht der Satz immer (§3.1, §3.2).
+			// Gebäudegrenzen entsteht der Satz immer.
 			if (members.Count < 2 && buildingBounds is null)
 			{
 				skipped.Add(orientation);

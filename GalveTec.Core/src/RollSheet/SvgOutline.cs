@@ -5,10 +5,10 @@ using GalveTec.Contracts.Geometry;
 namespace GalveTec.Core.RollSheet;
 
 /// <summary>
-/// Reads a flat-pattern SVG's vector outlines into closed polylines (plan §8.5 — the Studio decides
+/// Reads a flat-pattern SVG's vector outlines into closed polylines (the Studio decides
 /// what to do with them; an SVG with no vector outlines reads as an empty result). Handles
 /// the outline elements (path / line / polyline / polygon / rect / ellipse / circle), nested groups, and
-/// transform attributes (matrix, translate, scale, rotate). Style / text / marker elements are ignored.
+/// transform attributes (matrix, translate, scale, rotate). Style / text elements and the contents of defs, marker and clipPath are ignored.
 /// </summary>
 public static class SvgOutline
 {
