@@ -29,14 +29,13 @@ public static class Pencereler
         // through it.
         using var modul = new Win32Kaynak.Modul(yol);
         var sonuc = new List<(ushort, bool, string)>();
-        // 5: pencere kaynağı türü (RT_DIALOG).
-        foreach (var (kimlik, diller) in Win32Kaynak.Kimlikler(modul, 5))
+        foreach (var (kimlik, diller) in Win32Kaynak.Kimlikler(modul, Win32Kaynak.RT_DIALOG))
         {
             // One dialog id can exist in several languages; each language copy is parsed and
             // reported separately, so the same text may appear more than once.
             foreach (ushort dil in diller)
             {
-                byte[]? tampon = Win32Kaynak.Oku(modul, 5, kimlik, dil);
+                byte[]? tampon = Win32Kaynak.Oku(modul, Win32Kaynak.RT_DIALOG, kimlik, dil);
                 if (tampon is null) continue;
                 // Çözülemeyen şablon atlanır.
                 Sablon sablon;
@@ -78,11 +77,11 @@ public static class Pencereler
 
         using (var modul = new Win32Kaynak.Modul(yol))
         {
-            foreach (var (kimlik, diller) in Win32Kaynak.Kimlikler(modul, 5))
+            foreach (var (kimlik, diller) in Win32Kaynak.Kimlikler(modul, Win32Kaynak.RT_DIALOG))
             {
                 foreach (ushort dil in diller)
                 {
-                    byte[]? tampon = Win32Kaynak.Oku(modul, 5, kimlik, dil);
+                    byte[]? tampon = Win32Kaynak.Oku(modul, Win32Kaynak.RT_DIALOG, kimlik, dil);
                     if (tampon is null) continue;
                     Sablon sablon;
                     try { sablon = Coz(tampon); }
@@ -128,9 +127,9 @@ public static class Pencereler
                     try { Coz(kurulu); }
                     catch (Exception) { continue; }
 
-                    // Resource type 5 is stored together with the id and language so the writer
+                    // The resource type is stored together with the id and language so the writer
                     // replaces exactly the copy that was read.
-                    degisenler.Add((5, kimlik, dil, kurulu));
+                    degisenler.Add((Win32Kaynak.RT_DIALOG, kimlik, dil, kurulu));
                     // Changes in a template that failed the re-parse check are not counted.
                     degisen += sablonDegisen;
                 }
@@ -227,10 +226,10 @@ public static class Pencereler
     private static Sablon Coz(byte[] tampon)
     {
         var sablon = new Sablon();
-        ushort s1 = BitConverter.ToUInt16(tampon, 0), s2 = BitConverter.ToUInt16(tampon, 2);
+        ushort surum = BitConverter.ToUInt16(tampon, 0), imza = BitConverter.ToUInt16(tampon, 2);
         // The extended layout is recognised by version 1 followed by the 0xFFFF signature in its
         // first four bytes; anything else is read as the standard layout.
-        sablon.Genis = s1 == 0x0001 && s2 == 0xFFFF;
+        sablon.Genis = surum == 0x0001 && imza == 0xFFFF;
         int adet, degerKonum;
         if (sablon.Genis)
         {

@@ -48,16 +48,16 @@ public static class Qm
             throw new KaynakHatasi($"{yol} bir .qm dosyası değil");
 
         byte[]? govde = null;
-        int m = 16;
+        int konum = 16;
         // Sections are tag byte plus 4-byte big-endian length; unknown sections are skipped, and
         // if the record section appears more than once the last one wins.
-        while (m + 5 <= veri.Length)
+        while (konum + 5 <= veri.Length)
         {
-            byte etiket = veri[m];
-            int uzunluk = (int)BinaryPrimitives.ReadUInt32BigEndian(veri.AsSpan(m + 1, 4));
-            m += 5;
-            if (etiket == BolumKayitlar) govde = veri.AsSpan(m, uzunluk).ToArray();
-            m += uzunluk;
+            byte etiket = veri[konum];
+            int uzunluk = (int)BinaryPrimitives.ReadUInt32BigEndian(veri.AsSpan(konum + 1, 4));
+            konum += 5;
+            if (etiket == BolumKayitlar) govde = veri.AsSpan(konum, uzunluk).ToArray();
+            konum += uzunluk;
         }
 
         var kayitlar = new List<QmKaydi>();

@@ -229,13 +229,13 @@ public static class SemaDeposu
     /// yolda <c>nl-NL</c> yoksa null.</summary>
     internal static string? IngilizceKardes(string goreli)
     {
-        var ber = goreli.Split('/');
+        var parcalar = goreli.Split('/');
         // Matching ignores case, but the replacement is always lowercase "en-us"; on a
         // case-sensitive file system the sibling path may not exist.
-        var sira = Array.FindIndex(ber, p => p.Equals(Yerel, StringComparison.OrdinalIgnoreCase));
+        var sira = Array.FindIndex(parcalar, p => p.Equals(Yerel, StringComparison.OrdinalIgnoreCase));
         if (sira < 0) return null;
-        ber[sira] = IngilizceYerel;
-        return string.Join('/', ber);
+        parcalar[sira] = IngilizceYerel;
+        return string.Join('/', parcalar);
     }
 
     private static bool AyniIcerik(string a, string b)

@@ -48,12 +48,12 @@ public sealed class Sozluk
         foreach (var yol in Directory.GetFiles(klasor, "*.tr.json").OrderBy(x => x, StringComparer.Ordinal))
         {
             // Dosya adından .tr.json atılır; kalan kısım tablonun adıdır.
-            var soyut = Path.GetFileName(yol)[..^".tr.json".Length];
+            var tabloAdi = Path.GetFileName(yol)[..^".tr.json".Length];
             // A ".tohum" file feeds the same table as its plain name; for example x.tohum.tr.json
             // merges into table "x".
-            if (soyut.EndsWith(".tohum", StringComparison.Ordinal))
-                soyut = soyut[..^".tohum".Length];
-            if (soyut.Equals("sema", StringComparison.OrdinalIgnoreCase))
+            if (tabloAdi.EndsWith(".tohum", StringComparison.Ordinal))
+                tabloAdi = tabloAdi[..^".tohum".Length];
+            if (tabloAdi.Equals("sema", StringComparison.OrdinalIgnoreCase))
             {
                 // A second sema file would replace the first completely rather than merge with it;
                 // the same holds for qt.
@@ -61,19 +61,19 @@ public sealed class Sozluk
                 continue;
             }
             var dosya = Oku(yol);
-            if (soyut.Equals("qt", StringComparison.OrdinalIgnoreCase))
+            if (tabloAdi.Equals("qt", StringComparison.OrdinalIgnoreCase))
             {
                 sozluk.Qt = dosya;
                 continue;
             }
-            if (soyut.StartsWith("ortak", StringComparison.OrdinalIgnoreCase))
+            if (tabloAdi.StartsWith("ortak", StringComparison.OrdinalIgnoreCase))
             {
                 foreach (var (anahtar, deger) in dosya)
                     sozluk._ortak[anahtar] = deger;
                 continue;
             }
-            if (!sozluk._dosyaya.TryGetValue(soyut, out var liste))
-                sozluk._dosyaya[soyut] = liste = new Dictionary<string, string>(StringComparer.Ordinal);
+            if (!sozluk._dosyaya.TryGetValue(tabloAdi, out var liste))
+                sozluk._dosyaya[tabloAdi] = liste = new Dictionary<string, string>(StringComparer.Ordinal);
             foreach (var (anahtar, deger) in dosya)
                 liste[anahtar] = deger;
         }
@@ -96,15 +96,15 @@ public sealed class Sozluk
     {
         // The sort makes placeholder order irrelevant while keeping counts; for example "{0} of
         // {1}" against "{1} / {0}" passes, but a dropped or doubled "{0}" fails.
-        var sema = YerTutucu().Matches(kaynak).Select(m => m.Value).Order(StringComparer.Ordinal);
-        var dil = YerTutucu().Matches(hedef).Select(m => m.Value).Order(StringComparer.Ordinal);
-        return sema.SequenceEqual(dil, StringComparer.Ordinal)
+        var kaynakTutuculari = YerTutucu().Matches(kaynak).Select(m => m.Value).Order(StringComparer.Ordinal);
+        var hedefTutuculari = YerTutucu().Matches(hedef).Select(m => m.Value).Order(StringComparer.Ordinal);
+        return kaynakTutuculari.SequenceEqual(hedefTutuculari, StringComparer.Ordinal)
             && kaynak.Count(c => c == '\n') == hedef.Count(c => c == '\n');
     }
 
     private static Dictionary<string, string> Oku(string yol)
     {
-        using var belge = JsonDocument.Parse(YorumsuzOku(yol),
+        using var belge = JsonDocument.Parse(File.ReadAllText(yol),
             new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
         var sozluk = new Dictionary<string, string>(StringComparer.Ordinal);
         foreach (var eleman in belge.RootElement.EnumerateObject())
@@ -119,7 +119,7 @@ public sealed class Sozluk
 
     private static Dictionary<string, IReadOnlyDictionary<string, string>> IcIceOku(string yol)
     {
-        using var belge = JsonDocument.Parse(YorumsuzOku(yol),
+        using var belge = JsonDocument.Parse(File.ReadAllText(yol),
             new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
         var cikti = new Dictionary<string, IReadOnlyDictionary<string, string>>(StringComparer.Ordinal);
         foreach (var eleman in belge.RootElement.EnumerateObject())
@@ -133,11 +133,5 @@ public sealed class Sozluk
             cikti[eleman.Name] = belgeSozlugu;
         }
         return cikti;
-    }
-
-    private static string YorumsuzOku(string yol)
-    {
-        var icerik = File.ReadAllText(yol);
-        return icerik;
     }
 }

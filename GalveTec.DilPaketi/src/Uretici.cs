@@ -47,7 +47,7 @@ public sealed class Uretici
         KlasoruKopyala(this.KaynakKlasor, hedefKlasor);
 
         var degisenSayisi = 0;
-        var dizguSayisi = 0;
+        var dizgiSayisi = 0;
         var temizlenen = 0;
         var reddedilen = new List<string>();
 
@@ -92,7 +92,7 @@ public sealed class Uretici
                 var (pd, pt) = Pencereler.Cevir(dosya, MenuCevir);
                 var (md, mt) = Menuler.Cevir(dosya, MenuCevir);
                 degisenSayisi += d + pd + md;
-                dizguSayisi += t + pt + mt;
+                dizgiSayisi += t + pt + mt;
                 // The signature is stripped only from files that actually changed, and only
                 // successful removals are counted.
                 if (d + pd + md > 0 && Imza.Temizle(dosya))
@@ -107,9 +107,9 @@ public sealed class Uretici
 
         // Qt entries are added to the same counters, so the result totals cover both DLL resources
         // and Qt files.
-        this.QtUret(hedefKlasor, ref degisenSayisi, ref dizguSayisi);
+        this.QtUret(hedefKlasor, ref degisenSayisi, ref dizgiSayisi);
 
-        return new UretimSonucu(degisenSayisi, dizguSayisi, reddedilen, temizlenen);
+        return new UretimSonucu(degisenSayisi, dizgiSayisi, reddedilen, temizlenen);
     }
 
     /// <summary>Üretilen dosyaları kaynaklarıyla karşılaştırır: yazı kimlikleri ve

@@ -78,7 +78,7 @@ namespace System
 
             // Empty entries are removed after trimming, so whitespace-only parts drop out as they
             // do with TrimEntries.
-            IEnumerable<string> trimmed = ((IEnumerable<string>)parts).Select(p => p.Trim());
+            IEnumerable<string> trimmed = parts.Select(p => p.Trim());
             return ((options & StringSplitOptions.RemoveEmptyEntries) != 0
                     ? trimmed.Where(p => p.Length > 0)
                     : trimmed)

@@ -49,7 +49,7 @@ public static class IconRenderer
         using (DrawingContext context = visual.RenderOpen())
         {
             // Shapes are authored on a 32 unit grid, so at 16 dip each grid unit becomes 0.5 dip.
-            double unit = sizeDip / 32d;
+            double unit = sizeDip / GalveTecIcons.Canvas;
             context.PushTransform(new ScaleTransform(unit, unit));
             foreach (Layer layer in Layers(icon))
             {

@@ -34,11 +34,9 @@ public static class RibbonBuilder
         Type? plannedButtonType = null,
         Action<string>? log = null)
     {
-        var visible = new List<IGalveTecCommand>();
         // Hidden command ids are removed before anything else, so they are neither placed nor
         // reported as unplaced.
-        visible.AddRange(commands.Where(c => !RibbonLayout.Hidden.Contains(c.Id)));
-        commands = visible;
+        commands = commands.Where(c => !RibbonLayout.Hidden.Contains(c.Id)).ToList();
 
         var placed = new HashSet<string>(StringComparer.Ordinal);
         var palette = CurrentPalette();
@@ -119,10 +117,8 @@ public static class RibbonBuilder
         GalveTecTabs = titles;
         HideStackedButtonLabels();
 
-        var unplaced = new List<string>();
         // The result lists the ids in command order; it is empty when everything was placed.
-        unplaced.AddRange(commands.Where(c => !placed.Contains(c.Id)).Select(c => c.Id));
-        return unplaced;
+        return commands.Where(c => !placed.Contains(c.Id)).Select(c => c.Id).ToList();
     }
 
     private static IReadOnlyList<string> AddBrandPanel(

@@ -5,7 +5,7 @@ using GalveTec.Core.Levels;
 namespace GalveTec.Revit.UI.Windows;
 
 /// <summary>
-/// Shell-side editor for the LEVEL_TABLE setting (IDEA 31.9): one table form for the whole batch.
+/// Shell-side editor for the level table settings ("level-table"): one table form for the whole batch.
 /// </summary>
 internal sealed class LevelTableEditor : ICommandEditor
 {

@@ -13,7 +13,7 @@ using GalveTec.Core.Levels;
 namespace GalveTec.Revit.UI.Windows;
 
 /// <summary>
-/// Level table editor, IDEA 31.9: levels, elevations, storey heights, plan views, the fixed level.
+/// Level table editor: levels, elevations, storey heights, plan views, the fixed level.
 /// </summary>
 public sealed class LevelTableWindow : Window
 {
@@ -218,7 +218,7 @@ public sealed class LevelTableWindow : Window
 
     /// <summary>
     /// Removing a level. A level with a positive height asks first: whether the gap of its storey
-    /// height should close or the other elevations stay (IDEA 31.9.4). Cancel keeps the level.
+    /// height should close or the other elevations stay. Cancel keeps the level.
     /// </summary>
     private void OnRemove()
     {
@@ -249,7 +249,7 @@ public sealed class LevelTableWindow : Window
         {
             MessageBoxResult answer = MessageBox.Show(this,
                 Text(
-                    $"{victim.Name} silinecek. Katın {MetreConverter.Plain.Convert((double)victim.HeightMm, typeof(string), null, LevelTable.DisplayCulture)} m " +
+                    $"{victim.Name} silinecek. Katın {MetreConverter.Plain.Convert(victim.HeightMm, typeof(string), null, LevelTable.DisplayCulture)} m " +
                     "yüksekliği kadar boşluk kapansın mı?\n\nEvet — öbür katlar sabit kata doğru kayar (bir kat eksilir).\nHayır — öbür kotlar yerinde kalır (saçak kotu gibi kat olmayan seviyeler için).",
                     $"{victim.Name} will be deleted. Close the gap of its storey height?\n\nYes — the other levels slide toward the fixed level (one storey less).\nNo — the other elevations stay put (for non-storey levels such as an eaves level)."),
                 Title, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);

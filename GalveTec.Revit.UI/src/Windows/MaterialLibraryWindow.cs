@@ -386,7 +386,7 @@ internal sealed class MaterialLibraryWindow : Window
 
     private static ComboBox ChoiceBox(IReadOnlyList<MaterialLibraryChoice> choices, string? selected)
     {
-        var box = new ComboBox
+        return new ComboBox
         {
             ItemsSource = choices,
             DisplayMemberPath = nameof(MaterialLibraryChoice.Label),
@@ -395,7 +395,6 @@ internal sealed class MaterialLibraryWindow : Window
             MinWidth = 90,
             VerticalAlignment = VerticalAlignment.Center
         };
-        return box;
     }
 
     private sealed record RowView(MaterialLibraryItem Item, FrameworkElement Container, CheckBox Check, ComboBox? Choice);

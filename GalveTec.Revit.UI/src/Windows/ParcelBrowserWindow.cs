@@ -291,12 +291,12 @@ public sealed class ParcelBrowserWindow : Window, IParcelBrowser
         // With no existing property lines in the drawing there is nothing to replace, so no
         // question is asked.
         if (_existingParcelLines == 0) return true;
-        var replace = _language == AppLanguage.Turkish;
-        return GalveTecDialog.Ask(this, replace ? "Mevcut parseller" : "Existing parcels",
-            replace
+        var turkish = _language == AppLanguage.Turkish;
+        return GalveTecDialog.Ask(this, turkish ? "Mevcut parseller" : "Existing parcels",
+            turkish
                 ? $"Mevcut çizimde {_existingParcelLines} parsel sınırı var.{Environment.NewLine}{Environment.NewLine}Eskiler (ve parsel künyesi) silinip yeni seçim projeye alınsın mı?{Environment.NewLine}İptal ederseniz işlem iptal olur, proje değişmez."
                 : $"The drawing already has {_existingParcelLines} property line(s).{Environment.NewLine}{Environment.NewLine}Delete them (and the parcel caption) and import the new selection?{Environment.NewLine}Cancel stops the import; the project is left unchanged.",
-            replace ? "Sil ve yenisini al" : "Delete and import", replace ? "İptal" : "Cancel", destructive: true);
+            turkish ? "Sil ve yenisini al" : "Delete and import", turkish ? "İptal" : "Cancel", destructive: true);
     }
 
     private void Take()
@@ -321,10 +321,9 @@ public sealed class ParcelBrowserWindow : Window, IParcelBrowser
         }
 
         // Birleşmiş hâl onaya sunulur; onaylanmazsa seçim korunur.
-        var merged = merge!;
         // The preview receives both the merged outline and the original plans so they can be
         // compared.
-        if (!ParcelMergePreviewWindow.Confirm(merged, _selected.Select(s => s.Plan).ToList(), this, _language))
+        if (!ParcelMergePreviewWindow.Confirm(merge, _selected.Select(s => s.Plan).ToList(), this, _language))
         {
             SetStatus("Tevhit onaylanmadı; seçim duruyor.", "The merge was not confirmed; the selection is kept.");
             return;

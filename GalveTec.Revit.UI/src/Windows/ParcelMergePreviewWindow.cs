@@ -71,9 +71,7 @@ public sealed class ParcelMergePreviewWindow : Window
             HorizontalAlignment = HorizontalAlignment.Right,
             Margin = new Thickness(0, 12, 0, 0),
         };
-        // This is the confirm button: it is the default (Enter) button and the only path that sets
-        // DialogResult to true.
-        var cancel = new Button
+        var confirm = new Button
         {
             Content = T("Onayla ve projeye al", "Confirm and import"),
             IsDefault = true,
@@ -81,9 +79,8 @@ public sealed class ParcelMergePreviewWindow : Window
             Padding = new Thickness(14, 6, 14, 6),
             FontWeight = FontWeights.SemiBold,
         };
-        cancel.Click += (_, _) => { DialogResult = true; };
-        // This is the cancel button: IsCancel lets Escape close the dialog without confirming.
-        var keep = new Button
+        confirm.Click += (_, _) => { DialogResult = true; };
+        var cancel = new Button
         {
             Content = T("Vazgeç", "Cancel"),
             IsCancel = true,
@@ -91,8 +88,8 @@ public sealed class ParcelMergePreviewWindow : Window
             Margin = new Thickness(8, 0, 0, 0),
             Padding = new Thickness(14, 6, 14, 6),
         };
+        actions.Children.Add(confirm);
         actions.Children.Add(cancel);
-        actions.Children.Add(keep);
         // Actions are docked Bottom before the details, so the buttons stay at the very bottom
         // edge with the details above them.
         DockPanel.SetDock(actions, Dock.Bottom);

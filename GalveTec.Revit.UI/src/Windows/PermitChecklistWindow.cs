@@ -68,8 +68,7 @@ public sealed class PermitChecklistWindow : Window
         Grid lower = new() { Margin = new Thickness(0, 10, 0, 0) };
         lower.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         lower.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-        UIElement files = FilesPanel();
-        lower.Children.Add(files);
+        lower.Children.Add(FilesPanel());
         if (model.Report is not null)
         {
             UIElement report = ReportPanel(model.Report);

@@ -178,7 +178,7 @@ public sealed partial class RoomFinishWindow : Window
         _rooms.CommitEdit(DataGridEditingUnit.Row, true);
         _materials.CommitEdit(DataGridEditingUnit.Row, true);
         FlushRules();
-        _page.Content = show ? (UIElement)_tabs : _mainPage;
+        _page.Content = show ? _tabs : _mainPage;
         _settingsButton.Content = show ? T("Mahallere dön", "Back to rooms") : T("Ayarlar", "Settings");
     }
 
@@ -600,7 +600,7 @@ public sealed partial class RoomFinishWindow : Window
         text.SetBinding(TextBlock.ForegroundProperty, new Binding(name)
         {
             Mode = BindingMode.OneWay,
-            Converter = new Conv(v => v is string s && s.Length > 0 ? (object)Fg : Muted),
+            Converter = new Conv(v => v is string s && s.Length > 0 ? Fg : Muted),
         });
         text.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
         display.AppendChild(text);
@@ -643,7 +643,7 @@ public sealed partial class RoomFinishWindow : Window
         });
         text.SetBinding(TextBlock.ForegroundProperty, new Binding(nameof(RoomFinishRow.Changes))
         {
-            Converter = new Conv(v => v is int n && n > 0 ? (object)Teal : Muted),
+            Converter = new Conv(v => v is int n && n > 0 ? Teal : Muted),
         });
         text.SetValue(TextBlock.FontWeightProperty, FontWeights.SemiBold);
         return new DataGridTemplateColumn { Header = T("Değişecek", "Will change"), CellTemplate = new DataTemplate { VisualTree = text }, IsReadOnly = true, Width = new DataGridLength(92) };
@@ -651,23 +651,23 @@ public sealed partial class RoomFinishWindow : Window
 
     private DataGridTemplateColumn ResetColumn()
     {
-        var text = new FrameworkElementFactory(typeof(Button));
-        text.SetValue(ContentProperty, T("Kurala döndür", "Back to rule"));
-        text.SetValue(BackgroundProperty, Brushes.Transparent);
-        text.SetValue(BorderThicknessProperty, new Thickness(0));
-        text.SetValue(ForegroundProperty, Teal);
-        text.SetValue(CursorProperty, Cursors.Hand);
-        text.SetValue(PaddingProperty, new Thickness(4, 2, 4, 2));
-        text.SetBinding(VisibilityProperty, new Binding(nameof(RoomFinishRow.IsManual))
+        var button = new FrameworkElementFactory(typeof(Button));
+        button.SetValue(ContentProperty, T("Kurala döndür", "Back to rule"));
+        button.SetValue(BackgroundProperty, Brushes.Transparent);
+        button.SetValue(BorderThicknessProperty, new Thickness(0));
+        button.SetValue(ForegroundProperty, Teal);
+        button.SetValue(CursorProperty, Cursors.Hand);
+        button.SetValue(PaddingProperty, new Thickness(4, 2, 4, 2));
+        button.SetBinding(VisibilityProperty, new Binding(nameof(RoomFinishRow.IsManual))
         {
             Converter = new Conv(v => v is true ? Visibility.Visible : Visibility.Collapsed),
         });
-        text.AddHandler(Button.ClickEvent, new RoutedEventHandler((sender, _) =>
+        button.AddHandler(Button.ClickEvent, new RoutedEventHandler((sender, _) =>
         {
             if ((sender as FrameworkElement)?.DataContext is RoomFinishRow row)
                 _table.ResetToRule(row);
         }));
-        return new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = text }, IsReadOnly = true, Width = new DataGridLength(110) };
+        return new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = button }, IsReadOnly = true, Width = new DataGridLength(110) };
     }
 
     private void OnFinishComboLoaded(object sender, RoutedEventArgs e)
@@ -817,12 +817,12 @@ public sealed partial class RoomFinishWindow : Window
         var text = new FrameworkElementFactory(typeof(TextBlock));
         text.SetBinding(TextBlock.TextProperty, new Binding(nameof(PatternRow.Color))
         {
-            Converter = new Conv(v => v is string s && s.Length > 0 ? (object)s : T("gri (varsayılan)", "gray (default)")),
+            Converter = new Conv(v => v is string s && s.Length > 0 ? s : T("gri (varsayılan)", "gray (default)")),
         });
         text.SetBinding(TextBlock.ForegroundProperty, new Binding(nameof(PatternRow.Color))
         {
             Converter = new Conv(v => FinishColors.TryResolve(v as string, out _)
-                ? (v is string s && s.Length > 0 ? (object)Fg : Muted)
+                ? (v is string s && s.Length > 0 ? Fg : Muted)
                 : ErrorInk),
         });
         text.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
@@ -1060,17 +1060,17 @@ public sealed partial class RoomFinishWindow : Window
 
     private DataGrid MakeGrid()
     {
-        var iconControl = new FrameworkElementFactory(typeof(Border));
-        iconControl.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
-        iconControl.SetValue(Border.PaddingProperty, new Thickness(8, 0, 8, 0));
-        var iconPresenter = new FrameworkElementFactory(typeof(ContentPresenter));
-        iconPresenter.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
-        iconControl.AppendChild(iconPresenter);
+        var cellBorder = new FrameworkElementFactory(typeof(Border));
+        cellBorder.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+        cellBorder.SetValue(Border.PaddingProperty, new Thickness(8, 0, 8, 0));
+        var cellContent = new FrameworkElementFactory(typeof(ContentPresenter));
+        cellContent.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+        cellBorder.AppendChild(cellContent);
 
         var cellStyle = new Style(typeof(DataGridCell));
         // The cell template is replaced with a plain Border. Its Background is template-bound, so
         // the IsSelected trigger below still colors the cell.
-        cellStyle.Setters.Add(new Setter(TemplateProperty, new ControlTemplate(typeof(DataGridCell)) { VisualTree = iconControl }));
+        cellStyle.Setters.Add(new Setter(TemplateProperty, new ControlTemplate(typeof(DataGridCell)) { VisualTree = cellBorder }));
         // Windows teması odak çerçevesi çiziyordu (dikdörtgen). Seçim kendi trigger'ıyla
         // verilmeye devam eder.
         cellStyle.Setters.Add(new Setter(FocusVisualStyleProperty, null));
