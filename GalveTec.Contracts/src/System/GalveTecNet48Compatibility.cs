@@ -144,10 +144,10 @@ namespace System
         /// </summary>
         public static int Read(this System.IO.Stream stream, Span<byte> buffer)
         {
-            var tmp = new byte[buffer.Length];
-            var n = stream.Read(tmp, 0, tmp.Length);
-            tmp.AsSpan(0, n).CopyTo(buffer);
-            return n;
+            var data = new byte[buffer.Length];
+            var read = stream.Read(data, 0, data.Length);
+            data.AsSpan(0, read).CopyTo(buffer);
+            return read;
         }
 
         public static string Join(char separator, System.Collections.Generic.IEnumerable<string> values) =>

@@ -75,13 +75,13 @@ public static class InteriorDimensionPlanner
             // The nearest wall face on each side of the room's location. Without a face on every
             // side there is nothing to measure, so the room is skipped rather than measured at a
             // guess.
-            var fromWest = Nearest(walls, measuresAlongX: false, at.X, at.Y, towardHigh: false);
-            var fromEast = Nearest(walls, measuresAlongX: false, at.X, at.Y, towardHigh: true);
-            var fromSouth = Nearest(walls, measuresAlongX: true, at.Y, at.X, towardHigh: false);
-            var fromNorth = Nearest(walls, measuresAlongX: true, at.Y, at.X, towardHigh: true);
+            var fromSouth = Nearest(walls, measuresAlongX: false, at.X, at.Y, towardHigh: false);
+            var fromNorth = Nearest(walls, measuresAlongX: false, at.X, at.Y, towardHigh: true);
+            var fromWest = Nearest(walls, measuresAlongX: true, at.Y, at.X, towardHigh: false);
+            var fromEast = Nearest(walls, measuresAlongX: true, at.Y, at.X, towardHigh: true);
             // A room missing a face on any side yields no rows, not even on the sides that do have
             // a face, and it is also left out of the chains.
-            if (fromWest is null || fromEast is null || fromSouth is null || fromNorth is null)
+            if (fromSouth is null || fromNorth is null || fromWest is null || fromEast is null)
             {
                 skipped.Add(new InteriorSkip(room.Name, InteriorSkipReason.NoWallFound));
                 continue;
@@ -90,16 +90,16 @@ public static class InteriorDimensionPlanner
             if (wantsRooms)
             {
                 AddRoomRows(dimensions, walls, points, settings, room,
-                    InteriorDimensionKind.RoomWidth, measuresAlongX: true, at.X, fromWest, fromEast,
-                    (fromSouth, fromNorth));
-                AddRoomRows(dimensions, walls, points, settings, room,
-                    InteriorDimensionKind.RoomDepth, measuresAlongX: false, at.Y, fromSouth, fromNorth,
+                    InteriorDimensionKind.RoomWidth, measuresAlongX: true, at.X, fromSouth, fromNorth,
                     (fromWest, fromEast));
+                AddRoomRows(dimensions, walls, points, settings, room,
+                    InteriorDimensionKind.RoomDepth, measuresAlongX: false, at.Y, fromWest, fromEast,
+                    (fromSouth, fromNorth));
             }
 
             if (wantsChains)
             {
-                chainRooms.Add(new ChainRoom(room, fromWest, fromEast, fromSouth, fromNorth));
+                chainRooms.Add(new ChainRoom(room, fromSouth, fromNorth, fromWest, fromEast));
             }
         }
 
@@ -210,13 +210,13 @@ public static class InteriorDimensionPlanner
             })
             .Select(w => w.Key).ToHashSet(StringComparer.Ordinal);
 
-        var bands = points
+        var sidePoints = points
             .Where(pt => sideWalls.Contains(pt.WallKey) && pt.PositionMm > from + CoverMarginMm
                 && pt.PositionMm < to - CoverMarginMm)
             .OrderBy(pt => pt.PositionMm).ThenBy(pt => pt.Kind == default ? 0 : 1);
 
         var detail = new List<FaceHit>();
-        foreach (var pt in bands)
+        foreach (var pt in sidePoints)
         {
             // Each point is compared with the last kept point, not the last seen one. Points at
             // 1000, 1030 and 1100 keep 1000 and 1100: 1030 lies 30 from 1000, and 1100 lies 100
@@ -586,13 +586,13 @@ public static class InteriorDimensionPlanner
         int j = polygon.Count - 1;
         while (i < polygon.Count)
         {
-            Point2D top = polygon[i];
-            Point2D bottom = polygon[j];
+            Point2D current = polygon[i];
+            Point2D previous = polygon[j];
             // An edge counts only when it straddles the point's Y, with one end at or below it and
             // the other above. A horizontal edge never passes this test, so the division below
             // never has a zero denominator.
-            if ((top.Y > point.Y) != (bottom.Y > point.Y)
-                && point.X < (bottom.X - top.X) * (point.Y - top.Y) / (bottom.Y - top.Y) + top.X)
+            if ((current.Y > point.Y) != (previous.Y > point.Y)
+                && point.X < (previous.X - current.X) * (point.Y - current.Y) / (previous.Y - current.Y) + current.X)
             {
                 inside = !inside;
             }

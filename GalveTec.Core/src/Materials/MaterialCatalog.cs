@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace GalveTec.Core.Materials;
 
-/// <summary>The material block library catalog (idea.md section 5). Thermal values are the Turkish-standard basis
+/// <summary>The material block library catalog. Thermal values are the Turkish-standard basis
 /// (TS 825 Ek E); values marked (CTE) come from the general construction reference. Each definition carries
 /// its source text.</summary>
 public static class MaterialCatalog

@@ -37,10 +37,7 @@ public static class MaterialLibrary
             .GroupBy(m => m.Group)
             .Select(g =>
             {
-                string label = g.Key.Title;
-                var items = new List<MaterialLibraryItem>();
-                items.AddRange(g.Select(m => ToItem(m, existing.Contains(m.Name))));
-                return new MaterialLibraryGroup(label, items.AsReadOnly());
+                return new MaterialLibraryGroup(g.Key.Title, g.Select(m => ToItem(m, existing.Contains(m.Name))).ToList().AsReadOnly());
             })
             .ToList();
 
@@ -55,8 +52,7 @@ public static class MaterialLibrary
     {
         // Find results that are not a MaterialDefinition (unknown keys) are dropped by OfType, so
         // the result can be shorter than the key list.
-        var list = keys.Select(MaterialCatalog.Find).OfType<MaterialDefinition>().ToList();
-        return list.AsReadOnly();
+        return keys.Select(MaterialCatalog.Find).OfType<MaterialDefinition>().ToList().AsReadOnly();
     }
 
     private static MaterialLibraryItem ToItem(MaterialDefinition m, bool inProject) => new(

@@ -258,12 +258,12 @@ public static class ParcelMerger
                 result.Add(start);
 
                 // Points of any ring that lie on this edge, ordered along it.
-                var across = allPoints
+                var onEdge = allPoints
                     .Where(p => IsStrictlyOnSegment(p, start, end, tolerance))
                     .Distinct()
                     .OrderBy(p => Distance(start, p))
                     .ToList();
-                result.AddRange(across);
+                result.AddRange(onEdge);
             }
             return result;
         }).ToList();

@@ -68,13 +68,13 @@ public static class ShareholderText
 
         // The fraction is taken from after the last space; when that tail does not parse as a
         // fraction, the whole row stays as name text and the share stays nought over one.
-        int slash = rest.LastIndexOf(' ');
-        if (slash >= 0
-            && TryReadFraction(rest[(slash + 1)..], out long readPay, out long readPayda))
+        int lastSpace = rest.LastIndexOf(' ');
+        if (lastSpace >= 0
+            && TryReadFraction(rest[(lastSpace + 1)..], out long readPay, out long readPayda))
         {
             pay = readPay;
             payda = readPayda;
-            rest = rest[..slash].TrimEnd();
+            rest = rest[..lastSpace].TrimEnd();
         }
 
         var kind = PersonKind.Gercek;

@@ -37,7 +37,7 @@ public static class QuantityIntentParser
         if (words.Count == 0) return NotUnderstood(recipes);
 
         // A whole-building word leaves the level null, so no level name is matched or consumed.
-        var whole = words.Any(w => AllLevelWords.Any(a => TurkishText.WordMatches(w, a)))
+        var levelName = words.Any(w => AllLevelWords.Any(a => TurkishText.WordMatches(w, a)))
             ? null
             : MatchFromList(words, used, model.LevelNames);
         // Levels are matched before units, so a word already used by a level name cannot also
@@ -61,10 +61,10 @@ public static class QuantityIntentParser
 
         // With several candidates, a word like "ikisi" or "hepsi" runs them all instead of asking.
         return candidates.Count > 1 && words.Any(w => BothWords.Any(b => TurkishText.WordMatches(w, b)))
-            ? Runnable(candidates, whole, unit)
+            ? Runnable(candidates, levelName, unit)
             : candidates.Count > 1
-                ? Ask(candidates, whole, unit)
-                : Runnable(candidates, whole, unit);
+                ? Ask(candidates, levelName, unit)
+                : Runnable(candidates, levelName, unit);
     }
 
     /// <summary>Soruya verilen yanittan hangi seceneklerin istendigini okur;

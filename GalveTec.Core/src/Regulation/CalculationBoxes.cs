@@ -74,7 +74,7 @@ public static class CalculationBoxes
                     f.L("KAT", "FLOOR"), f.L("BRÜT ALAN", "GROSS"), f.L("EMSALE DAHİL", "FAR INCL."),
                     f.L("%30 HARİCİ", "30% EXCL."), f.L("ORTAK ALAN", "COMMON"),
                 },
-                rows.Select(l => (IReadOnlyList<string>)new[]
+                rows.Select(l => new[]
                 {
                     l.LevelName, f.M2(l.GrossM2), f.M2(l.EmsalIncludedM2), f.M2(l.ThirtyPercentM2), f.M2(l.CommonAreaM2),
                 }).ToList(),
@@ -147,14 +147,14 @@ public static class CalculationBoxes
     {
         foreach (var level in report.Levels)
         {
-            var included = level.Deductions.Where(d => d.Emsal != EmsalStatus.Dahil).ToList();
+            var deducted = level.Deductions.Where(d => d.Emsal != EmsalStatus.Dahil).ToList();
             var lines = new List<string> { f.L("BRÜT ALAN", "GROSS AREA") + " = " + f.M2(level.GrossM2) };
-            lines.AddRange(included.Select(d => d.KindLabel.ToUpper(f.Culture) + " = " + f.M2(d.AreaM2)));
+            lines.AddRange(deducted.Select(d => d.KindLabel.ToUpper(f.Culture) + " = " + f.M2(d.AreaM2)));
 
             // The basement note appears only when nothing on the level counts toward FAR and the
             // listed deductions do not account for the full gross area. Without that condition,
             // the zero would be left unexplained.
-            if (level.Kind == LevelKind.Basement && level.EmsalIncludedM2 == 0 && included.Sum(d => d.AreaM2) < level.GrossM2)
+            if (level.Kind == LevelKind.Basement && level.EmsalIncludedM2 == 0 && deducted.Sum(d => d.AreaM2) < level.GrossM2)
             {
                 lines.Add(f.L(
                     "Bağımsız bölümü olmayan bodrum kat emsale girmez.",

@@ -49,17 +49,17 @@ public static class RegulationEngine
 
         // These rooms fell back to net area as their gross in Resolve, so the unit totals built
         // from them leave out the wall share.
-        var unclassified = rooms.Where(r => !r.HasGeometry && (r.IsUnitRoom || r.IsAnnex)).ToList();
-        if (unclassified.Count > 0)
+        var withoutGeometry = rooms.Where(r => !r.HasGeometry && (r.IsUnitRoom || r.IsAnnex)).ToList();
+        if (withoutGeometry.Count > 0)
         {
             findings.Add(new Finding(
                 FindingSeverity.Warning,
                 "brut-geometri-yok",
                 new LocalizedText(
-                    $"{unclassified.Count} mahalin sınır geometrisi yok; brüt alanı net alınmıştır.",
-                    $"{unclassified.Count} rooms have no boundary geometry; gross area taken as net."),
+                    $"{withoutGeometry.Count} mahalin sınır geometrisi yok; brüt alanı net alınmıştır.",
+                    $"{withoutGeometry.Count} rooms have no boundary geometry; gross area taken as net."),
                 "Brüt = net + duvar payı",
-                unclassified.Select(r => r.Room.Key).ToList()));
+                withoutGeometry.Select(r => r.Room.Key).ToList()));
         }
 
         // Block names come from both the rooms and the per-block level areas, so a block drawn on
@@ -172,7 +172,7 @@ public static class RegulationEngine
         var parcel = input.Parcel;
         // `is > 0` is false for null, so a missing TAKS or KAKS leaves the allowed value null and
         // its check undecided rather than failed.
-        double? allowedRights = parcel.ParcelAreaM2 > 0 && parcel.Taks is > 0
+        double? allowedFootprint = parcel.ParcelAreaM2 > 0 && parcel.Taks is > 0
             ? parcel.ParcelAreaM2 * parcel.Taks : null;
         double? allowedEmsal = parcel.ParcelAreaM2 > 0 && parcel.Kaks is > 0
             ? parcel.ParcelAreaM2 * parcel.Kaks : null;
@@ -225,7 +225,7 @@ public static class RegulationEngine
         var checks = new List<LimitCheck>
         {
             Check("taks", new LocalizedText("TAKS hesabı", "Site coverage"),
-                allowedRights, footprint),
+                allowedFootprint, footprint),
             Check("emsal", new LocalizedText("Emsal hesabı", "Floor area ratio"),
                 allowedEmsal, emsalTotal),
             Check("yuzde30", new LocalizedText("%30 hesabı", "30 percent rule"),
@@ -300,7 +300,7 @@ public static class RegulationEngine
             .ToList();
 
         return new RegulationReport(
-            profile, allowedRights, allowedEmsal, allowedThirty,
+            profile, allowedFootprint, allowedEmsal, allowedThirty,
             levels, units, blockSummaries, roomDetails,
             grossTotal, footprint, emsalTotal, thirtyTotal, commonTotal, avgUnit,
             outbuildingArea, parking, shelter, waterTank, tree, checks,
@@ -400,8 +400,8 @@ public static class RegulationEngine
 
         // Only unit rooms and annexes are subtracted, by their gross. Common rooms and any other
         // classified rooms in a unit remain in the common area.
-        var unitNet = onLevel.Where(r => r.IsUnitRoom || r.IsAnnex).Sum(r => r.GrossM2);
-        var common = Math.Max(0, gross - unitNet);
+        var unitGross = onLevel.Where(r => r.IsUnitRoom || r.IsAnnex).Sum(r => r.GrossM2);
+        var common = Math.Max(0, gross - unitGross);
 
         return new LevelRow(
             level.Key,
@@ -507,16 +507,16 @@ public static class RegulationEngine
 
             // The first non-null bedroom override found in the group replaces the count taken from
             // room names, even a zero.
-            var counted = group.Select(r => r.Room.BedroomOverride).FirstOrDefault(b => b is not null);
+            var bedroomOverride = group.Select(r => r.Room.BedroomOverride).FirstOrDefault(b => b is not null);
             var unnamedRooms = members.Where(r => RoomClassifier.IsUnnamed(r.Room.Name, profile)).ToList();
-            var bedrooms = counted ?? members
+            var bedrooms = bedroomOverride ?? members
                 .Where(r => RoomClassifier.IsBedroom(r.Room.Name, profile))
                 .Select(r => r.Room.Name)
                 .ToList()
                 .Count;
             // Unnamed rooms are reported only when bedrooms are counted from names, because an
             // override makes names irrelevant.
-            if (unnamedRooms.Count > 0 && counted is null)
+            if (unnamedRooms.Count > 0 && bedroomOverride is null)
             {
                 findings.Add(new Finding(
                     FindingSeverity.Warning,
@@ -556,7 +556,7 @@ public static class RegulationEngine
                     total,
                     balconies.Sum(r => r.Room.NetAreaM2),
                     keys,
-                    counted is null
+                    bedroomOverride is null
                         ? members.Where(r => RoomClassifier.IsBedroom(r.Room.Name, profile))
                             .Select(r => r.Room.Name).ToList()
                         : new List<string>())));

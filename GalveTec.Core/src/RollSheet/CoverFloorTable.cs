@@ -27,7 +27,7 @@ public static class CoverFloorTable
             // "ZEMIN".
             var n = units.Count(u => string.Equals(u.LevelName, level.LevelName,
                                                    StringComparison.OrdinalIgnoreCase));
-            return (IReadOnlyDictionary<string, string>)new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 // Floors with no units get an empty cell rather than "0".
                 [NameColumn]      = level.LevelName.ToUpper(culture),

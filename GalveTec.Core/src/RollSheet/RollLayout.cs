@@ -100,11 +100,11 @@ public static class RollLayout
         IReadOnlyList<RollViewInfo> available)
     {
         // ToDictionary throws when two offered views share a key.
-        var by = available.ToDictionary(v => v.Key);
+        var byKey = available.ToDictionary(v => v.Key);
         var items = new List<RollItem>();
         foreach (var key in selected)
         {
-            if (by.TryGetValue(key, out var info))
+            if (byKey.TryGetValue(key, out var info))
                 items.Add(info.ToItem(items.Count));
         }
         return items;

@@ -37,8 +37,7 @@ namespace GalveTec.Core.RollSheet
             }
             else
             {
-                var fit = options.FirstOrDefault(o => o.FitsAll);
-                rollWidth = fit?.RollWidthMm ?? StandardWidths[^1];
+                rollWidth = options.FirstOrDefault(o => o.FitsAll)?.RollWidthMm ?? StandardWidths[^1];
             }
 
             if (UsableHeight(settings, rollWidth) <= Epsilon)

@@ -85,7 +85,7 @@ public static class FinishPatternPlanner
 
         var entries = new List<FinishPatternEntry>();
         var unmapped = new List<string>();
-        var mapped = new List<string>();
+        var hidden = new List<string>();
         foreach (var group in counts.Keys.OrderBy(key => key, StringComparer.Ordinal))
         {
             var texts = spellings[group].ToList();
@@ -98,7 +98,7 @@ public static class FinishPatternPlanner
             {
                 unmapped.Add(display);
                 // Every spelling of an unmatched material ends up in the fifth list of the plan.
-                mapped.AddRange(texts);
+                hidden.AddRange(texts);
             }
         }
 
@@ -117,7 +117,7 @@ public static class FinishPatternPlanner
             .OrderBy(text => text, StringComparer.Ordinal)
             .ToList();
 
-        return new(entries, unmapped, unused, mixed, mapped);
+        return new(entries, unmapped, unused, mixed, hidden);
     }
 }
 

@@ -187,7 +187,7 @@ namespace GalveTec.Core.RoomFinishes
         public void Refresh()
         {
             // Only the parsed rules are used here; the second tuple item is ignored.
-            var findings = RoomFinishPlanner.ParseRules(_settings.Rules).Item1;
+            var rules = RoomFinishPlanner.ParseRules(_settings.Rules).Item1;
 
             // With OnlySelected, only selected rooms are planned and counted, but the rows and the
             // hatch plan still cover every room.
@@ -214,7 +214,7 @@ namespace GalveTec.Core.RoomFinishes
 
             foreach (var row in Rows)
             {
-                var target = RoomFinishPlanner.Resolve(row.Name, _settings, findings);
+                var target = RoomFinishPlanner.Resolve(row.Name, _settings, rules);
                 var changed = _roomsByRow[row].Count(r => changedKeys.Contains(r.Key));
 
                 // A row has a hatch only when its resolved floor matches a pattern material after
@@ -227,9 +227,9 @@ namespace GalveTec.Core.RoomFinishes
                 row.Update(target, changed, hatch);
             }
 
-            FloorChoices = CollectChoices(FinishField.Floor, findings);
-            WallChoices = CollectChoices(FinishField.Wall, findings);
-            CeilingChoices = CollectChoices(FinishField.Ceiling, findings);
+            FloorChoices = CollectChoices(FinishField.Floor, rules);
+            WallChoices = CollectChoices(FinishField.Wall, rules);
+            CeilingChoices = CollectChoices(FinishField.Ceiling, rules);
 
             Changed?.Invoke(this, EventArgs.Empty);
         }

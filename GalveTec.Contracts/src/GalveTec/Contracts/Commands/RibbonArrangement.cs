@@ -122,7 +122,7 @@ public static class RibbonArrangement
 
         // unclaimed commands: ordinal id order, appended after every declared group
         chunks.AddRange(unclaimed.Values.OrderBy(c => c.Id, StringComparer.Ordinal)
-            .Select(c => (IReadOnlyList<RibbonSlot>)new[] { new RibbonSlot(c, null) }));
+            .Select(c => new[] { new RibbonSlot(c, null) }));
 
         return chunks;
     }

@@ -62,12 +62,12 @@ namespace System
             // Without the trim flag, RemoveEmptyEntries has already been honoured by the native
             // split.
             if ((options & TrimFlag) == 0) return parts;
-            System.Collections.Generic.IEnumerable<string> q = parts.Select(p => p.Trim());
+            System.Collections.Generic.IEnumerable<string> trimmed = parts.Select(p => p.Trim());
             // Emptiness is tested after trimming, so whitespace-only entries are also removed. The
             // native split alone would keep them.
             return (options & StringSplitOptions.RemoveEmptyEntries) != 0
-                ? q.Where(p => p.Length > 0).ToArray()
-                : q.ToArray();
+                ? trimmed.Where(p => p.Length > 0).ToArray()
+                : trimmed.ToArray();
         }
 
         private static StringSplitOptions Native(StringSplitOptions options)

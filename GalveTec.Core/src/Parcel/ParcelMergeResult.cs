@@ -12,7 +12,7 @@ namespace GalveTec.Core.Parcel;
 public sealed record ParcelGap(string First, string Second, double DistanceM);
 
 /// <summary>
-/// Outcome of <see cref="ParcelMerge.TryMerge"/>. When TWO or more parcels are selected,
+/// Outcome of <see cref="ParcelMerger.Merge"/>. When TWO or more parcels are selected,
 /// the merged surface is ALWAYS produced — gaps are REPORTED, NOT refused. A surveyor legitimately
 /// merges parcels with remainder / right-of-way / non-contiguous areas, so the system's job is to
 /// DETECT and surface the spatial gaps, NOT to block the merge.
