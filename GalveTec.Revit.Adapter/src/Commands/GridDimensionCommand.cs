@@ -273,15 +273,15 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
                             ? new Line2D(new Point2D(facade[0].AlongMm, detailMm), new Point2D(facade[^1].AlongMm, detailMm))
                             : new Line2D(new Point2D(detailMm, facade[0].AlongMm), new Point2D(detailMm, facade[^1].AlongMm));
                         var modelLine = ToModelLine(measureLine);
-                        var facade2 = ResolveFacadePositions(document, view, modelLine, facade, dimensionType);
-                        context.LogInfo($"{Id}: {label}: gerçek konum denetimi {facade.Count} → {facade2.Count} referans.");
-                        if (facade2.Count < 2)
+                        var resolvedFacade = ResolveFacadePositions(document, view, modelLine, facade, dimensionType);
+                        context.LogInfo($"{Id}: {label}: gerçek konum denetimi {facade.Count} → {resolvedFacade.Count} referans.");
+                        if (resolvedFacade.Count < 2)
                         {
                             throw new InvalidOperationException("Birbirinden farklı en az iki ölçü referansı bulunamadı.");
                         }
 
                         var refs = new ReferenceArray();
-                        foreach (var item in facade2)
+                        foreach (var item in resolvedFacade)
                         {
                             refs.Append(item.Reference);
                         }
@@ -300,8 +300,8 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
                         }
 
                         MarkAsGalveTec(dimension);
-                        warnings.Add(L(context, $"{label}: boşluk sırası ({facade2.Count} referans)",
-                            $"{label}: opening row ({facade2.Count} references)"));
+                        warnings.Add(L(context, $"{label}: boşluk sırası ({resolvedFacade.Count} referans)",
+                            $"{label}: opening row ({resolvedFacade.Count} references)"));
                     }
                     catch (Exception exception) when (exception is Autodesk.Revit.Exceptions.ApplicationException or InvalidOperationException)
                     {
@@ -358,7 +358,7 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
     {
         var document = context.Document;
         var inputs = new List<GridInput>();
-        var fallback = new List<string>();
+        var arcGrids = new List<string>();
         _gridsByKey = new Dictionary<string, Grid>();
         // Dimension lines are placed at the view level's elevation, or at 0 when the active view
         // is not a plan with a level.
@@ -374,7 +374,7 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
             // warning.
             if (grid.Curve is not Line line)
             {
-                fallback.Add(grid.Name);
+                arcGrids.Add(grid.Name);
                 continue;
             }
 
@@ -389,19 +389,19 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
                 new Line2D(UnitConversion.ToPoint2DMm(line.GetEndPoint(0)), UnitConversion.ToPoint2DMm(line.GetEndPoint(1)))));
         }
 
-        if (fallback.Count > 0)
+        if (arcGrids.Count > 0)
         {
-            warnings.Add(L(context, "Yay biçimli akslar ölçülendirilemez, atlandı: " + string.Join(", ", fallback),
-                "Arc-shaped grids cannot be dimensioned, skipped: " + string.Join(", ", fallback)));
+            warnings.Add(L(context, "Yay biçimli akslar ölçülendirilemez, atlandı: " + string.Join(", ", arcGrids),
+                "Arc-shaped grids cannot be dimensioned, skipped: " + string.Join(", ", arcGrids)));
         }
 
         // Counted only for the preview warning. Execute collects the list again.
         _previousDimensionCount = FindGalveTecDimensions(document, document.ActiveView).Count;
 
         // Only the building-envelope total mode bounds the plan by the building outline.
-        var buildingBounds = settings.TotalReference == TotalReferenceKind.Building;
+        var useBuildingBounds = settings.TotalReference == TotalReferenceKind.Building;
         // A view without walls, floors or columns has no building geometry; the plan then falls back to the grid extents.
-        return GridDimensionPlanner.Plan(inputs, settings, buildingBounds ? _building?.Bounds : null);
+        return GridDimensionPlanner.Plan(inputs, settings, useBuildingBounds ? _building?.Bounds : null);
     }
 
     private static DimensionType? ResolveDimensionType(Document document, string? name)
@@ -590,8 +590,8 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
         {
             var corner = cornerEnd.AlongMm;
             var nearby = crossWalls
-                .Where(c => c.Refs.Any(r => Math.Abs(r.Item1 - corner) <= 350))
-                .OrderBy(c => c.Refs.Min(r => Math.Abs(r.Item1 - corner)))
+                .Where(c => c.Refs.Any(r => Math.Abs(r.Mm - corner) <= 350))
+                .OrderBy(c => c.Refs.Min(r => Math.Abs(r.Mm - corner)))
                 .FirstOrDefault();
 
             FacadeReference? wallFace = null;
@@ -602,11 +602,11 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
             {
                 // At an upper corner the outermost face is the highest station, and at a lower
                 // corner it is the lowest.
-                var face = cornerEnd.IsUpperEnd ? faces.MaxBy(r => r.Item1) : faces.MinBy(r => r.Item1);
-                wallFace = new FacadeReference(face.Item1, face.Item2, FacadeKind.Kose);
+                var face = cornerEnd.IsUpperEnd ? faces.MaxBy(r => r.Mm) : faces.MinBy(r => r.Mm);
+                wallFace = new FacadeReference(face.Mm, face.Reference, FacadeKind.Kose);
                 trace.Add($"köşe{FormatCm(corner)}:duvar{nearby.Wall.Id.Value}" + "["
-                    + string.Join("/", faces.OrderBy(r => r.Item1).Select(r => FormatCm(r.Item1)))
-                    + "]→" + (cornerEnd.IsUpperEnd ? "üst" : "alt") + "yüz" + FormatCm(face.Item1));
+                    + string.Join("/", faces.OrderBy(r => r.Mm).Select(r => FormatCm(r.Mm)))
+                    + "]→" + (cornerEnd.IsUpperEnd ? "üst" : "alt") + "yüz" + FormatCm(face.Mm));
             }
 
             var endFace = ends
@@ -660,8 +660,8 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
 
                 var cross = crossWalls
                     .Where(w => w.FromMm <= segment.DepthMm + 500 && w.ToMm >= segment.DepthMm - 500)
-                    .Where(w => w.Refs.Any(r => Math.Abs(r.Item1 - end.AlongMm) <= 350))
-                    .OrderBy(w => w.Refs.Min(r => Math.Abs(r.Item1 - end.AlongMm)))
+                    .Where(w => w.Refs.Any(r => Math.Abs(r.Mm - end.AlongMm) <= 350))
+                    .OrderBy(w => w.Refs.Min(r => Math.Abs(r.Mm - end.AlongMm)))
                     .FirstOrDefault();
 
                 FacadeReference? cap = null;
@@ -674,13 +674,13 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
                     // its FromMm.
                     var isUpper = Math.Abs(end.AlongMm - scan.ToMm) < Math.Abs(end.AlongMm - scan.FromMm);
                     var attachment = IsAttachment(scans.Values, scan, end.AlongMm, isUpper, UnitConversion.FeetToMm(cross.Wall.Width));
-                    var faceMm = FacadePlanner.CapFace([.. crossFaces.Select(r => r.Item1)], end.AlongMm, isUpper, attachment);
-                    var face = crossFaces.MinBy(r => Math.Abs(r.Item1 - faceMm));
-                    cap = new FacadeReference(face.Item1, face.Item2, FacadeKind.Kose);
+                    var faceMm = FacadePlanner.CapFace([.. crossFaces.Select(r => r.Mm)], end.AlongMm, isUpper, attachment);
+                    var face = crossFaces.MinBy(r => Math.Abs(r.Mm - faceMm));
+                    cap = new FacadeReference(face.Mm, face.Reference, FacadeKind.Kose);
                     trace.Add("uç" + FormatCm(end.AlongMm) + ":" + (isUpper ? "bitiş" : "başlangıç")
                         + $"{(attachment ? "(eklenti)" : "")}:duvar{scan.Wall.Id.Value}"
                         + $"→dik{cross.Wall.Id.Value}"
-                        + "[" + string.Join("/", crossFaces.OrderBy(r => r.Item1).Select(r => FormatCm(r.Item1))) + "]→" + FormatCm(face.Item1));
+                        + "[" + string.Join("/", crossFaces.OrderBy(r => r.Mm).Select(r => FormatCm(r.Mm))) + "]→" + FormatCm(face.Mm));
                 }
 
                 if (cap is { } capReference)
@@ -722,8 +722,8 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
                     // Partition faces within 350 mm of a segment end are left out, so they do not
                     // crowd the corner references.
                     result.AddRange(partition.Refs
-                        .Where(r => r.Item1 > segment.FromMm + 350 && r.Item1 < segment.ToMm - 350)
-                        .Select(r => new FacadeReference(r.Item1, r.Item2, FacadeKind.Bolme)));
+                        .Where(r => r.Mm > segment.FromMm + 350 && r.Mm < segment.ToMm - 350)
+                        .Select(r => new FacadeReference(r.Mm, r.Reference, FacadeKind.Bolme)));
                 }
             }
         }
@@ -1236,7 +1236,7 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
             .ToList();
     }
 
-    private static IEnumerable<(double Along, Reference Reference)> GetWallReferences(Wall wall, Line line, WallReferenceKind kind, View view,
+    private static IEnumerable<(double Mm, Reference Reference)> GetWallReferences(Wall wall, Line line, WallReferenceKind kind, View view,
         Func<XYZ, double> alongFeet)
         => kind switch
         {
@@ -1246,7 +1246,7 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
             _ => Array.Empty<(double, Reference)>()
         };
 
-    private static IEnumerable<(double Along, Reference Reference)> CenterlineRef(Wall wall, Line line, Func<XYZ, double> alongFeet)
+    private static IEnumerable<(double Mm, Reference Reference)> CenterlineRef(Wall wall, Line line, Func<XYZ, double> alongFeet)
     {
         Reference? reference = null;
         try
@@ -1268,7 +1268,7 @@ public sealed partial class GridDimensionCommand : GalveTecExternalCommand
         yield return (UnitConversion.FeetToMm(alongFeet(mid)), reference);
     }
 
-    private static IEnumerable<(double Along, Reference Reference)> FinishRefs(Wall wall, ShellLayerType layer, Func<XYZ, double> alongFeet)
+    private static IEnumerable<(double Mm, Reference Reference)> FinishRefs(Wall wall, ShellLayerType layer, Func<XYZ, double> alongFeet)
     {
         IList<Reference> sides;
         try

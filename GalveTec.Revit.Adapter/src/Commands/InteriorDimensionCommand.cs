@@ -434,11 +434,11 @@ public sealed class InteriorDimensionCommand : GalveTecExternalCommand
         Func<XYZ, double> across = p => axis == WallAxis.Horizontal ? p.Y : p.X;
         try
         {
-            var left = SideFacePositions(wall, ShellLayerType.Exterior, across);
-            var right = SideFacePositions(wall, ShellLayerType.Interior, across);
+            var exterior = SideFacePositions(wall, ShellLayerType.Exterior, across);
+            var interior = SideFacePositions(wall, ShellLayerType.Interior, across);
             // A wall without planar faces on both sides gets no positions and is silently left out
             // of the wall map, unlike skewed walls which are counted.
-            if (left.Count == 0 || right.Count == 0)
+            if (exterior.Count == 0 || interior.Count == 0)
             {
                 return null;
             }
@@ -446,9 +446,9 @@ public sealed class InteriorDimensionCommand : GalveTecExternalCommand
             // The midpoint of both sides is the reference for picking the outermost face on each
             // side, so a side with several faces (for example around an opening) still yields its
             // farthest plane.
-            var middle = (left.Average() + right.Average()) / 2;
-            var first = left.MaxBy(v => Math.Abs(v - middle));
-            var second = right.MaxBy(v => Math.Abs(v - middle));
+            var middle = (exterior.Average() + interior.Average()) / 2;
+            var first = exterior.MaxBy(v => Math.Abs(v - middle));
+            var second = interior.MaxBy(v => Math.Abs(v - middle));
             
             // For finish faces the core boundaries are measured inward from the first outer face:
             // with the first face at 0, sign +1, offset 0.05 ft and thickness 0.6 ft, the span is

@@ -67,8 +67,8 @@ public sealed class LevelTableCommand : GalveTecExternalCommand
 
     public override PreviewResult Preview(ICommandContext context, object settings)
     {
-        var layoutSettings = (LevelTableSettings)settings;
-        LevelTablePlan plan = layoutSettings.Table.Plan();
+        var tableSettings = (LevelTableSettings)settings;
+        LevelTablePlan plan = tableSettings.Table.Plan();
         bool tr = context.Language == AppLanguage.Turkish;
 
         // Changes first, then additions, then deletions.
@@ -122,7 +122,7 @@ public sealed class LevelTableCommand : GalveTecExternalCommand
             if (constraints.Any)
             {
                 string detail = string.Join(" • ", constraints.Describe(tr));
-                notes.Add(layoutSettings.ReleaseConstraints
+                notes.Add(tableSettings.ReleaseConstraints
                     ? L(context,
                         $"Kotları birbirine bağlayan {constraints.Count} ölçü kısıtı iş süresince bırakılacak: {detail}. " +
                         "Kilitler sonra geri konur. Eşit aralık (EQ) kısıtı yalnız yeni yükseklikler hâlâ eşitse geri konur; değilse kaldırılmış olarak kalır.",
@@ -160,8 +160,8 @@ public sealed class LevelTableCommand : GalveTecExternalCommand
     public override ExecutionResult Execute(ICommandContext context, object settings)
     {
         Document document = ((IRevitCommandContext)context).Document;
-        var layoutSettings = (LevelTableSettings)settings;
-        LevelTablePlan plan = layoutSettings.Table.Plan();
+        var tableSettings = (LevelTableSettings)settings;
+        LevelTablePlan plan = tableSettings.Table.Plan();
         // A command instance whose PrepareSettings never ran has no levels, so every row key
         // misses and only additions are written.
         Dictionary<string, Level> levelsByKey = _levelsByKey ?? new Dictionary<string, Level>();
@@ -178,11 +178,11 @@ public sealed class LevelTableCommand : GalveTecExternalCommand
         // Scan the constraints as the model holds them now.
         LevelConstraints constraints = LevelConstraints.Scan(document);
         context.LogInfo(
-            $"{Id}: kısıt taraması → {constraints.Dump()}; bırak={layoutSettings.ReleaseConstraints}");
+            $"{Id}: kısıt taraması → {constraints.Dump()}; bırak={tableSettings.ReleaseConstraints}");
 
         // Constraints are released only when some elevation moves; a rename, addition or deletion
         // alone leaves every lock in place.
-        int released = plan.Changes.Any(c => c.ElevationChanged) && layoutSettings.ReleaseConstraints
+        int released = plan.Changes.Any(c => c.ElevationChanged) && tableSettings.ReleaseConstraints
             ? constraints.Release()
             : 0;
 
@@ -197,12 +197,12 @@ public sealed class LevelTableCommand : GalveTecExternalCommand
 
         // Elevations are written before names, so renaming never collides with a level that is
         // about to be deleted.
-        int twoFacePasses = WriteElevations(document, layoutSettings.Table, levelsByKey, errors);
+        int writePasses = WriteElevations(document, tableSettings.Table, levelsByKey, errors);
         WriteNames(context, plan, levelsByKey, errors);
         // Additions come after the elevation passes and so never join them; the type copied for
         // each new level comes from the levels as they stand after the moves.
         List<string> created = CreateLevels(
-            context, document, plan, layoutSettings.CreatePlanViews, errors);
+            context, document, plan, tableSettings.CreatePlanViews, errors);
 
         // Re-add the constraints last, after every elevation already reads its final value — Revit then has
         // nothing left to enforce and restores what it can: a locked constraint always, an equal-spacing one
@@ -216,10 +216,10 @@ public sealed class LevelTableCommand : GalveTecExternalCommand
         }
 
         // Read the elevations back to find levels that did not settle on their table value.
-        List<string> deviations = FindDeviations(context, layoutSettings.Table, levelsByKey);
+        List<string> deviations = FindDeviations(context, tableSettings.Table, levelsByKey);
         // The log keeps the Turkish field names used by the other log lines of this command.
         context.LogInfo(
-            $"{Id}: tur={twoFacePasses} bırakılan={released} geriKilit={relocked} " +
+            $"{Id}: tur={writePasses} bırakılan={released} geriKilit={relocked} " +
             $"EQgeri={chainsRestored} EQkalktı={chainsRefused} sapma={deviations.Count}" +
             (deviations.Count > 0 ? " → " + string.Join(" | ", deviations) : ""));
 

@@ -253,16 +253,16 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
         var centreEasting = UnitConversion.MmToFeet(plan.SurveyEastingM * 1000.0);
         var centreNorthing = UnitConversion.MmToFeet(plan.SurveyNorthingM * 1000.0);
 
-        var point = SharedCoordinates.Read(document);
+        var coordinates = SharedCoordinates.Read(document);
         var established = false;
         XYZ centre;
-        if (point.IsEstablished)
+        if (coordinates.IsEstablished)
         {
             // ToInternal maps the survey easting and northing through the project's shared
             // transform into internal coordinates; a null result means the transform could not be
             // resolved, and the import stops before anything is deleted or written.
-            var existing = point.ToInternal(centreEasting, centreNorthing);
-            if (existing is null)
+            var internalCentre = coordinates.ToInternal(centreEasting, centreNorthing);
+            if (internalCentre is null)
             {
                 return ExecutionResult.Fail(new LocalizedText(
                     Tr: "Projenin paylaşılan koordinat dönüşümü çözülemedi.",
@@ -270,7 +270,7 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
             }
 
             // Distance from the project's internal origin; past the limit the import is refused.
-            var distanceFeet = Math.Sqrt((existing.X * existing.X) + (existing.Y * existing.Y));
+            var distanceFeet = Math.Sqrt((internalCentre.X * internalCentre.X) + (internalCentre.Y * internalCentre.Y));
             // FeetToMm gives millimetres; dividing by 1e6 gives kilometres. For example, 65600 ft
             // is about 19,995,000 mm, or about 20.0 km.
             var distanceKm = UnitConversion.FeetToMm(distanceFeet) / 1e6;
@@ -287,7 +287,7 @@ public sealed class ParcelImportCommand : GalveTecExternalCommand
                         + "Move the project's shared coordinates near the parcel first."));
             }
 
-            centre = existing;
+            centre = internalCentre;
         }
         else
         {

@@ -53,7 +53,7 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
 
     public override PreviewResult Preview(ICommandContext context, object settings)
     {
-        var swatches = (ProjectCalculationsSettings)settings;
+        var calculationSettings = (ProjectCalculationsSettings)settings;
         var document = ((IRevitCommandContext)context).Document;
         // Turkish uses tr-TR separators; any other language uses the invariant culture.
         var culture = context.Language == AppLanguage.Turkish ? System.Globalization.CultureInfo.GetCultureInfo("tr-TR") : System.Globalization.CultureInfo.InvariantCulture;
@@ -61,7 +61,7 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
         var profile = RegulationProfiles.Load(context);
         // The level-gross option changes how the collector builds per-level gross areas before the
         // engine sees them.
-        var collected = RegulationCollector.Collect(document, profile, swatches.LevelGross);
+        var collected = RegulationCollector.Collect(document, profile, calculationSettings.LevelGross);
         _notes = collected.Notes;
         _collected = collected;
         _profile = profile;
@@ -71,19 +71,19 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
         var rows = new List<PreviewRow>();
         // Formats with two decimals in the chosen culture; under tr-TR 1234.5 shows as 1.234,50
         // m².
-        string Money(double v) => v.ToString("N2", culture) + " m²";
+        string SquareMetres(double v) => v.ToString("N2", culture) + " m²";
 
         foreach (var level in report.Levels)
         {
-            var deducted = string.Join("; ", level.Deductions.Select(d => d.KindLabel + " " + Money(d.AreaM2)));
-            var far = L(context, "emsal " + Money(level.EmsalIncludedM2) + " · %30 " + Money(level.ThirtyPercentM2) + (level.FootprintM2 is double t ? " · TAKS " + Money(t) : ""),
-                "FAR " + Money(level.EmsalIncludedM2) + " · 30% " + Money(level.ThirtyPercentM2) + (level.FootprintM2 is double f ? " · footprint " + Money(f) : ""));
+            var deducted = string.Join("; ", level.Deductions.Select(d => d.KindLabel + " " + SquareMetres(d.AreaM2)));
+            var far = L(context, "emsal " + SquareMetres(level.EmsalIncludedM2) + " · %30 " + SquareMetres(level.ThirtyPercentM2) + (level.FootprintM2 is double t ? " · TAKS " + SquareMetres(t) : ""),
+                "FAR " + SquareMetres(level.EmsalIncludedM2) + " · 30% " + SquareMetres(level.ThirtyPercentM2) + (level.FootprintM2 is double f ? " · footprint " + SquareMetres(f) : ""));
             // Rows without a block are labelled shared only when the report has several blocks;
             // with one block the level name alone is shown.
             var levelBlock = level.Block.Length > 0 ? L(context, level.Block + " blok · " + level.LevelName, "Block " + level.Block + " · " + level.LevelName)
                 : report.Blocks.Count > 1 ? L(context, "ortak · " + level.LevelName, "shared · " + level.LevelName)
                 : level.LevelName;
-            rows.Add(new PreviewRow(levelBlock, L(context, "brüt ", "gross ") + Money(level.GrossM2), far, deducted.Length > 0 ? deducted : null));
+            rows.Add(new PreviewRow(levelBlock, L(context, "brüt ", "gross ") + SquareMetres(level.GrossM2), far, deducted.Length > 0 ? deducted : null));
         }
 
         // Block totals are listed only when there are at least two blocks, since with one they
@@ -94,8 +94,8 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
             {
                 var blockRow = b.Block.Length > 0 ? L(context, b.Block + " blok toplamı", "Block " + b.Block + " total")
                     : L(context, "Blokların ortak alanları", "Shared between blocks");
-                rows.Add(new PreviewRow(blockRow, L(context, $"{b.UnitCount} BB · inşaat {Money(b.ConstructionM2)}", $"{b.UnitCount} units · construction {Money(b.ConstructionM2)}"),
-                    L(context, "emsal " + Money(b.EmsalIncludedM2) + " · %30 " + Money(b.ThirtyPercentM2) + " · ortak " + Money(b.CommonM2), "FAR " + Money(b.EmsalIncludedM2) + " · 30% " + Money(b.ThirtyPercentM2) + " · common " + Money(b.CommonM2)), null));
+                rows.Add(new PreviewRow(blockRow, L(context, $"{b.UnitCount} BB · inşaat {SquareMetres(b.ConstructionM2)}", $"{b.UnitCount} units · construction {SquareMetres(b.ConstructionM2)}"),
+                    L(context, "emsal " + SquareMetres(b.EmsalIncludedM2) + " · %30 " + SquareMetres(b.ThirtyPercentM2) + " · ortak " + SquareMetres(b.CommonM2), "FAR " + SquareMetres(b.EmsalIncludedM2) + " · 30% " + SquareMetres(b.ThirtyPercentM2) + " · common " + SquareMetres(b.CommonM2)), null));
             }
         }
 
@@ -106,8 +106,8 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
             var detail = string.Join(" · ", new[] {
                 unit.UnitKind is null ? "" : UnitKinds.LabelOf(unit.UnitKind),
                 unit.IsResidential ? unit.RoomLabel + (unit.BedroomRooms.Count > 0 ? " (" + string.Join(", ", unit.BedroomRooms) + ")" : "") : "",
-                unit.BalconyM2 > 0 ? L(context, "balkon ", "balcony ") + Money(unit.BalconyM2) : "",
-                unit.AnnexNetM2 > 0 ? L(context, "eklenti ", "annex ") + Money(unit.AnnexNetM2) : "",
+                unit.BalconyM2 > 0 ? L(context, "balkon ", "balcony ") + SquareMetres(unit.BalconyM2) : "",
+                unit.AnnexNetM2 > 0 ? L(context, "eklenti ", "annex ") + SquareMetres(unit.AnnexNetM2) : "",
             }.Where(s => s.Length > 0));
             var place = string.Join(" ", new[] {
                 unit.Block.Length > 0 ? L(context, unit.Block + " blok", "block " + unit.Block) : "",
@@ -115,12 +115,12 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
                 unit.LevelName,
             }.Where(s => s.Length > 0));
             rows.Add(new PreviewRow(L(context, "BB " + unit.UnitNo + " (" + place + ")", "Unit " + unit.UnitNo + " (" + place + ")"),
-                L(context, "net ", "net ") + Money(unit.NetM2),
-                L(context, "brüt " + Money(unit.GrossM2) + " · ortak payı " + Money(unit.CommonShareM2) + " · genel brüt " + Money(unit.GeneralGrossM2), "gross " + Money(unit.GrossM2) + " · common share " + Money(unit.CommonShareM2) + " · overall gross " + Money(unit.GeneralGrossM2)),
+                L(context, "net ", "net ") + SquareMetres(unit.NetM2),
+                L(context, "brüt " + SquareMetres(unit.GrossM2) + " · ortak payı " + SquareMetres(unit.CommonShareM2) + " · genel brüt " + SquareMetres(unit.GeneralGrossM2), "gross " + SquareMetres(unit.GrossM2) + " · common share " + SquareMetres(unit.CommonShareM2) + " · overall gross " + SquareMetres(unit.GeneralGrossM2)),
                 detail));
         }
 
-        if (swatches.ListRooms)
+        if (calculationSettings.ListRooms)
         {
             // Every room by level with its unit, its net and gross area, and the wall share (gross − net).
             foreach (var room in report.Rooms)
@@ -132,10 +132,10 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
                 // 2.70.
                 var wallShare = room.GrossM2 - room.NetM2;
                 rows.Add(new PreviewRow(room.LevelName + " · " + room.RoomName,
-                    L(context, "net ", "net ") + Money(room.NetM2),
-                    L(context, "brüt ", "gross ") + Money(room.GrossM2),
+                    L(context, "net ", "net ") + SquareMetres(room.NetM2),
+                    L(context, "brüt ", "gross ") + SquareMetres(room.GrossM2),
                     room.HasGeometry
-                        ? L(context, $"{where} · duvar payı {Money(wallShare)}", $"{where} · wall share {Money(wallShare)}")
+                        ? L(context, $"{where} · duvar payı {SquareMetres(wallShare)}", $"{where} · wall share {SquareMetres(wallShare)}")
                         : L(context, $"{where} · SINIR OKUNAMADI", $"{where} · NO BOUNDARY")));
             }
         }
@@ -163,11 +163,11 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
             rows.Add(new PreviewRow(check.Title.Get(context.Language), value, label, result));
         }
 
-        rows.Add(new PreviewRow(L(context, "Toplam inşaat alanı", "Total construction area"), "", Money(report.TotalConstructionM2), null));
-        rows.Add(new PreviewRow(L(context, "Ortak alan", "Common area"), Money(report.TotalCommonM2),
-            L(context, "BB başına ortalama " + Money(report.CommonSharePerUnitM2), "average per unit " + Money(report.CommonSharePerUnitM2)), null));
+        rows.Add(new PreviewRow(L(context, "Toplam inşaat alanı", "Total construction area"), "", SquareMetres(report.TotalConstructionM2), null));
+        rows.Add(new PreviewRow(L(context, "Ortak alan", "Common area"), SquareMetres(report.TotalCommonM2),
+            L(context, "BB başına ortalama " + SquareMetres(report.CommonSharePerUnitM2), "average per unit " + SquareMetres(report.CommonSharePerUnitM2)), null));
         rows.Add(new PreviewRow(L(context, "Su deposu", "Water tank"), $"{report.WaterTank.UnitCount} BB", report.WaterTank.RequiredM3.ToString("N2", culture) + " m³", null));
-        rows.Add(new PreviewRow(L(context, "Ağaç", "Trees"), Money(report.Trees.FreeAreaM2), L(context, $"{report.Trees.RequiredTrees} ağaç", $"{report.Trees.RequiredTrees} trees"), null));
+        rows.Add(new PreviewRow(L(context, "Ağaç", "Trees"), SquareMetres(report.Trees.FreeAreaM2), L(context, $"{report.Trees.RequiredTrees} ağaç", $"{report.Trees.RequiredTrees} trees"), null));
 
         // Info findings are kept out of the preview, but Execute lists every finding including
         // info ones.
@@ -179,7 +179,7 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
 
     public override ExecutionResult Execute(ICommandContext context, object settings)
     {
-        var swatches = (ProjectCalculationsSettings)settings;
+        var calculationSettings = (ProjectCalculationsSettings)settings;
         var revit = (IRevitCommandContext)context;
         var report = _report;
         var collected = _collected;
@@ -197,23 +197,23 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
         var notes = new List<string>();
 
         // Results first, the views second: a view that cannot be drawn does not void the numbers.
-        if (swatches.WriteResults && collected.RoomsByKey.Count > 0)
+        if (calculationSettings.WriteResults && collected.RoomsByKey.Count > 0)
         {
             var first = collected.RoomsByKey.Values.First();
             UnitParameters.EnsureBound(revit.Document, revit.UiApplication.Application, first);
 
             var written = UnitParameters.WriteResults(report, collected.RoomsByKey, profile);
-            var (bySchedule, scheduleCreated) = UnitSchedule.Ensure(revit.Document, context.Language);
+            var (schedule, scheduleCreated) = UnitSchedule.Ensure(revit.Document, context.Language);
             notes.Add(L(context,
-                $"{written} mahale sonuç yazıldı; liste: {bySchedule.Name}" + (scheduleCreated ? " (yeni kuruldu)" : ""),
-                $"Results written to {written} rooms; schedule: {bySchedule.Name}" + (scheduleCreated ? " (created)" : "")));
+                $"{written} mahale sonuç yazıldı; liste: {schedule.Name}" + (scheduleCreated ? " (yeni kuruldu)" : ""),
+                $"Results written to {written} rooms; schedule: {schedule.Name}" + (scheduleCreated ? " (created)" : "")));
         }
 
         // A drawing failure becomes a warning so that the written results and the other outputs
         // still reach the user.
         string? viewsFailure = null;
         var areaNotes = new List<string>();
-        if (swatches.DrawAreas)
+        if (calculationSettings.DrawAreas)
         {
             try
             {
@@ -232,19 +232,19 @@ public sealed class ProjectCalculationsCommand : GalveTecExternalCommand
             }
         }
 
-        if (swatches.DrawViews)
+        if (calculationSettings.DrawViews)
         {
             try
             {
                 // The boxes are rebuilt here rather than shared with the area-plan step, so either
                 // option works without the other.
                 var boxes = CalculationBoxes.Build(report, collected.Input.Parcel, context.Language);
-                var box = CalculationViews.DrawBoxes(revit.Document, boxes, context.Language);
+                var boxesView = CalculationViews.DrawBoxes(revit.Document, boxes, context.Language);
                 var tables = CalculationBoxes.LevelTables(report, context.Language);
-                var table = CalculationViews.DrawTables(revit.Document, tables, context.Language);
+                var tablesView = CalculationViews.DrawTables(revit.Document, tables, context.Language);
                 notes.Add(L(context,
-                    $"{boxes.Count} hesap kutusu: {box.Name}; {tables.Count} kat tablosu: {table.Name}",
-                    $"{boxes.Count} boxes: {box.Name}; {tables.Count} tables: {table.Name}"));
+                    $"{boxes.Count} hesap kutusu: {boxesView.Name}; {tables.Count} kat tablosu: {tablesView.Name}",
+                    $"{boxes.Count} boxes: {boxesView.Name}; {tables.Count} tables: {tablesView.Name}"));
             }
             catch (Exception exception) when (exception is Autodesk.Revit.Exceptions.ApplicationException or ArgumentException)
             {

@@ -68,8 +68,7 @@ public sealed class UnitAssignCommand : GalveTecExternalCommand
         s.Block = Single(selectedRooms, UnitParameters.Block);
         s.Entrance = Single(selectedRooms, UnitParameters.Entrance);
 
-        var areaKind = Single(selectedRooms, UnitParameters.AreaKind);
-        s.AreaKind = areaKind;
+        s.AreaKind = Single(selectedRooms, UnitParameters.AreaKind);
 
         // Nitelik: mahallere yazılmış değerden.
         var unitKind = UnitKinds.KeyOf(Single(selectedRooms, UnitParameters.UnitKind));

@@ -61,15 +61,15 @@ public sealed class WallTypeCommand : GalveTecExternalCommand
         {
             // Ordinal ordering makes the template choice the same on every run for a given
             // project.
-            var family = BasicWallTypes(document).OrderBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
-            if (family is null)
+            var templateType = BasicWallTypes(document).OrderBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
+            if (templateType is null)
                 return ExecutionResult.Fail(new LocalizedText(
                     "Projede şablon olarak kullanılabilecek temel duvar tipi bulunamadı.",
                     "No basic wall type is available in this project to use as a template."));
-            var innerMaterials = definitions.SelectMany(d => d.Layers).Select(l => l.Material);
+            var layerMaterials = definitions.SelectMany(d => d.Layers).Select(l => l.Material);
             // Every layer's materials are installed up front so BuildStructure can look them up by
             // name. A missing one throws KeyNotFoundException and is caught per type.
-            var materialInstall = MaterialInstaller.Install(document, revit.UiApplication.Application, innerMaterials, false, language);
+            var materialInstall = MaterialInstaller.Install(document, revit.UiApplication.Application, layerMaterials, false, language);
             var created = new List<string>();
             var rebuilt = new List<string>();
             var errors = new List<string>(materialInstall.Errors);
@@ -81,7 +81,7 @@ public sealed class WallTypeCommand : GalveTecExternalCommand
                     // reused, not duplicated, when names differ only by case.
                     var existing = BasicWallTypes(document).FirstOrDefault(t =>
                         string.Equals(t.Name, definition.Name, StringComparison.OrdinalIgnoreCase));
-                    var type = existing ?? (WallType)family.Duplicate(definition.Name);
+                    var type = existing ?? (WallType)templateType.Duplicate(definition.Name);
                     type.SetCompoundStructure(BuildStructure(definition, materialInstall.Materials));
                     type.get_Parameter(BuiltInParameter.FUNCTION_PARAM)?.Set((int)ToRevit(definition.Use));
                     if (!definition.Structural)

@@ -49,8 +49,7 @@ public abstract class GalveTecExternalCommand : IExternalCommand, IGalveTecComma
             return Result.Failed;
         }
 
-        var outcome = runner.Run(this, commandData);
-        return outcome;
+        return runner.Run(this, commandData);
     }
 }
 

@@ -116,8 +116,7 @@ public static class CalculationAreas
 
             // A new sketch plane is made per level; all boundary lines of this level go on it.
             var sketch = SketchPlane.Create(document, level.GetPlaneReference());
-            var height = level.Elevation;
-            var drawer = new Drawer(document, sketch, height, notes);
+            var drawer = new Drawer(document, sketch, level.Elevation, notes);
             lines += drawer.FloorOutline(farPlan, level);
             foreach (var room in rooms)
             {
@@ -205,7 +204,7 @@ public static class CalculationAreas
                     (turkish ? "WF Bağımsız Bölüm · " : "WF Units · ") + level.Name, CalculationViewPurpose.Units, notes);
                 views++;
                 ClearOurs(document, units, level, unitPlan);
-                var offsetLoop = new Dictionary<string, (UnitRow unit, List<Area> areas)>();
+                var areasByUnit = new Dictionary<string, (UnitRow unit, List<Area> areas)>();
                 foreach (var (unit, room) in unitRooms)
                 {
                     lines += drawer.OffsetLoop(unitPlan, room, boundary);
@@ -223,10 +222,10 @@ public static class CalculationAreas
                         Stamp(area, room, "");
                         // Areas are grouped by unit label, so every room of a unit adds to one
                         // comparison total.
-                        if (!offsetLoop.TryGetValue(unit.Label, out var entry))
+                        if (!areasByUnit.TryGetValue(unit.Label, out var entry))
                         {
                             entry = (unit, []);
-                            offsetLoop[unit.Label] = entry;
+                            areasByUnit[unit.Label] = entry;
                         }
 
                         entry.areas.Add(area);
@@ -235,19 +234,19 @@ public static class CalculationAreas
                 }
 
                 document.Regenerate();
-                drawer.Tags(unitPlan, offsetLoop.Values.SelectMany(e => e.areas));
+                drawer.Tags(unitPlan, areasByUnit.Values.SelectMany(e => e.areas));
 
                 var unitParameter = Autodesk.Revit.DB.SharedParameterElement.Lookup(document, UnitParameters.UnitNo.Guid)?.Id;
                 if (unitParameter is not null)
                 {
                     ApplyColorScheme(document, units, unitPlan,
                         turkish ? "WF Bağımsız Bölüm Renkleri" : "WF Unit Colours", unitParameter,
-                        offsetLoop.Values.Select(e => e.unit.UnitNo).Distinct().ToList(), false, notes);
+                        areasByUnit.Values.Select(e => e.unit.UnitNo).Distinct().ToList(), false, notes);
                 }
 
                 FitCrop(document, unitPlan, notes);
 
-                foreach (var entry in offsetLoop.Values)
+                foreach (var entry in areasByUnit.Values)
                 {
                     var area = entry.areas.Sum(a => a.IsValidObject ? a.Area : 0) * SquareFeetToM2;
                     // The per-unit gap uses 2% with a floor of 0.5 m². For example, a 100 m² unit

@@ -97,12 +97,12 @@ namespace GalveTec.Revit.Adapter.Services
         {
             var bound = new List<string>();
             var notes = new List<string>();
-            // Item2 is the scheme for the Units purpose and Item1 is used for all the others, as
+            // The units scheme is for the Units purpose and the gross scheme for all the others, as
             // selected below.
             var schemes = CalculationAreas.Schemes(document, notes);
             foreach (var purpose in Purposes)
             {
-                var scheme = purpose == CalculationViewPurpose.Units ? schemes.Item2 : schemes.Item1;
+                var scheme = purpose == CalculationViewPurpose.Units ? schemes.units : schemes.gross;
                 var template = CalculationAreas.FindTemplate(document, purpose)
                                ?? CreateTemplate(document, purpose, scheme, notes);
                 // If a template can neither be found nor created, the purpose is skipped; the

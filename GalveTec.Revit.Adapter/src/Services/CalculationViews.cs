@@ -119,11 +119,11 @@ namespace GalveTec.Revit.Adapter.Services
             {
                 _document = document;
                 _view = view;
-                var default00 = _document.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
+                var defaultTextTypeId = _document.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
                 // If the document has no default text type, the first text type found is used
                 // instead.
-                _textType = default00 != null && default00 != ElementId.InvalidElementId
-                    ? default00
+                _textType = defaultTextTypeId != null && defaultTextTypeId != ElementId.InvalidElementId
+                    ? defaultTextTypeId
                     : new FilteredElementCollector(_document).OfClass(typeof(TextNoteType)).FirstElementId();
                 // A non-positive view scale falls back to 100, so Feet never multiplies by zero or
                 // a negative value.
@@ -131,7 +131,7 @@ namespace GalveTec.Revit.Adapter.Services
             }
 
             /// <summary>Kâğıt mm → model feet; ölçek büyüyünce çizim aynı kâğıda yayılır.</summary>
-            private double Feet(double paperMm) { return paperMm * _scale / 304.8; }
+            private double Feet(double paperMm) { return UnitConversion.MmToFeet(paperMm * _scale); }
 
             /// <summary>
             /// Y is negated so that growing paper y moves down the view, and drawing runs top to
@@ -248,7 +248,7 @@ namespace GalveTec.Revit.Adapter.Services
                 var width = note.Width;
                 // Note width is measured on paper, so the scale is not applied here. Worked
                 // example: 146 mm ≈ 0.479 ft.
-                var target = widthMm / 304.8;   // kâğıt mm → feet, ölçeksiz
+                var target = UnitConversion.MmToFeet(widthMm);   // kâğıt mm → feet, ölçeksiz
                 var ceiling = Feet(widthMm);
                 // If the note is wider than ten times the paper target, its width is taken as
                 // being in model units, and the scaled width is requested instead.

@@ -41,7 +41,7 @@ public static class ParcelStorage
         var schema = GetOrCreateSchema();
         // Reuses the storage element found for this schema, so repeated saves replace the entity
         // instead of piling up new elements.
-        var storage = FindStorage(document, schema) as Element ?? DataStorage.Create(document);
+        var storage = FindStorage(document, schema) ?? DataStorage.Create(document);
 
         var entity = new Entity(schema);
         entity.Set(schema.GetField(FieldGeoJson), parcel.GeoJson);

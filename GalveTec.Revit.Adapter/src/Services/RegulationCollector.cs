@@ -336,8 +336,8 @@ public static class RegulationCollector
         catch (Autodesk.Revit.Exceptions.ApplicationException) { adjacent = null; }
 
         // Duvarın öbür yanında başka bir mahal varsa duvar paylaşılır.
-        bool adjacentRoom = adjacent != null && adjacent.Id != room.Id;
-        return WallShare.OffsetMm(boundary, thicknessMm, adjacentRoom);
+        bool sharedWithAnotherRoom = adjacent != null && adjacent.Id != room.Id;
+        return WallShare.OffsetMm(boundary, thicknessMm, sharedWithAnotherRoom);
     }
 
     /// <summary>

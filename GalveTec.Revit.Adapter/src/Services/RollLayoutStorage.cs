@@ -29,7 +29,7 @@ public static class RollLayoutStorage
         var schema = GetOrCreateSchema();
         // Reuses the first DataStorage already holding a valid entity of this schema, so repeated
         // saves do not pile up storage elements. A new one is created only when none matches.
-        var storage = (Element?)FindStorage(document, schema) ?? DataStorage.Create(document);
+        var storage = FindStorage(document, schema) ?? DataStorage.Create(document);
 
         var entity = new Entity(schema);
         // Keys are joined with commas, so a key that itself contains a comma would split into two
@@ -48,7 +48,7 @@ public static class RollLayoutStorage
         if (schema is null || !schema.ReadAccessGranted())
             return new List<string>();
 
-        var storage = (Element?)FindStorage(document, schema);
+        var storage = FindStorage(document, schema);
         var entity = storage?.GetEntity(schema);
         if (entity is null || !entity.IsValid())
             return new List<string>();

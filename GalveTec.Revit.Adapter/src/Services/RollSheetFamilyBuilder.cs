@@ -389,7 +389,7 @@ public static class RollSheetFamilyBuilder
 
                 // Taban çizgili yazılar kendi X'inden, diğerleri hizalamaya göre kutunun solundan,
                 // ortasından veya sağından yerleştirilir.
-                var originX2 = text.Baseline
+                var textX = text.Baseline
                     ? text.X
                     : text.Align switch
                     {
@@ -400,8 +400,8 @@ public static class RollSheetFamilyBuilder
 
                 // For a baseline text with height 2.5 the note is placed 3.25 mm above the
                 // baseline, because the note is positioned by its box top.
-                var originTop2 = text.Baseline ? text.D - text.Height * BaselineToBoxTop : text.D;
-                var note = TextNote.Create(_family, _view.Id, Point(originX + originX2, originTop - originTop2),
+                var textTop = text.Baseline ? text.D - text.Height * BaselineToBoxTop : text.D;
+                var note = TextNote.Create(_family, _view.Id, Point(originX + textX, originTop - textTop),
                     text.Text.TrimEnd(), options);
                 var (centerX, centerY) = TemplateCells.Anchor(text);
                 // Texts with no enclosing cell are placed as drawn and are neither narrowed nor

@@ -194,10 +194,10 @@ public static class UnitParameters
             return false;
         // The parameter holds internal square feet. A difference under 1e-6 counts as equal, which
         // skips a write that would not change anything.
-        var feet = areaM2 * SquareFeetPerM2;
-        if (Math.Abs(parameterWrapper.AsDouble() - feet) < 1e-6)
+        var squareFeet = areaM2 * SquareFeetPerM2;
+        if (Math.Abs(parameterWrapper.AsDouble() - squareFeet) < 1e-6)
             return true;
-        return parameterWrapper.Set(feet);
+        return parameterWrapper.Set(squareFeet);
     }
 
     /// <summary>

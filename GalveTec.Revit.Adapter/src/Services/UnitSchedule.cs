@@ -122,16 +122,16 @@ public static class UnitSchedule
         var fieldable = def.GetSchedulableFields();
         var mirrors = new[]
         {
-            (LocId: SharedId(document, UnitParameters.Block), ParamsId: blockResult,
+            (LocId: SharedId(document, UnitParameters.Block), ResultId: blockResult,
                 Text: new LocalizedText("BLOK NO", "BLOCK")),
-            (LocId: SharedId(document, UnitParameters.Entrance), ParamsId: entranceResult,
+            (LocId: SharedId(document, UnitParameters.Entrance), ResultId: entranceResult,
                 Text: new LocalizedText("GİRİŞ", "ENTRANCE"))
         };
         foreach (var m in mirrors)
         {
-            var candidate = m.ParamsId == ElementId.InvalidElementId
+            var candidate = m.ResultId == ElementId.InvalidElementId
                 ? null
-                : fieldable.FirstOrDefault(f => f.ParameterId == m.ParamsId);
+                : fieldable.FirstOrDefault(f => f.ParameterId == m.ResultId);
             if (candidate is not { } sf)
             {
                 continue;
