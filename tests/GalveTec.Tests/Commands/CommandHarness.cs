@@ -7,6 +7,10 @@ using GalveTec.Core.Infrastructure;
 using GalveTec.Revit.Adapter.Framework;
 using GalveTec.Revit.Adapter.Services;
 
+// Commands share the per-user folder (%APPDATA%\GalveTec: the shared parameter file, settings), as they do
+// in one Revit session, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GalveTec.Tests.Commands;
 
 public sealed record CommandRun(object Settings, PreviewResult? Preview, ExecutionResult Result);
