@@ -206,13 +206,11 @@ public sealed class RollSheetCommand : GalveTecExternalCommand
 
                 var symbol = (FamilySymbol)document.GetElement(family.GetFamilySymbolIds().First());
                 ViewSheet sheet;
-                // A reused sheet keeps its number but loses its viewports and title block first;
-                // the new roll family is then placed at the origin, like the sheet a
-                // ViewSheet.Create call would produce.
+                // A reused sheet keeps its number; it was cleared above, and the new roll family is
+                // placed at the origin, like the sheet a ViewSheet.Create call would produce.
                 if (index < layout_sheets.Count)
                 {
                     sheet = layout_sheets[index];
-                    ClearSheet(document, sheet);
                     // A family symbol has to be active before an instance of it can be placed.
                     if (!symbol.IsActive)
                         symbol.Activate();
