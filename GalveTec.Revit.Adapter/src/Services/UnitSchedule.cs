@@ -36,12 +36,8 @@ public static class UnitSchedule
         var added = new Dictionary<ElementId, ScheduleField>();
         foreach (var column in Columns(document))
         {
-            var candidate = column.ParameterId == ElementId.InvalidElementId
-                ? null
-                : fieldable.FirstOrDefault(f => f.ParameterId == column.ParameterId);
-            // The lookup falls back to InvalidElementId, which can match the Count field, so any
-            // column whose shared parameter is not loaded is skipped before the search.
-            if (candidate is not { } sf)
+            // A column whose shared parameter is not loaded finds no field and is skipped.
+            if (FieldFor(fieldable, column.ParameterId) is not { } sf)
             {
                 continue; // a shared parameter can be absent; skip that column
             }
@@ -129,10 +125,7 @@ public static class UnitSchedule
         };
         foreach (var m in mirrors)
         {
-            var candidate = m.ResultId == ElementId.InvalidElementId
-                ? null
-                : fieldable.FirstOrDefault(f => f.ParameterId == m.ResultId);
-            if (candidate is not { } sf)
+            if (FieldFor(fieldable, m.ResultId) is not { } sf)
             {
                 continue;
             }
@@ -200,6 +193,13 @@ public static class UnitSchedule
         yield return new Column(SharedId(document, UnitParameters.Owner),
             new LocalizedText("MALİKİ", "OWNER"), Center: false);
     }
+
+    /// <summary>
+    /// The schedulable field of a parameter. InvalidElementId, the id of a shared parameter that is
+    /// not loaded, finds none, since the Count field carries that id as well.
+    /// </summary>
+    private static SchedulableField? FieldFor(IList<SchedulableField> fieldable, ElementId parameterId)
+        => parameterId == ElementId.InvalidElementId ? null : fieldable.FirstOrDefault(f => f.ParameterId == parameterId);
 
     /// <summary>
     /// A shared parameter that is not loaded in the document gives InvalidElementId instead of
